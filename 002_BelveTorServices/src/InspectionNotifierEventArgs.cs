@@ -1,0 +1,16 @@
+using System;
+using BelveTor.Model.MemoryCore;
+using BelveTor.Common;
+
+namespace BelveTor.Services
+{
+    public class InspectionNotifierEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Carries no data; handlers learn only that an inspection notification happened.
+        /// </summary>
+        public InspectionNotifierEventArgs()
+        {
+        }
+    }
+}

@@ -1,0 +1,99 @@
+namespace BelveTor.Model.Common
+{
+    /// <summary>
+    /// Mutable closed interval of uints; nothing keeps Lower at or below Upper.
+    /// </summary>
+    public struct Uint32Range
+    {
+        #region Properties
+
+        private uint _Lower;
+
+        public uint Lower
+        {
+            get { return _Lower; }
+            set { _Lower = value; }
+        }
+
+        private uint _Upper;
+
+        public uint Upper
+        {
+            get { return _Upper; }
+            set { _Upper = value; }
+        }
+
+        #endregion
+
+        #region Constructors
+        public Uint32Range(uint lower, uint upper)
+        {
+            _Lower = lower;
+            _Upper = upper;
+        }
+
+        #endregion
+
+        #region Inside
+
+        /// <summary>
+        /// Both ends are inclusive, so (0, uint.MaxValue) contains every uint, and a reversed range
+        /// contains nothing.
+        /// </summary>
+        public bool DoesContain(uint value)
+        {
+            if (value >= _Lower && value <= _Upper)
+            {
+                return (true);
+            }
+            return (false);
+        }
+
+        /// <summary>
+        /// True when both ends of the other range fall inside this one; an equal range counts as
+        /// contained.
+        /// </summary>
+        public bool DoesContain(Uint32Range insideRange)
+        {
+            if (DoesContain(insideRange.Lower) && DoesContain(insideRange.Upper))
+            {
+                return (true);
+            }
+            return (false);
+        }
+
+        #endregion
+
+        #region Object Overrides
+
+        public static bool operator ==(Uint32Range a, Uint32Range b)
+        {
+            return (a.Lower == b.Lower && a.Upper == b.Upper);
+        }
+        public static bool operator !=(Uint32Range a, Uint32Range b)
+        {
+            return (!(a == b));
+        }
+
+        public override bool Equals(object obj)
+        {
+            return (obj is Uint32Range && this == (Uint32Range)obj);
+        }
+
+        /// <summary>
+        /// Wraparound in the 17/23 hash is intended, hence unchecked.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hashCode = 17;
+                hashCode = (hashCode * 23) + Lower.GetHashCode();
+                hashCode = (hashCode * 23) + Upper.GetHashCode();
+                return (hashCode);
+            }
+        }
+
+        #endregion
+    }
+}

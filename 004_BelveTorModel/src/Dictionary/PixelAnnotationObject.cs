@@ -1,0 +1,29 @@
+using System.IO;
+
+namespace BelveTor.Model.Dictionary
+{
+    public class PixelAnnotationObject : DictionaryObject
+    {
+        public PixelAnnotationObject(
+            AccessType accessType, 
+            string textID,
+            int numericID, 
+            int resourceID)
+            : 
+            base(
+                ObjectType.PIXEL_ANNOTATION,
+                accessType, 
+                textID, 
+                numericID, 
+                resourceID)
+        { }
+
+        /// <summary>
+        /// Decoding falls through to the base implementation unchanged.
+        /// </summary>
+        public override string ToString(BinaryReader reader)
+        {
+            return base.ToString(reader);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using BelveTor.Languages;
+
+namespace BelveTor.Model.Inspections
+{  
+    /// <summary>
+    /// ALLOWED is 0 and so is the default; every other member names the reason a tool cannot be
+    /// added.
+    /// </summary>
+    public enum AddToolRuleType : int
+    {
+        ALLOWED,
+        NOT_ALLOWED_SINGLETON,
+        NOT_ALLOWED_LICENSE_REQUIRED,
+        NOT_ALLOWED_MAX_TOOLS_REACHED,
+        NOT_ALLOWED_MAX_INSTANCES_REACHED,
+        NOT_ALLOWED_LOW_SENSOR_MEMORY
+    }
+}
