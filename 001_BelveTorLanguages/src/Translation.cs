@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
 using log4net;
 
@@ -225,9 +224,9 @@ namespace BelveTor.Languages
             {
                 // Try to get a valid textkey
                 TextKey key;
-                // Ids are normalised before parsing. Ids that match no TextKey are skipped, and
-                // for duplicates the first entry wins.
-                if (Enum.TryParse(XmlId2TextKeyName(e.Attributes["id"].Value), out key))
+                // Ids are normalised (upper-cased) before parsing, so the parse ignores case. Ids
+                // that match no TextKey are skipped, and for duplicates the first entry wins.
+                if (Enum.TryParse(XmlId2TextKeyName(e.Attributes["id"].Value), true, out key))
                 {
                     // Add to dictionary
                     if (!_dicCompiled.ContainsKey(key))

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Net.NetworkInformation;
 using BelveTor.Model;
 using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.MemoryCore;
 using BelveTor.Model.ScopeServer;
 
 namespace BelveTor.Services
@@ -234,7 +233,7 @@ namespace BelveTor.Services
 			if (e.Reply == null) // Wasn't really defined in older versions of the framework, but we want to be sure it is not null
 			{
 				_SensorPingerState = PingerStateType.DEVICE_NOT_FOUND;
-				RuntimeError.Latch(ErrorLocationType.LOCATION_PINGER, ErrorCodeType.PingFailed, "PING failed to detect the sensor at the specified IP address");
+				RuntimeError.Latch(ErrorLocationType.SENSOR_PINGER, ErrorCodeType.E_SENSOR_PING_FAILED, "PING failed to detect the sensor at the specified IP address");
 				((ServiceChannels)ScopeChannels).SetPingingFailed();
 				statusStr = "(Ping: Did Not Function)";
 			}
@@ -246,7 +245,7 @@ namespace BelveTor.Services
 				else
 				{
 					_SensorPingerState = PingerStateType.DEVICE_NOT_FOUND;
-					RuntimeError.Latch(ErrorLocationType.LOCATION_PINGER, ErrorCodeType.PingFailed, "PING failed to detect the sensor at the specified IP address");
+					RuntimeError.Latch(ErrorLocationType.SENSOR_PINGER, ErrorCodeType.E_SENSOR_PING_FAILED, "PING failed to detect the sensor at the specified IP address");
 					((ServiceChannels)ScopeChannels).SetPingingFailed();
 					statusStr = "(Ping: " + e.Reply.Status.ToString() + ")";
 				}
@@ -279,9 +278,9 @@ namespace BelveTor.Services
 		{
 			// Both ABORTED and IDLE count as a failed connection. This service is stopped only if
 			// its own state is RUNNING.
-			if (e.State == ServiceStateType.SERVICE_ABORTED || e.State == ServiceStateType.SERVICE_IDLE )
+			if (e.State == ServiceStateType.SERVICE_ABORTED || e.State == ServiceStateType.SERVICE_STOPPED )
 			{
-			    RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.MaitenanceServiceFailed, "The maintenanceService connection failed");
+			    RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_CONNECTION_FAILED_TIMEOUT, "The maintenanceService connection failed");
 				_currentDescriptor.IsConnecting = false;
 				if (ServiceState == ServiceStateType.SERVICE_RUNNING)
 				{
@@ -397,16 +396,16 @@ namespace BelveTor.Services
 
 				// Both bounds are inclusive: min <= version <= max passes.
 				if (max < firmwareProtocolNum)
-					RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.FirmwareVersionTooNew, "The sensor device dictionary is too new to be supported");
+					RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_PROTOCOL_TOO_HIGH, "The sensor device dictionary is too new to be supported");
 				else
 				if (firmwareProtocolNum < min)
-					RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.FirmwareVersionTooOld, "The sensor device dictionary is too old to be supported");
+					RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_PROTOCOL_TOO_LOW, "The sensor device dictionary is too old to be supported");
 
 				// Any latched error fails the check, including one raised while downloading the
 				// sensor info.
 				if (RuntimeError.RecordedErrors.Count > 0)
 				{
-					_currentDescriptor.IsConnecting = false;
+					descriptor.IsConnecting = false;
 					RuntimeError.RegisterFirst();
 					return passFWCheck;
 				}
@@ -432,7 +431,7 @@ namespace BelveTor.Services
 				// False is returned both here and on latched errors, so callers must check
 				// RecordedErrors to tell failure from "no login needed".
 				descriptor.IsConnecting = false;
-				RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.MaitenanceServiceFailed, "The sensor cannot be found on the network");
+				RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_CONNECTION_FAILED_TIMEOUT, "The sensor cannot be found on the network");
 				RuntimeError.RegisterFirst();
 				return false;
 			}

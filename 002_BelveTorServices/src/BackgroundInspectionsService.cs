@@ -13,7 +13,7 @@ namespace BelveTor.Services
 	/// </summary>
 	public class BackgroundInspectionCaptureService : IService
 	{
-		private ServiceStateType _ServiceState = ServiceStateType.SERVICE_IDLE;
+		private ServiceStateType _ServiceState = ServiceStateType.SERVICE_STOPPED;
 		public event EventHandler<ServiceEventArgs> ServiceEvent;
 		private void FireServiceEvent(ServiceStateType serviceState)
 		{
@@ -60,7 +60,7 @@ namespace BelveTor.Services
 
 		private ServiceChannels _ScopeChannels = Scope.BackgroundInspectionsService;
 		private readonly CaptureChannel _CapturePort = new CaptureChannel("Background Inspections",
-						ErrorLocationType.LOCATION_BACKGROUNDINSPECTIONSERVICE, Scope.BackgroundInspectionsChannel,
+						ErrorLocationType.PORT_BACKGROUND_INSPECTION_CAPTURE, Scope.BackgroundInspectionsChannel,
 						ChannelConstants.CAPTURED_INSPECTION_CHANNEL_TX_BUFFER_SIZE, ChannelConstants.CAPTURED_INSPECTION_CHANNEL_RX_BUFFER_SIZE,
 						TRANSMIT_COMPLETION_TIMEOUT_MSEC, RECEIVE_DETECTION_TIMEOUT_MSEC, RECEIVE_COMPLETION_TIMEOUT_MSEC);
 
@@ -103,7 +103,7 @@ namespace BelveTor.Services
 		{
 			using (new ScopeSentinel(_ScopeChannels.Start, true))
 			{
-				if (ServiceState != ServiceStateType.SERVICE_ABORTED && ServiceState != ServiceStateType.SERVICE_IDLE)
+				if (ServiceState != ServiceStateType.SERVICE_ABORTED && ServiceState != ServiceStateType.SERVICE_STOPPED)
 				{
 					_ScopeChannels.SetStartWhenNotStopped();
 					throw new Exception("BackgroundInspectionCaptureService - StartService called when not stopped");
@@ -149,11 +149,11 @@ namespace BelveTor.Services
 				ServiceState = ServiceStateType.SERVICE_SHUTTING_DOWN;
 
 				if (_CapturePort.IsConnected)
-					_CapturePort.CloseConnection(waitForCaptureToComplete: true);
+					_CapturePort.CloseConnection(blockUntilClosed: true);
 
 				_ActiveCapturedInspection = null;
 				// Either final state allows StartService again.
-				ServiceState = isAborted ? ServiceStateType.SERVICE_ABORTED : ServiceStateType.SERVICE_IDLE;
+				ServiceState = isAborted ? ServiceStateType.SERVICE_ABORTED : ServiceStateType.SERVICE_STOPPED;
 				_ScopeChannels.Running.State = false;
 			}
 		}
@@ -197,7 +197,7 @@ namespace BelveTor.Services
 			// service's own StopService.
 			if (ServiceState != ServiceStateType.SERVICE_STARTING && ServiceState != ServiceStateType.SERVICE_RUNNING) return;			// Normal stopped because aborted.
 
-			if (e.EventType == ChannelStateType.OPENED)
+			if (e.EventType == ChannelStateType.CONNECTED)
 			{
 				ServiceState = ServiceStateType.SERVICE_RUNNING;
 				_ScopeChannels.Running.State = true;
@@ -206,7 +206,7 @@ namespace BelveTor.Services
 			}
 
 			// Any close, timeout or communication failure aborts the service.
-			if (e.EventType == ChannelStateType.CLOSED || e.EventType == ChannelStateType.TIMED_OUT || e.EventType == ChannelStateType.COMMUNICATION_FAILURE)
+			if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
 				StopService(isAborted: true);
 		}
 

@@ -1,7 +1,6 @@
 using log4net;
 using System;
 using System.Reflection;
-using BelveTor.Model;
 using BelveTor.Model.MemoryCore;
 
 
@@ -307,7 +306,7 @@ namespace BelveTor.Services
                 _LastLockedFrameNumber = _PoolInstances[lockingEntryIndex].CapturedInspection.StandardExportHeader.PayloadInstance;
 
                 CapturedInspection.Result res = _PoolInstances[lockingEntryIndex].CapturedInspection.Parse();
-                if (res != CapturedInspection.Result.SUCCESS)
+                if (res != CapturedInspection.Result.OK)
                 {
                     throw new Exception("CapturedInspectionPool - parse during take inspectionf failed.");
                 }

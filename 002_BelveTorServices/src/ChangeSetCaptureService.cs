@@ -246,7 +246,7 @@ namespace BelveTor.Services
             // 1.    When this event is Connected then we can start 1 and only 1 receipt based on _ReceiveData
             // 2.    When this event is Disconnected or AbortedConnection then StopService() due to error on port
 
-            if (e.EventType == ChannelStateType.ConnectionOpened)
+            if (e.EventType == ChannelStateType.CONNECTED)
             {
                 // Entering running before the receive check is required, because
                 // BeginReceivingNextChangeSet returns without work unless the state is already
@@ -259,9 +259,9 @@ namespace BelveTor.Services
                     BeginReceivingNextChangeSet();
                 }
             }
-            else if (e.EventType == ChannelStateType.AbortedConnection ||
-                     e.EventType == ChannelStateType.DetectedSilentPeer ||
-                     e.EventType == ChannelStateType.DetectedClosedPeer)
+            else if (e.EventType == ChannelStateType.CONNECTION_ABORTED ||
+                     e.EventType == ChannelStateType.CONNECTION_LOST ||
+                     e.EventType == ChannelStateType.CONNECTION_LOST)
             {
                 // A dropped, silent or closed peer aborts the service; reconnecting needs a new
                 // StartService call.

@@ -199,9 +199,9 @@ namespace BelveTor.Services
                         }
 
                         DataLog.DebugFormat("      [{0}, {1}] : {2}", numericIDStr, typeIDStr, GetLongNodeName(field));
-                        // One dictionary instance is cleared and refilled for every Enumeration
-                        // element and then handed to the EnumerationSet built from it.
-                        enumSet.Clear();
+                        // Each Enumeration gets its own dictionary, since the EnumerationSet built
+                        // from it keeps the instance.
+                        enumSet = new Dictionary<int, string>();
 
                         foreach (var field2 in field.Elements("Enumerator"))
                         {
@@ -420,7 +420,7 @@ namespace BelveTor.Services
                         accessType = AccessType.READ_ONLY;
                         break;
                     case "C":
-                        accessType = AccessType.CONTROL;
+                        accessType = AccessType.CONSTANT;
                         break;
                     case "":
                         accessType = AccessType.NONE;
@@ -445,22 +445,22 @@ namespace BelveTor.Services
                             physicalType = PhysicalType.NONE;
                             break;
                         case "Length":
-                            physicalType = PhysicalType.Length;
+                            physicalType = PhysicalType.LENGTH;
                             break;
                         case "Area":
-                            physicalType = PhysicalType.Area;
+                            physicalType = PhysicalType.AREA;
                             break;
                         case "Angle":
-                            physicalType = PhysicalType.Angle;
+                            physicalType = PhysicalType.ANGLE;
                             break;
                         case "Time":
-                            physicalType = PhysicalType.Time;
+                            physicalType = PhysicalType.TIME;
                             break;
                         case "MicroTime":
-                            physicalType = PhysicalType.MicroTime;
+                            physicalType = PhysicalType.MICROTIME;
                             break;
                         case "FloatTime":
-                            physicalType = PhysicalType.FloatTime;
+                            physicalType = PhysicalType.FLOATTIME;
                             break;
                         default:
                             throw new ArgumentException(string.Format("Unknown AccessType: {0}", attribute.Value));
@@ -473,122 +473,122 @@ namespace BelveTor.Services
                 // object is dropped.
                 if (null == attribute)
                 {
-                    physicality = PhysicalityType.None;
+                    physicality = PhysicalityType.NONE;
                 }
                 else
                 {
                     switch (attribute.Value)
                     {
                         case "AggregateROIPath":
-                            physicality = PhysicalityType.AggregateROIPath;
+                            physicality = PhysicalityType.AGGREGATE_ROI_PATH;
                             break;
                         case "AggregateROIShape":
-                            physicality = PhysicalityType.AggregateROIShape;
+                            physicality = PhysicalityType.AGGREGATE_ROI_SHAPE;
                             break;
                         case "AggregateROIBead":
-                            physicality = PhysicalityType.AggregateROIBead;
+                            physicality = PhysicalityType.AGGREGATE_ROI_BEAD;
                             break;
                         case "AggregateAnchorPoint":
-                            physicality = PhysicalityType.AggregateAnchorPoint;
+                            physicality = PhysicalityType.AGGREGATE_ANCHOR_POINT;
                             break;
                         case "AggregateMatch":
-                            physicality = PhysicalityType.AggregateMatch;
+                            physicality = PhysicalityType.AGGREGATE_MATCH;
                             break;
                         case "AggregatePattern":
-                            physicality = PhysicalityType.AggregatePattern;
+                            physicality = PhysicalityType.AGGREGATE_PATTERN;
                             break;
                         case "AggregateAreas":
-                            physicality = PhysicalityType.AggregateAreas;
+                            physicality = PhysicalityType.AGGREGATE_AREAS;
                             break;
                         case "AggregateBlobs":
-                            physicality = PhysicalityType.AggregateBlobs;
+                            physicality = PhysicalityType.AGGREGATE_BLOBS;
                             break;
                         case "AggregateBarcodes":
-                            physicality = PhysicalityType.AggregateBarcodes;
+                            physicality = PhysicalityType.AGGREGATE_BARCODES;
                             break;
                         case "AggregateLineProfile":
-                            physicality = PhysicalityType.AggregateLineProfile;
+                            physicality = PhysicalityType.AGGREGATE_LINE_PROFILE;
                             break;
                         case "AggregateTransrot":
-                            physicality = PhysicalityType.AggregateTransrot;
+                            physicality = PhysicalityType.AGGREGATE_TRANSROT;
                             break;
                         case "None":
-                            physicality = PhysicalityType.None;
+                            physicality = PhysicalityType.NONE;
                             break;
                         case "ROIPoint":
-                            physicality = PhysicalityType.ROIPoint;
+                            physicality = PhysicalityType.ROI_POINT;
                             break;
                         case "ROIPosition":
-                            physicality = PhysicalityType.ROIPosition;
+                            physicality = PhysicalityType.ROI_POSITION;
                             break;
                         case "ROIShapeWidth":
-                            physicality = PhysicalityType.ROIShapeWidth;
+                            physicality = PhysicalityType.ROI_SHAPE_WIDTH;
                             break;
                         case "ROIShapeHeight":
-                            physicality = PhysicalityType.ROIShapeHeight;
+                            physicality = PhysicalityType.ROI_SHAPE_HEIGHT;
                             break;
                         case "ROIPathWidth":
-                            physicality = PhysicalityType.ROIPathWidth;
+                            physicality = PhysicalityType.ROI_PATH_WIDTH;
                             break;
                         case "ROIRadius":
-                            physicality = PhysicalityType.ROIRadius;
+                            physicality = PhysicalityType.ROI_RADIUS;
                             break;
                         case "ROIAngle":
-                            physicality = PhysicalityType.ROIAngle;
+                            physicality = PhysicalityType.ROI_ANGLE;
                             break;
                         case "Position":
-                            physicality = PhysicalityType.Position;
+                            physicality = PhysicalityType.POSITION;
                             break;
                         case "Distance":
-                            physicality = PhysicalityType.Distance;
+                            physicality = PhysicalityType.DISTANCE;
                             break;
                         case "Length":
-                            physicality = PhysicalityType.Length;
+                            physicality = PhysicalityType.LENGTH;
                             break;
                         case "RawLength":
-                            physicality = PhysicalityType.RawLength;
+                            physicality = PhysicalityType.RAW_LENGTH;
                             break;
                         case "Offset":
-                            physicality = PhysicalityType.Offset;
+                            physicality = PhysicalityType.OFFSET;
                             break;
                         case "Perimeter":
-                            physicality = PhysicalityType.Perimeter;
+                            physicality = PhysicalityType.PERIMETER;
                             break;
                         case "Area":
-                            physicality = PhysicalityType.Area;
+                            physicality = PhysicalityType.AREA;
                             break;
                         case "Count":
-                            physicality = PhysicalityType.Count;
+                            physicality = PhysicalityType.COUNT;
                             break;
                         case "Index":
-                            physicality = PhysicalityType.Index;
+                            physicality = PhysicalityType.INDEX;
                             break;
                         case "AngleAbsolute":
-                            physicality = PhysicalityType.AngleAbsolute;
+                            physicality = PhysicalityType.ANGLE_ABOSLUTE;
                             break;
                         case "AngleRelative":
-                            physicality = PhysicalityType.AngleRelative;
+                            physicality = PhysicalityType.ANGLE_RELATIVE;
                             break;
                         case "TimeExecution":
-                            physicality = PhysicalityType.TimeExecution;
+                            physicality = PhysicalityType.TIME_EXECUTION;
                             break;
                         case "TimeExposure":
-                            physicality = PhysicalityType.TimeExposure;
+                            physicality = PhysicalityType.TIME_EXPOSURE;
                             break;
                         case "FloatTime":
-                            physicality = PhysicalityType.FloatTime;
+                            physicality = PhysicalityType.TIME_FLOAT;
                             break;
                         case "AggregateEdges":
-                            physicality = PhysicalityType.AggregateEdges;
+                            physicality = PhysicalityType.AGGREGATE_EDGES;
                             break;
                         case "AggregateMeasuredResult":
-                            physicality = PhysicalityType.AggregateMeasuredResult;
+                            physicality = PhysicalityType.AGGREGATE_MEASURED_RESULT;
                             break;
                         case "AggregateObjects":
-                            physicality = PhysicalityType.AggregateObjects;
+                            physicality = PhysicalityType.AGGREGATE_OBJECTS;
                             break;
                         case "NoScaling":
-                            physicality = PhysicalityType.NoScaling;
+                            physicality = PhysicalityType.NO_SCALING;
                             break;
                         default:
                             throw new ArgumentException(string.Format("Unknown Physicality: {0}", attribute.Value));
@@ -607,7 +607,7 @@ namespace BelveTor.Services
 
                 // Method elements are always commands, whatever their TypeID says.
                 if (element.Name.ToString() == "Method")
-                    obType = ObjectType.COMMAND;
+                    obType = ObjectType.METHOD;
                 else if (VCITypes.ContainsKey(typeIDStr))
                     obType = VCITypes[typeIDStr];
                 else
@@ -653,7 +653,7 @@ namespace BelveTor.Services
                     case ObjectType.INTEGER32:
                         obj = new Integer32Object(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Integer32Range(Int32.MinValue, Int32.MaxValue), 0);
                         break;
-                    case ObjectType.INTEGER32RANGE:
+                    case ObjectType.INTEGER32_RANGE:
                         obj = new Integer32RangeObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Integer32Range(Int32.MinValue, Int32.MaxValue), TypeDefsDictionary["Integer32Range"]);
                         break;
                     case ObjectType.INTEGER32_LIST:
@@ -678,7 +678,7 @@ namespace BelveTor.Services
                     case ObjectType.BCR_RESULT_ARRAY:
                         obj = new BCRResultArrayObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, TypeDefsDictionary["BCRResultArray"]);
                         break;
-                    case ObjectType.XMLFILE:
+                    case ObjectType.XML_FILE:
                         obj = new XMLFileObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.BITMAP:
@@ -686,10 +686,10 @@ namespace BelveTor.Services
                         break;
 
                     // additional (v2.0.0+) types
-                    case ObjectType.IMG_ROI_2D:
+                    case ObjectType.ROI2D:
                         obj = new ROI2DObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
-                    case ObjectType.IMG_ROI_2D_LIST:
+                    case ObjectType.ROI2D_LIST:
                         obj = new ROI2DListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.BEAD_ROI:
@@ -701,10 +701,10 @@ namespace BelveTor.Services
                     case ObjectType.BOX_ROI:
                         obj = new NullObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
-                    case ObjectType.POSITION:
+                    case ObjectType.FLOAT_X_Y_POINT:
                         obj = new NullObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
-                    case ObjectType.POSITION_LIST:
+                    case ObjectType.XYSTATUS_LIST:
                         obj = new XYStatusListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.NODE_REFERENCE:
@@ -719,7 +719,7 @@ namespace BelveTor.Services
                     case ObjectType.OPERAND_LIST:
                         obj = new OperandListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
-                    case ObjectType.COMMAND:
+                    case ObjectType.METHOD:
                         obj = new CommandObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.HISTOGRAM:
@@ -743,10 +743,10 @@ namespace BelveTor.Services
                     case ObjectType.MEASURE_RESULT:
                         obj = new MeasureResultObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, TypeDefsDictionary["MeasureResult"]);
                         break;
-                    case ObjectType.ANNOTATION_V2_0:
+                    case ObjectType.VECTOR_ANNOTATION:
                         obj = new VectorAnnotationObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
-                    case ObjectType.ANNOTATION_PIXEL:
+                    case ObjectType.PIXEL_ANNOTATION:
                         obj = new PixelAnnotationObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.TIMESTAMP:
@@ -763,7 +763,7 @@ namespace BelveTor.Services
                     case ObjectType.ENUMERATION:
                         obj = new EnumerationObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, enumSet);
                         break;
-                    case ObjectType.FILENAME:
+                    case ObjectType.FILE:
                         obj = new XMLFileObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID);
                         break;
                     case ObjectType.GENERIC_REFERENCE_LIST:
@@ -904,9 +904,10 @@ namespace BelveTor.Services
                 xmlType = element.Name.ToString();
                 if (xmlType == "Object")
                 {
-                    if (null != makeObject(element))
+                    DictionaryObject obj = makeObject(element);
+                    if (null != obj)
                     { 
-                        parentNode.AddObject(makeObject(element));
+                        parentNode.AddObject(obj);
                     }
                 }
                 else if (xmlType == "Argument")
@@ -976,7 +977,7 @@ namespace BelveTor.Services
             {"Node", NodeType.Node},
             {"Object", NodeType.Object},
             {"ObjectModel", NodeType.ObjectModel},
-            {"Base", NodeType.BASE},
+            {"Base", NodeType.Base},
         };
 
         // This dictionary is keyed off the element text, the values is the enum type
@@ -989,16 +990,16 @@ namespace BelveTor.Services
             { "Float", ObjectType.FLOAT },
             { "String", ObjectType.STRING },
             { "TimeStamp", ObjectType.TIMESTAMP },
-            { "File", ObjectType.XMLFILE },
+            { "File", ObjectType.XML_FILE },
             { "Bitmap", ObjectType.BITMAP },
             { "BCRData", ObjectType.BCR_DATA},
             { "BCRResult", ObjectType.BCR_RESULT},
             { "BCRResultArray", ObjectType.BCR_RESULT_ARRAY},
             { "EnumList", ObjectType.ENUM_LIST },
-            { "VectorAnnotation", ObjectType.ANNOTATION_V2_0 },
-            { "PixelAnnotation", ObjectType.ANNOTATION_PIXEL},
-            { "ROI2D", ObjectType.IMG_ROI_2D },
-            { "ROI2DList", ObjectType.IMG_ROI_2D_LIST },
+            { "VectorAnnotation", ObjectType.VECTOR_ANNOTATION },
+            { "PixelAnnotation", ObjectType.PIXEL_ANNOTATION},
+            { "ROI2D", ObjectType.ROI2D },
+            { "ROI2DList", ObjectType.ROI2D_LIST },
             { "Histogram", ObjectType.HISTOGRAM },
             { "AreaResult", ObjectType.AREA_RESULT },
 
@@ -1006,7 +1007,7 @@ namespace BelveTor.Services
             { "StringList", ObjectType.STRING_LIST },
             { "FloatList", ObjectType.FLOAT_LIST },
             { "Integer32List", ObjectType.INTEGER32_LIST },
-            { "Integer32Range", ObjectType.INTEGER32RANGE },
+            { "Integer32Range", ObjectType.INTEGER32_RANGE },
             { "FloatRange", ObjectType.FLOAT_RANGE },
             { "ByteArray", ObjectType.BYTE_ARRAY },
             { "InspectionEventList", ObjectType.INSPECTION_EVENT_LIST },
@@ -1019,7 +1020,7 @@ namespace BelveTor.Services
             { "MatchPoint", ObjectType.MATCH_POINT },
             { "InspectionInfo", ObjectType.INSPECTION_INFO },
             { "InspectionInfoList", ObjectType.INSPECTION_INFO_LIST },
-            { "FloatXYPoint", ObjectType.POSITION },
+            { "FloatXYPoint", ObjectType.FLOAT_X_Y_POINT },
             { "FloatPointList", ObjectType.FLOAT_POINT_LIST },
             { "BeadROI", ObjectType.BEAD_ROI },
             { "BoxROI", ObjectType.BOX_ROI },
@@ -1034,7 +1035,7 @@ namespace BelveTor.Services
             { "OperandList", ObjectType.OPERAND_LIST },
             { "EdgeList", ObjectType.EDGE_LIST },
             { "ObjectList", ObjectType.OBJECT_LIST },
-            { "XYStatusList", ObjectType.POSITION_LIST },
+            { "XYStatusList", ObjectType.XYSTATUS_LIST },
             { "MeasureResult", ObjectType.MEASURE_RESULT },
             { "MeasureOperand", ObjectType.MEASURE_OPERAND },
             { "DIO_Definition", ObjectType.DIO_DEFINITION },
@@ -1062,16 +1063,16 @@ namespace BelveTor.Services
             { ObjectType.FLOAT, "Float" },
             { ObjectType.STRING, "String" },
             { ObjectType.TIMESTAMP, "TimeStamp" },
-            { ObjectType.XMLFILE, "File" },
+            { ObjectType.XML_FILE, "File" },
             { ObjectType.BITMAP, "Bitmap" },
             { ObjectType.BCR_DATA, "BCRData"},
             { ObjectType.BCR_RESULT, "BCRResult"},
             { ObjectType.BCR_RESULT_ARRAY, "BCRResultArray"},
             { ObjectType.ENUM_LIST, "EnumList" },
-            { ObjectType.ANNOTATION_V2_0, "VectorAnnotation" },
-            { ObjectType.ANNOTATION_PIXEL, "PixelAnnotation"},
-            { ObjectType.IMG_ROI_2D, "ROI2D" },
-            { ObjectType.IMG_ROI_2D_LIST, "ROI2D" },
+            { ObjectType.VECTOR_ANNOTATION, "VectorAnnotation" },
+            { ObjectType.PIXEL_ANNOTATION, "PixelAnnotation"},
+            { ObjectType.ROI2D, "ROI2D" },
+            { ObjectType.ROI2D_LIST, "ROI2D" },
             { ObjectType.HISTOGRAM, "Histogram" },
             { ObjectType.AREA_RESULT, "AreaResult" },
 
@@ -1079,7 +1080,7 @@ namespace BelveTor.Services
             { ObjectType.STRING_LIST, "StringList" },
             { ObjectType.FLOAT_LIST, "FloatList" },
             { ObjectType.INTEGER32_LIST, "Integer32List" },
-            { ObjectType.INTEGER32RANGE, "Integer32Range" },
+            { ObjectType.INTEGER32_RANGE, "Integer32Range" },
             { ObjectType.FLOAT_RANGE, "FloatRange" },
             { ObjectType.BYTE_ARRAY, "ByteArray" },
             { ObjectType.FEATURE_FIND_TARGET, "FeatureFindTarget"},
@@ -1091,7 +1092,7 @@ namespace BelveTor.Services
             { ObjectType.MATCH_POINT, "MatchPoint" },
             { ObjectType.INSPECTION_INFO, "InspectionInfo" },
             { ObjectType.INSPECTION_INFO_LIST, "InspectionInfoList" },
-            { ObjectType.POSITION, "FloatXYPoint" },
+            { ObjectType.FLOAT_X_Y_POINT, "FloatXYPoint" },
             { ObjectType.FLOAT_POINT_LIST, "FloatPointList" },
             { ObjectType.BEAD_ROI, "BeadROI" },
             { ObjectType.BOX_ROI, "BoxROI" },
@@ -1106,7 +1107,7 @@ namespace BelveTor.Services
             { ObjectType.OPERAND_LIST, "OperandList" },
             { ObjectType.EDGE_LIST, "EdgeList" },
             { ObjectType.OBJECT_LIST, "ObjectList" },
-            { ObjectType.POSITION_LIST, "XYStatusList" },
+            { ObjectType.XYSTATUS_LIST, "XYStatusList" },
             { ObjectType.MEASURE_RESULT, "MeasureResult" },
             { ObjectType.MEASURE_OPERAND, "MeasureOperand" },
             { ObjectType.DIO_DEFINITION, "DIO_Definition" },

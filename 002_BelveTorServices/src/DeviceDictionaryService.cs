@@ -160,7 +160,7 @@ namespace BelveTor.Services
          if ( this.ServiceState != ServiceStateType.SERVICE_RUNNING ) return;
 
          // Store information from response
-         if ( e.EventType == CommandChannelEventType.NORMAL_EVENT )
+         if ( e.EventType == CommandChannelEventType.COMMAND_RESPONSE_RECEIVED )
          {
             if ( this._ReceiveState == ReceiveState.RECEIVING_RELEASE_TYPE )
             {
@@ -320,7 +320,7 @@ namespace BelveTor.Services
                FireDictionaryEvent ( DeviceDictionaryEventType.DICTIONARY_AVAILABLE, deviceDictionary );
             }
          }
-         else if ( e.EventType == CommandChannelEventType.TERMINATE_EVENT )
+         else if ( e.EventType == CommandChannelEventType.COMMAND_RESPONSE_FAILURE )
          {
             // A terminated command at any step aborts the whole service. Restarting runs the full
             // check sequence again from release type.

@@ -88,8 +88,8 @@ namespace BelveTor.Services
                     newDescriptor = new EmulatorDescriptor(currentSensorSeries,
                                                            ExecutableInfo,
                                                            FileVersion,
-                                                           defaultAddress: new IPv4Address(127, 0, 0, 1),
-                                                           fileExistance: IsFileVersionAvailable);
+                                                           ipAddress: new IPv4Address(127, 0, 0, 1),
+                                                           isAvailable: IsFileVersionAvailable);
                     AddEmulatorDescriptor(newDescriptor);
                 }
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using BelveTor.Model.UserProfiles;
 using System;
 
 namespace BelveTor.Services

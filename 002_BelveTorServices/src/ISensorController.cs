@@ -7,7 +7,6 @@ using BelveTor.Model.UserProfiles;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.DataExport;
 using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Networking;
 using System.Collections.ObjectModel;
 
 namespace BelveTor.Services

@@ -1,6 +1,5 @@
 using System;
 
-using BelveTor.Networking;
 
 namespace BelveTor.Services
 {

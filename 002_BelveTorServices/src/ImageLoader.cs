@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using BelveTor.Model;
 using System.IO;
 using System.Linq;
 using System.Timers;

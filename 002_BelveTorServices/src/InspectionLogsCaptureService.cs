@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 
 using BelveTor.Model;
-using BelveTor.Model.Common;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.ScopeServer;
@@ -27,7 +26,7 @@ namespace BelveTor.Services
             PropertyChangedEventHandler propertyChanged = PropertyChanged;
             if (propertyChanged != null)
             {
-                using (ScopeSentinel sentinel = new ScopeSentinel(_ScopeChannels.FirePropertyChanged, enableLogging: true))
+                using (ScopeSentinel sentinel = new ScopeSentinel(_ScopeChannels.FirePropertyChanged, initialState: true))
                 {
                     propertyChanged(
                         this,
@@ -44,7 +43,7 @@ namespace BelveTor.Services
             EventHandler<ServiceEventArgs> serviceStateEvent = ServiceEvent;
             if (serviceStateEvent != null)
             {
-                using (ScopeSentinel sentinel = new ScopeSentinel(_ScopeChannels.FireServiceStateEvent, enableLogging: true))
+                using (ScopeSentinel sentinel = new ScopeSentinel(_ScopeChannels.FireServiceStateEvent, initialState: true))
                 {
                     serviceStateEvent(this, new ServiceEventArgs(serviceState));
                 }
@@ -96,7 +95,7 @@ namespace BelveTor.Services
         private readonly CaptureChannel _CapturePort =
             new CaptureChannel(
                 "Inspection Logs",
-                ErrorLocationType.CAPTURE_INSPECTION_LOGS_CHANNEL,
+                ErrorLocationType.PORT_INSPECTION_LOG_CAPTURE,
                 Scope.InspectionLogsChannel,
                 ChannelConstants.CAPTURED_INSPECTION_CHANNEL_TX_BUFFER_SIZE,
                 ChannelConstants.CAPTURED_INSPECTION_CHANNEL_RX_BUFFER_SIZE,
@@ -178,7 +177,7 @@ namespace BelveTor.Services
 
         public void StartService(Sensor sensor)
         {
-            using (ScopeSentinel sentinel = new ScopeSentinel (_ScopeChannels.Start, enableLogging: true))
+            using (ScopeSentinel sentinel = new ScopeSentinel (_ScopeChannels.Start, initialState: true))
             {
                 // Only a stopped or aborted service may start; the initial default state is
                 // assumed to be one of those.
@@ -218,7 +217,7 @@ namespace BelveTor.Services
 
         public void StopService(bool isAborted = false)
         {
-            using (ScopeSentinel sentinel = new ScopeSentinel (_ScopeChannels.Stop, enableLogging: true))
+            using (ScopeSentinel sentinel = new ScopeSentinel (_ScopeChannels.Stop, initialState: true))
             {
                 // Covers every state other than starting or running, including shutting down, so
                 // the shutting-down branch below never runs; re-entry from the port's closed event
@@ -242,7 +241,7 @@ namespace BelveTor.Services
                 if (_CapturePort.IsConnected) 
                 {
                     // true to cause Receive in progress (suspended) to throw exception.
-                    _CapturePort.CloseConnection(flushIO: true);
+                    _CapturePort.CloseConnection(blockUntilClosed: true);
                 }
 
                 // Reset the captured session now that it is over
@@ -283,7 +282,7 @@ namespace BelveTor.Services
             }
             
             // if port open, kickoff command service, else...
-            if (e.EventType == ChannelStateType.PORT_OPEN)
+            if (e.EventType == ChannelStateType.CONNECTED)
             {
                 // Running is set before BeginReceive so a capture event raised at once passes the
                 // state check in OnCaptureEvent.
@@ -293,7 +292,7 @@ namespace BelveTor.Services
                 // kickoff port for 1st data
                 _CapturePort.BeginReceive(_CapturedInspection.RXBuffer);
             }
-            else if (e.EventType == ChannelStateType.PORT_FAILED||e.EventType == ChannelStateType.PORT_CLOSED||e.EventType == ChannelStateType.CONNECT_TIMED_OUT)
+            else if (e.EventType == ChannelStateType.CONNECTION_ABORTED||e.EventType == ChannelStateType.CONNECTION_LOST||e.EventType == ChannelStateType.CONNECTING_FAILED)
             {
                 // shutdown this service now...
                 StopService(isAborted: true);

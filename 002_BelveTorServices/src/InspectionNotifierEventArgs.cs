@@ -1,6 +1,4 @@
 using System;
-using BelveTor.Model.MemoryCore;
-using BelveTor.Common;
 
 namespace BelveTor.Services
 {

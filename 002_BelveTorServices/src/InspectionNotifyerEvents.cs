@@ -1,13 +1,7 @@
 using System;
 using BelveTor.Model;
-using BelveTor.Model.Common;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.Values;
-using BelveTor.Model.UserProfiles;
-using BelveTor.Model.Inspections;
-using BelveTor.Model.DataExport;
-using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Networking;
 
 namespace BelveTor.Services
 {

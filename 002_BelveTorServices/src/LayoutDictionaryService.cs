@@ -91,7 +91,7 @@ namespace BelveTor.Services
             }
 
             // Determine how to thrown our own available event
-            if (e.EventType == CommandChannelEventType.RECV_COMPLETED)
+            if (e.EventType == CommandChannelEventType.COMMAND_RESPONSE_RECEIVED)
             {
                 // accept the message
                 LayoutDictionary layoutDictionary = null;

@@ -3,12 +3,6 @@ using System.Runtime.CompilerServices;
 
 using log4net;
 
-using BelveTor.Common.Collections;
-using BelveTor.Model;
-using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.ScopeServer;
-using BelveTor.Model.Inspections;
-using BelveTor.Model.MemoryCore;
 
 namespace BelveTor.Services
 {

@@ -45,7 +45,7 @@ namespace BelveTor.Services
         private bool _RefreshEnabled;
 
         private uint _TotalUpdates;
-        private ushort _KickoffRequest = Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_NONE);
+        private ushort _KickoffRequest = Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_DISABLED);
 
         private uint _PreviousRXPackets = 0;
         private uint _PreviousTXPackets = 0;
@@ -157,57 +157,57 @@ namespace BelveTor.Services
                 // The new value is stored before the event is raised, so a handler that reads
                 // state sees the request already recorded.
                 _KickoffRequest = newKickoffRequest;
-                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_UI))
+                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_ONBOARD_DISPLAY))
                 {
-                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_UI);
+                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_ONBOARD_DISPLAY);
                 }
                 else
                 {
-                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_INSPECTION_DIRECTORY))
+                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_FORCED))
                     {
-                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_INSPECTION_DIRECTORY);
+                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_FORCED);
                     }
                     else
                     {
-                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_LOG_FULL))
+                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_CREDENTIALS))
                         {
-                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_LOG_FULL);
+                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_CREDENTIALS);
                         }
                         else
                         {
-                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE))
+                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_DISCOVERY))
                             {
-                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE);
+                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_DISCOVERY);
                             }
                             else
                             {
-                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_FAIL))
+                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_ONBOARD_DISPLAY))
                                 {
-                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_FAIL);
+                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_ONBOARD_DISPLAY);
                                 }
                                 else
                                 {
-                                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_PASS))
+                                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_ADDRESS_CHANGE_FROM_DISCOVERY))
                                     {
-                                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_PASS);
+                                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_ADDRESS_CHANGE_FROM_DISCOVERY);
                                     }
                                     else
                                     {
-                                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PRODUCT_CHANGE))
+                                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_REBOOT_FROM_USER))
                                         {
-                                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PRODUCT_CHANGE);
+                                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_REBOOT_FROM_USER);
                                         }
                                         else
                                         {
-                                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_RESULTS_SENDING))
+                                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_COMMAND_CHANNEL))
                                             {
-                                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_RESULTS_SENDING);
+                                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_COMMAND_CHANNEL);
                                             }
                                             else
                                             {
-                                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_MANUAL_TEACH))
+                                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FW_UPDATE_REBOOTING))
                                                 {
-                                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_MANUAL_TEACH);
+                                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FW_UPDATE_REBOOTING);
                                                 }
                                             }
                                         }
@@ -305,7 +305,7 @@ namespace BelveTor.Services
                 // event that arrives during the open call finds the service in its expected state.
                 ServiceState = ServiceStateType.SERVICE_STARTING;
                 _DeviceStatusPort.OpenConnection(sensor.Descriptor.IPAddress.Text, ServicePortAssignments.LiveDeviceStatusChannel, ChannelConstants.CONNECT_TIMED_OUT_MSEC);
-                CalibrationState = DeviceStatus.SensorCalibrationState.NOT_CALIBRATED;
+                CalibrationState = DeviceStatus.SensorCalibrationState.CALIBRATION_STATE_INACTIVE;
             }
         }
 
@@ -375,7 +375,7 @@ namespace BelveTor.Services
         /// </summary>
         private void OnPortStateEvent(object sender, ChannelStateEventArgs e)
         {
-            if (ChannelStateType.OPEN_CONNECTION_COMPLETED == e.EventType)
+            if (ChannelStateType.CONNECTED == e.EventType)
             {
                 //  Connection completed change the state to running unless it was aborted.
                 _ScopeChannels.Running.State = true;
@@ -387,7 +387,7 @@ namespace BelveTor.Services
             }
             else
             {
-                if ((ChannelStateType.OPEN_CONNECTION_FAILED == e.EventType) || (ChannelStateType.CONNECTION_CLOSED == e.EventType) || (ChannelStateType.CONNECTION_ERROR == e.EventType))
+                if ((ChannelStateType.CONNECTING_FAILED == e.EventType) || (ChannelStateType.CONNECTION_LOST == e.EventType) || (ChannelStateType.CONNECTION_ABORTED == e.EventType))
                 {
                     StopService(true);
                 }
@@ -444,7 +444,7 @@ namespace BelveTor.Services
                     return;
                 }
                 //  Copy the latest device status if any to the refresh buffer
-                if (_DeviceStatusPort.CopyCachedBuffer(_RefreshBuffer, MAX_REFRESH_BUFFER_SIZE_BYTES, _RefreshBufferByteCount, ref incompleteIndex, ref incompleteBufferSeen))
+                if (_DeviceStatusPort.CopyCachedBuffer(_RefreshBuffer, MAX_REFRESH_BUFFER_SIZE_BYTES, _RefreshBufferByteCount, out incompleteIndex, out incompleteBufferSeen))
                 {
                     // The returned index is kept across ticks, so a buffer that came in partly can
                     // be completed on a later tick. The status is decoded only once the buffer is

@@ -16,7 +16,7 @@ namespace BelveTor.Services
 
         private readonly ServiceChannels _ScopeChannels = Scope.RemoteGUIService;
         private readonly CapturedInspectionPool _InspectionBufferManager = new CapturedInspectionPool();
-        private readonly CaptureChannel _CapturePort = new CaptureChannel("Live Inspections", ErrorLocationType.COMPOSITE_IP, Scope.RemoteGUIChannel, ChannelConstants.CAPTURED_INSPECTION_CHANNEL_TX_BUFFER_SIZE, ChannelConstants.CAPTURED_INSPECTION_CHANNEL_RX_BUFFER_SIZE, TRANSMIT_COMPLETION_TIMEOUT_MSEC, RECEIVE_DETECTION_TIMEOUT_MSEC, RECEIVE_COMPLETION_TIMEOUT_MSEC);
+        private readonly CaptureChannel _CapturePort = new CaptureChannel("Live Inspections", ErrorLocationType.PORT_LIVE_INSPECTION_CAPTURE, Scope.RemoteGUIChannel, ChannelConstants.CAPTURED_INSPECTION_CHANNEL_TX_BUFFER_SIZE, ChannelConstants.CAPTURED_INSPECTION_CHANNEL_RX_BUFFER_SIZE, TRANSMIT_COMPLETION_TIMEOUT_MSEC, RECEIVE_DETECTION_TIMEOUT_MSEC, RECEIVE_COMPLETION_TIMEOUT_MSEC);
 
         private object _MainLock = new object();
 
@@ -122,13 +122,13 @@ namespace BelveTor.Services
                         return;
                     }
 
-                    if (e.EventType == ChannelStateType.OPENED)
+                    if (e.EventType == ChannelStateType.CONNECTED)
                     {
                         ServiceState = ServiceStateType.SERVICE_RUNNING;
                         _ScopeChannels.Running.State = true;
                         BeginReceivingNextInspectionLocked();
                     }
-                    else if (e.EventType == ChannelStateType.CLOSED || e.EventType == ChannelStateType.TIMED_OUT || e.EventType == ChannelStateType.ABORTED)
+                    else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
                     {
                         StopService(true);
                     }
@@ -304,11 +304,11 @@ namespace BelveTor.Services
                 }
             }
 
-            if (frameLockType == FrameLockType.FOR_PREVIEW)
+            if (frameLockType == FrameLockType.BACKGROUND_PREVIEW)
             {
                 FireEvent_CapturedInspectionFrozenForPreview();
             }
-            else if (frameLockType == FrameLockType.FOR_TEACH)
+            else if (frameLockType == FrameLockType.BACKGROUND_TEACH)
             {
                 FireEvent_CapturedInspectionFrozenForTeach();
             }

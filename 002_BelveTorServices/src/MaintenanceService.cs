@@ -11,8 +11,6 @@ using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.UserProfiles;
-using BelveTor.Common.Networking;
-using BelveTor.Common.Environment;
 using BelveTor.Common.Threading;
 
 // Namespace for application
@@ -26,7 +24,7 @@ namespace BelveTor.Services
         #region local variables
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
         private SensorMaintenancePort _SensorMaintenancePort =
-            new SensorMaintenancePort(ScopeServer.Scope.MaintenanceChannel);
+            new SensorMaintenancePort(Model.ScopeServer.Scope.MaintenanceChannel);
 
         /// <summary>
         /// Initial, default, buffer length to TX upload/download data, this is the default value
@@ -197,7 +195,7 @@ namespace BelveTor.Services
 
                 ServiceState = ServiceStateType.SERVICE_SHUTTING_DOWN;
                 if (_SensorMaintenancePort.IsConnected)
-                    _SensorMaintenancePort.Disconnect(ChannelStateType.PORT_DISCONNECT, null);
+                    _SensorMaintenancePort.Disconnect(ChannelStateType.DISCONNECTED, null);
                 ServiceState = isAborted ? ServiceStateType.SERVICE_ABORTED : ServiceStateType.SERVICE_STOPPED;
             }
             }
@@ -384,18 +382,18 @@ namespace BelveTor.Services
            Log.DebugFormat("OnPortStateEvent (Event==>{0})", e.EventType.ToString());
            switch (e.EventType)
            {
-              case ChannelStateType.PORT_CONNECT:
+              case ChannelStateType.CONNECTED:
                  ServiceState = ServiceStateType.SERVICE_RUNNING;
-                 FireEvent_Updated(new MaintenanceOperationEventArgs(MaintenanceOperationEventType.Connected, 0, 0));
+                 FireEvent_Updated(new MaintenanceOperationEventArgs(MaintenanceOperationEventType.CONNECTED, 0, 0));
                  break;
-              case ChannelStateType.PORT_DISCONNECT:
+              case ChannelStateType.DISCONNECTED:
                  StopService(false);
                  break;
-              case ChannelStateType.PORT_CONNECT_EXCEPTION:
-              case ChannelStateType.PORT_TIMED_OUT:
-              case ChannelStateType.PORT_READ_EXCEPTION:
+              case ChannelStateType.CONNECTING_FAILED:
+              case ChannelStateType.CONNECTION_LOST:
+              case ChannelStateType.CONNECTION_ABORTED:
                  StopService(true);
-                 FireEvent_Updated(new MaintenanceOperationEventArgs(MaintenanceOperationEventType.ExceptionError, 0, 0));
+                 FireEvent_Updated(new MaintenanceOperationEventArgs(MaintenanceOperationEventType.DISCONNECTED, 0, 0));
                  break;
               default:
                  Log.Error(string.Format("EventType of {0} unhandled in MaintenanceService", e.EventType.ToString()));
@@ -409,38 +407,29 @@ namespace BelveTor.Services
            Log.DebugFormat("OnPortStateEvent (Event==>{0})", e.EventType.ToString());
            switch (e.EventType)
            {
-              case MaintenanceOperationEventType.InsufficientMemory:
-              case MaintenanceOperationEventType.UploadVersionMismatch:
-              case MaintenanceOperationEventType.UploadDeviceClassMismatch:
-              case MaintenanceOperationEventType.UploadInvalidInspectionNumber:
-              case MaintenanceOperationEventType.UploadPlatformMismatch:
-              case MaintenanceOperationEventType.UploadParseInspectionFailed:
-              case MaintenanceOperationEventType.UploadParseImageAndAnimationsFailed:
-                  RuntimeError.Register(ErrorLocationType.NGMaintenanceMonitorPort, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
+              case MaintenanceOperationEventType.INTERNAL_ERROR:
+              case MaintenanceOperationEventType.INSPECTION_UPLOAD_ERROR_FEATURE_INCOMPATIBLE:
+              case MaintenanceOperationEventType.INSPECTION_UPLOAD_ERROR_PARAM:
+              case MaintenanceOperationEventType.IMAGE_UPLOAD_ERROR_TIMEOUT:
+                  RuntimeError.Register(ErrorLocationType.PORT_MAINTENANCE_CHANNEL, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
                  break;
 
-              case MaintenanceOperationEventType.DownloadMemoryError:
-              case MaintenanceOperationEventType.DownloadNoInspection:
-              case MaintenanceOperationEventType.DownloadInvalidInspectionNumber:
-                  RuntimeError.Register(ErrorLocationType.NGMaintenanceMonitorPort, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
+              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_BAD_HEADER:
+              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_NO_SUCH_INSPECTION:
+              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_PARAM:
+                  RuntimeError.Register(ErrorLocationType.PORT_MAINTENANCE_CHANNEL, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
                   break;
 
-              case MaintenanceOperationEventType.PowerDown:
-              case MaintenanceOperationEventType.UploadNotCompleted:
-              case MaintenanceOperationEventType.DownloadNotCompleted:
-              case MaintenanceOperationEventType.UploadInspectionComplete:
-              case MaintenanceOperationEventType.DownloadInspectionComplete:
-              case MaintenanceOperationEventType.DeviceSettingsUploaded:
-              case MaintenanceOperationEventType.DeviceSettingsDownloaded:
-              case MaintenanceOperationEventType.SensorInfoDownloaded:
-              case MaintenanceOperationEventType.SensorInfoMaskAndDisplayCodeDeleted:
-              case MaintenanceOperationEventType.ExceptionError:
-              case MaintenanceOperationEventType.InvalidSettingsBlock:
-              case MaintenanceOperationEventType.UploadImageComplete:
-              case MaintenanceOperationEventType.UploadMoreAnimations:
-              case MaintenanceOperationEventType.UploadParseAnimationsFailed:
-              case MaintenanceOperationEventType.UploadAnimationLengthFailed:
-              case MaintenanceOperationEventType.UploadAnimationDataLengthFailed:
+              case MaintenanceOperationEventType.DISCONNECTED:
+              case MaintenanceOperationEventType.INSPECTION_UPLOAD_REQUEST_COMPLETED:
+              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_REQUEST_COMPLETED:
+              case MaintenanceOperationEventType.INSPECTION_UPLOAD_COMPLETED:
+              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_COMPLETED:
+              case MaintenanceOperationEventType.SEND_SUCCESS:
+              case MaintenanceOperationEventType.SUCCESS:
+              case MaintenanceOperationEventType.SENSOR_INFO_REQUEST_COMPLETED:
+              case MaintenanceOperationEventType.DEVICE_SETTINGS_UPLOAD_REQUEST_ERROR:
+              case MaintenanceOperationEventType.FILE_UPLOAD_COMPLETED:
 					  break;
 
               default:
@@ -614,7 +603,7 @@ namespace BelveTor.Services
               }
 
               // don't attempt on a timeout, it'll just time-out again anyway
-              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
               {
                  Log.ErrorFormat("EnterRestoreMode error: {0}", _SensorMaintenancePort.LastError);
               }
@@ -651,7 +640,7 @@ namespace BelveTor.Services
               }
 
               // don't attempt on a timeout, it'll just time-out again anyway
-              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
               {
                  Log.ErrorFormat("RebootSensor error: {0}", _SensorMaintenancePort.LastError);
               }
@@ -675,7 +664,7 @@ namespace BelveTor.Services
               }
 
               // don't attempt on a timeout, it'll just time-out again anyway
-              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+              if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
               {
                  Log.ErrorFormat("RebootSensor error: {0}", _SensorMaintenancePort.LastError);
               }
@@ -705,7 +694,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Inspection Slot List download error: {0}", _SensorMaintenancePort.LastError);
                     return null;
@@ -758,7 +747,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Compatible inspection platform list download error: {0}", _SensorMaintenancePort.LastError);
                     return null;
@@ -824,7 +813,7 @@ namespace BelveTor.Services
                 MaintenanceOperationEventType lastEvent = _SensorMaintenancePort.LastError;
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Inspection {0} upload error:{1}", inspectionNumber, _SensorMaintenancePort.LastError);
                 }
@@ -862,7 +851,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Inspection {0} download error:{1}", inspectionNumber, _SensorMaintenancePort.LastError);
                     return null;
@@ -891,7 +880,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Inspection {0} download error:{1}", inspectionNumber, _SensorMaintenancePort.LastError);
                     return null;
@@ -933,7 +922,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("DeviceSettings upload error:{0}", _SensorMaintenancePort.LastError);
                     throw new Exception("DeviceSettings upload error: " + _SensorMaintenancePort.LastError);
@@ -964,7 +953,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("DeviceSettings download error:{0}", _SensorMaintenancePort.LastError);
                     return null;
@@ -996,7 +985,7 @@ namespace BelveTor.Services
                     Log.ErrorFormat("Sensor Info download timeout");
                 }
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Sensor Info download error: {0}", _SensorMaintenancePort.LastError);
                     return ret;
@@ -1032,7 +1021,7 @@ namespace BelveTor.Services
                 }
 
                 // don't attempt on a timeout
-                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.RebootRestart)
+                if (_SensorMaintenancePort.LastError != MaintenanceOperationEventType.SUCCESS)
                 {
                     Log.ErrorFormat("Sensor Info download error: {0}", _SensorMaintenancePort.LastError);
                     return null;
@@ -1138,7 +1127,7 @@ namespace BelveTor.Services
         ///  </summary>
         public uint ProcessLogFile(BinaryReader fileReader)
         {
-            byte[] bufferBytes = TOCDataSet.Read(fileReader)[PayloadType.LogFile];
+            byte[] bufferBytes = TOCDataSet.Read(fileReader)[PayloadType.NEXTGEN_INSPECTION_DATA];
 
             // This takes the payload and makes it look like a network packet
             // after we have copied the payload into the stream

@@ -1,26 +1,7 @@
 using System.Linq;
-using BelveTor.Model;
-using BelveTor.Model.Common;
-using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.UserProfiles;
-using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Model.DataExport;
-using BelveTor.Model.SystemDebugLog;
 
 namespace BelveTor.Services
 {
-    #region InspectionCaptureServiceEventArgs
-
-    /// <summary>
-    /// Only one pool event exists: a captured inspection entry is available.
-    /// </summary>
-    public enum CapturedInspectionPoolEventType
-    {
-        POOL_ENTRY_AVAILABLE = 0
-    }
-
-    #endregion    
-
     #region DeviceDictionaryEventType
     // 
     // DictionaryAvailable:		This dictionary is understood by this version of software, and is correct for the connected sensor

@@ -269,7 +269,7 @@ namespace BelveTor.Services
          var writeFreezeFrame = new uint ();
 
          if ( this._iFrameLocker != null )
-            this._iFrameLocker.FreezeLockedFrame ( FrameLockType.FRAME_LOCK_TYPE_WRITE, ref writeFreezeFrame );
+            this._iFrameLocker.FreezeLockedFrame ( FrameLockType.BACKGROUND_PREVIEW, ref writeFreezeFrame );
 
          // The header is "F:<frame> S:<sequence> ", for example "F:1234 S:57 ". Here it is written
          // as raw chars rather than being passed to BeginCommandRequest as a string.
@@ -328,7 +328,7 @@ namespace BelveTor.Services
       {
          // Command objects are sent as raw bytes through BeginByteCommandRequest. Every other
          // write is turned into a text message.
-         if ( requestEvent.DataValue.ObjectType == ObjectType.OBJECT_TYPE_COMMAND )
+         if ( requestEvent.DataValue.ObjectType == ObjectType.METHOD )
          {
             this.SendServerWriteCommandBytesLocked ( requestEvent );
 
@@ -354,7 +354,7 @@ namespace BelveTor.Services
          var writeFreezeFrame = new uint ();
 
          if ( this._iFrameLocker != null )
-            this._iFrameLocker.FreezeLockedFrame ( FrameLockType.FRAME_LOCK_TYPE_WRITE, ref writeFreezeFrame );
+            this._iFrameLocker.FreezeLockedFrame ( FrameLockType.BACKGROUND_PREVIEW, ref writeFreezeFrame );
 
          message += "F:" + writeFreezeFrame + " ";
 
@@ -445,7 +445,7 @@ namespace BelveTor.Services
          var message = String.Empty;
 
          // Execute outside of a frame when unable to lock a frame, to avoid the server reporting it is busy.
-         if ( frameLockType != FrameLockType.FRAME_LOCK_TYPE_NONE )
+         if ( frameLockType != FrameLockType.NONE )
          {
             var writeFreezeFrame = new uint ();
 
@@ -462,7 +462,7 @@ namespace BelveTor.Services
                message += " ";
             }
             else
-               frameLockType = FrameLockType.FRAME_LOCK_TYPE_NONE;
+               frameLockType = FrameLockType.NONE;
          }
 
          var id = requestEvent.DataValue.TextID;
@@ -488,7 +488,7 @@ namespace BelveTor.Services
          }
 
          // Send the message through the port
-         this._CommandPort.BeginCommandRequest ( frameLockType != FrameLockType.FRAME_LOCK_TYPE_NONE ? "executebg" : "execute", message );
+         this._CommandPort.BeginCommandRequest ( frameLockType != FrameLockType.NONE ? "executebg" : "execute", message );
       }
 
       /// <summary>
@@ -511,17 +511,17 @@ namespace BelveTor.Services
             {
                // When writes are turned off, the request is dropped silently: nothing is queued
                // and no completion fires for it.
-               case ClientRequestType.REQUEST_TYPE_WRITE:
+               case ClientRequestType.WRITE_VALUE_TO_SERVER:
                   // Not intended to be production feature, but a debugging aid.
                   if ( !this.AllowWritesToServer )
                      return;
 
                   break;
 
-               case ClientRequestType.REQUEST_TYPE_READ:
-               case ClientRequestType.REQUEST_TYPE_EXECUTE:
-               case ClientRequestType.REQUEST_TYPE_FAST_EXECUTE:
-               case ClientRequestType.REQUEST_TYPE_FORCE_EXECUTE:
+               case ClientRequestType.READ_VALUE_FROM_SERVER:
+               case ClientRequestType.EXECUTE_BACKGROUND_PREVIEW_COMMAND:
+               case ClientRequestType.EXECUTE_SERVER_COMMAND:
+               case ClientRequestType.EXECUTE_BACKGROUND_TEACH_COMMAND:
                   break;
 
                // Unknown request types throw here, before queuing. BeginRequestLocked therefore
@@ -562,24 +562,24 @@ namespace BelveTor.Services
 
          switch ( beginEvent.RequestType )
          {
-            case ClientRequestType.REQUEST_TYPE_READ:
+            case ClientRequestType.READ_VALUE_FROM_SERVER:
                this.SendServerReadCommandLocked ( beginEvent );
                break;
 
-            case ClientRequestType.REQUEST_TYPE_WRITE:
+            case ClientRequestType.WRITE_VALUE_TO_SERVER:
                this.SendServerWriteCommandLocked ( beginEvent );
                break;
 
-            case ClientRequestType.REQUEST_TYPE_EXECUTE:
-               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.FRAME_LOCK_TYPE_WRITE );
+            case ClientRequestType.EXECUTE_BACKGROUND_PREVIEW_COMMAND:
+               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.BACKGROUND_PREVIEW );
                break;
 
-            case ClientRequestType.REQUEST_TYPE_FORCE_EXECUTE:
-               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.FRAME_LOCK_TYPE_READ );
+            case ClientRequestType.EXECUTE_BACKGROUND_TEACH_COMMAND:
+               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.BACKGROUND_TEACH );
                break;
 
-            case ClientRequestType.REQUEST_TYPE_FAST_EXECUTE:
-               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.FRAME_LOCK_TYPE_NONE );
+            case ClientRequestType.EXECUTE_SERVER_COMMAND:
+               this.SendServerExecuteCommandLocked ( beginEvent, FrameLockType.NONE );
                break;
 
             // This may occur if unsupported variable type is selected
@@ -625,29 +625,29 @@ namespace BelveTor.Services
             () =>
             {
                // Store informtion from response
-               if ( e.EventType == CommandChannelEventType.NORMAL_EVENT )
+               if ( e.EventType == CommandChannelEventType.COMMAND_RESPONSE_RECEIVED )
                {
-                  if ( completedEvent.RequestType == ClientRequestType.REQUEST_TYPE_WRITE )
+                  if ( completedEvent.RequestType == ClientRequestType.WRITE_VALUE_TO_SERVER )
                   {
-                     completedEvent.DataValue.CompleteClientWriteToServer ( DataValueState.DATA_VALUE_SETTING_COMPLETE );
+                     completedEvent.DataValue.CompleteClientWriteToServer ( DataValueState.WRITE_FINISHED );
                   }
-                  else if ( completedEvent.RequestType == ClientRequestType.REQUEST_TYPE_READ )
+                  else if ( completedEvent.RequestType == ClientRequestType.READ_VALUE_FROM_SERVER )
                   {
-                     completedEvent.DataValue.CompleteClientReadFromServer ( DataValueState.DATA_VALUE_GETTING_COMPLETE, e.ResponsePayloadReader, e.ResponsePayloadLength );
+                     completedEvent.DataValue.CompleteClientReadFromServer ( DataValueState.READ_FINISHED, e.ResponsePayloadReader, e.ResponsePayloadLength );
                   }
-                  else if ( completedEvent.RequestType == ClientRequestType.REQUEST_TYPE_EXECUTE ||
-                            completedEvent.RequestType == ClientRequestType.REQUEST_TYPE_FORCE_EXECUTE ||
-                            completedEvent.RequestType == ClientRequestType.REQUEST_TYPE_FAST_EXECUTE )
+                  else if ( completedEvent.RequestType == ClientRequestType.EXECUTE_BACKGROUND_PREVIEW_COMMAND ||
+                            completedEvent.RequestType == ClientRequestType.EXECUTE_BACKGROUND_TEACH_COMMAND ||
+                            completedEvent.RequestType == ClientRequestType.EXECUTE_SERVER_COMMAND )
                   {
                      // Command
-                     completedEvent.DataValue.CompleteClientExecuteOnServer ( DataValueState.DATA_VALUE_EXECUTING_COMPLETE, e.ResponsePayloadReader, e.ResponsePayloadLength );
+                     completedEvent.DataValue.CompleteClientExecuteOnServer ( DataValueState.EXECUTE_FINISHED, e.ResponsePayloadReader, e.ResponsePayloadLength );
                   }
                }
-               else if ( e.EventType == CommandChannelEventType.TERMINATE_EVENT )
+               else if ( e.EventType == CommandChannelEventType.COMMAND_RESPONSE_FAILURE )
                {
                   // A terminated command still counts as the head's completion. The value is
                   // marked unknown, and the queue moves on below.
-                  completedEvent.DataValue.CompleteFailedServerCommand ( DataValueState.DATA_VALUE_UNKNOWN, e.ResponsePayloadReader, e.ResponsePayloadLength );
+                  completedEvent.DataValue.CompleteFailedServerCommand ( DataValueState.COMMAND_FAILED, e.ResponsePayloadReader, e.ResponsePayloadLength );
                }
             } );
 

@@ -48,7 +48,7 @@ namespace BelveTor.Services
       Socket _ReceiveSocket = null;
 
       DispatcherTimer _UpdateIntervalTimer = new DispatcherTimer();
-      IPEndPoint _BroadcastEndPointSend = new IPEndPoint(IPAddress.Broadcast, ServicePortAssignments.SensorDiscoveryDefaultPortNum);
+      IPEndPoint _BroadcastEndPointSend = new IPEndPoint(SensorDiscoverySettings.BroadcastAddress, ServicePortAssignments.SensorDiscoveryDefaultPortNum);
       IPEndPoint _BroadcastEndPointReceive = new IPEndPoint(IPAddress.Any, ServicePortAssignments.SensorDiscoveryDefaultPortNum);
       UInt32 _PacketUniqueID = 0;
       byte[] _ReceiveBuffer = new byte[RECEIVE_BUFFER_MAX_LENGTH];
@@ -263,7 +263,7 @@ namespace BelveTor.Services
 
                if(_ChannelStatus != null)
                {
-                  _ChannelStatus.SetDisconnected(ChannelStateType.DisconnectedByRequest);
+                  _ChannelStatus.SetDisconnected(ChannelStateType.DISCONNECTED, null);
                   Scope.SensorNeighborhoodService.Running.State = false;
                }
             }
@@ -299,7 +299,7 @@ namespace BelveTor.Services
 
             if(_ChannelStatus != null)
             {
-               _ChannelStatus.SetRXBytesReceived(bytesCaptured);
+               _ChannelStatus.SetRXBytesReceived(bytesCaptured, 0);
                _ChannelStatus.SetRXCompleted();
             }
 
@@ -311,7 +311,7 @@ namespace BelveTor.Services
 
             if(packetTmp != null)
             {
-               if(packetTmp.PacketType == PacketType.Reply)
+               if(packetTmp.PacketType == PacketType.REPLY)
                {
                   using (new ScopeSentinel(Scope.SensorNeighborhoodService.Packet_Reply_Discovery)) // tag-nh
                   {
@@ -559,7 +559,7 @@ namespace BelveTor.Services
                Log.DebugFormat("Broadcast.{0}", soTmp.LocalEndPoint);
                if(_ChannelStatus != null)
                {
-                  _ChannelStatus.SetTXStarted(buffer.Length);
+                  _ChannelStatus.SetTXStarted(buffer.Length, 0);
                }
 
                Scope.SensorNeighborhoodService.TX_UDP_Packet_Discovery.State = true; // tag-nh
@@ -609,7 +609,7 @@ namespace BelveTor.Services
 
                // establish "not found" timeout as a function of connection state
                // timeout for connected-to devices should be longer since broadcast packets are ignored by iris2k
-               if(cStateType == ConnectionStateType.ConnectedToGui || cStateType == ConnectionStateType.ConnectedToRemoteGui)
+               if(cStateType == ConnectionStateType.CONNECTED_TO_GUI || cStateType == ConnectionStateType.CONNECTED_TO_REMOTE_GUI)
                {
                   tsExpiry = TimeSpan.FromSeconds(40);
                }

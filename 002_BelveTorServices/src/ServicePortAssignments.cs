@@ -1,5 +1,4 @@
 using System.Linq;
-using BelveTor.Common;
 
 namespace BelveTor.Services
 {

@@ -8,17 +8,10 @@ using System.ComponentModel;
 
 using log4net;
 
-using BelveTor.Common;
-using BelveTor.Languages;
 using BelveTor.Model;
-using BelveTor.Model.Data;
 using BelveTor.Model.Values;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
-using BelveTor.Model.AppSettings;
-using BelveTor.Networking.Messages;
-using BelveTor.Networking.Messages.Data;
-using BelveTor.Networking.Connections;
 
 namespace BelveTor.Services
 {
@@ -27,7 +20,7 @@ namespace BelveTor.Services
         #region ServicesOverride
 
         /// <summary>
-        /// Runs once the layout dictionary reports its outcome. On LAYOUT_PARSED the order matters.
+        /// Runs once the layout dictionary reports its outcome. On LAYOUT_AVAILABLE the order matters.
         /// The user profile comes first because it feeds the modify-inspections flag passed to the
         /// Sensor. Sensor is built before AttachFixedValueList, which throws on a null Sensor. The
         /// request handler must be running before values are attached, and the handlers are
@@ -36,7 +29,7 @@ namespace BelveTor.Services
         void OnLayoutDictionaryEvent(object sender, LayoutDictionaryServiceEventArgs e)
         {
            Log.DebugFormat("OnLayoutDictionaryEvent: (Event==>{0})", e.EventType.ToString());
-           if (e.EventType == LayoutDictionaryServiceEventType.LAYOUT_PARSED)
+           if (e.EventType == LayoutDictionaryServiceEventType.LAYOUT_AVAILABLE)
            {
               _LayoutDictionary = e.LayoutDictionary;
               // The layout service has done its job once parsing succeeds. It is stopped here so
@@ -325,11 +318,11 @@ namespace BelveTor.Services
 
           if (e.PropertyName == "PendingValue")
           {
-             // EMPTY_STALE and SERVER_REQUEST_COMPLETED_SUCCESS are included along with
-             // PENDING_SERVER_APPROVAL, so a fresh read from the device also reloads the map.
-             if ((_DataExportMapDataValue.DataValueState == DataValueState.PENDING_SERVER_APPROVAL)
-                 || (_DataExportMapDataValue.DataValueState == DataValueState.EMPTY_STALE)
-                 || (_DataExportMapDataValue.DataValueState == DataValueState.SERVER_REQUEST_COMPLETED_SUCCESS)
+             // VALUE_UNITIALIZED and READ_FINISHED are included along with
+             // WRITE_PENDING, so a fresh read from the device also reloads the map.
+             if ((_DataExportMapDataValue.DataValueState == DataValueState.WRITE_PENDING)
+                 || (_DataExportMapDataValue.DataValueState == DataValueState.VALUE_UNITIALIZED)
+                 || (_DataExportMapDataValue.DataValueState == DataValueState.READ_FINISHED)
                 )
              {
                 //
@@ -520,7 +513,7 @@ namespace BelveTor.Services
         {
            _ModelNumberValue.ClientRequestCompleted -= OnModelNumberValueUpdated;
 
-           if (e.DataValueState == DataValueState.SERVER_REQUEST_COMPLETED_SUCCESS)
+           if (e.DataValueState == DataValueState.READ_FINISHED)
            {
                _DeviceTypeID = _ModelNumberValue.ActualValue;
            }
@@ -528,12 +521,12 @@ namespace BelveTor.Services
 
         /// <summary>
         /// Rebuilds the toolbox from the device's list of tools that can still be added. Every tool
-        /// starts as NotAvailable, except those marked SingleSensorCool. Tools whose numeric ID is
-        /// in the list become Unlimited. The toolbox keeps the fixed order below.
+        /// starts as NOT_AVAILABLE, except those marked NOT_ALLOWED_SINGLETON. Tools whose numeric
+        /// ID is in the list become ALLOWED. The toolbox keeps the fixed order below.
         /// </summary>
         void OnAvailableToolListValueUpdated(object sender, ClientRequestCompletedEventArgs e)
         {
-            if (e.DataValueState == DataValueState.SERVER_REQUEST_COMPLETED_SUCCESS)
+            if (e.DataValueState == DataValueState.READ_FINISHED)
             {
                 List<ToolBoxEntry> unavailableList = new List<ToolBoxEntry>();
 
@@ -557,9 +550,9 @@ namespace BelveTor.Services
 
                 foreach (ToolBoxEntry boxItem in unavailableList)
                 {
-                    if (boxItem.AddRule != AddToolRuleType.SingleSensorCool)
+                    if (boxItem.AddRule != AddToolRuleType.NOT_ALLOWED_SINGLETON)
                     {
-                        boxItem.AddRule = AddToolRuleType.NotAvailable;
+                        boxItem.AddRule = AddToolRuleType.NOT_AVAILABLE;
                     }
                 }
 
@@ -569,7 +562,7 @@ namespace BelveTor.Services
                     {
                         if (boxItem._NumericID == item.NumericID)
                         {
-                            boxItem.AddRule = AddToolRuleType.Unlimited;
+                            boxItem.AddRule = AddToolRuleType.ALLOWED;
                             break;
                         }
                     }
@@ -600,9 +593,9 @@ namespace BelveTor.Services
 
            if (e.PropertyName == "PendingValue")
            {
-              if ((_IndustrialEthernetMapDataValue.DataValueState == DataValueState.PENDING_SERVER_APPROVAL)
-                  || (_IndustrialEthernetMapDataValue.DataValueState == DataValueState.EMPTY_STALE)
-                  || (_IndustrialEthernetMapDataValue.DataValueState == DataValueState.SERVER_REQUEST_COMPLETED_SUCCESS)
+              if ((_IndustrialEthernetMapDataValue.DataValueState == DataValueState.WRITE_PENDING)
+                  || (_IndustrialEthernetMapDataValue.DataValueState == DataValueState.VALUE_UNITIALIZED)
+                  || (_IndustrialEthernetMapDataValue.DataValueState == DataValueState.READ_FINISHED)
                  )
               {
                  //
@@ -805,7 +798,7 @@ namespace BelveTor.Services
         /// <summary>
         /// Wraps onComplete in a one-shot handler. The wrapper unsubscribes itself on the first
         /// completion, so onComplete runs once per attach, not once per later request on the same
-        /// command. SERVER_REQUEST_FAILED passes a CommandValueException and every other final
+        /// command. COMMAND_FAILED passes a CommandValueException and every other final
         /// state passes null. The wrapper is returned so a caller can detach it if the request
         /// never completes.
         /// </summary>
@@ -818,7 +811,7 @@ namespace BelveTor.Services
                 // Unsubscribe before calling onComplete, so a callback that sends the command
                 // again does not re-enter this wrapper.
                 cv.ClientRequestCompleted -= cbWrapper;
-                if (e.DataValueState == BelveTor.Model.Values.DataValueState.SERVER_REQUEST_FAILED)
+                if (e.DataValueState == BelveTor.Model.Values.DataValueState.COMMAND_FAILED)
                 {
                     onComplete(new CommandValueException(cv));
                     return;

@@ -3,10 +3,8 @@ using log4net;
 using BelveTor.Model;
 using BelveTor.Model.DataExport;
 using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Model.QuantumV;
 using BelveTor.Model.Values;
 using BelveTor.Networking;
-using NET = BelveTor.Model.Values.NotificationEntryType;
 
 namespace BelveTor.Services
 {

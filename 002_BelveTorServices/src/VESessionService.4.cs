@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using BelveTor.Common;
-using BelveTor.Networking;
 using BelveTor.Model;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
@@ -158,7 +156,7 @@ namespace BelveTor.Services
         //
         private readonly ToolBoxEntry _ToolArea = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    false,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+                                                                   AddToolRuleType.ALLOWED,
             "Area",
                                                                    1,
                                                                    TextKey.TOOL_AREA_NAME,
@@ -170,7 +168,7 @@ namespace BelveTor.Services
         /// </summary>
         private readonly ToolBoxEntry _ToolAverageGray = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                           false,
-                                                                          AddToolRuleType.ADD_ONLY_ONCE,
+                                                                          AddToolRuleType.ALLOWED,
                                                                           "AverageGray",
                                                                           12,
                                                                           TextKey.TOOL_AVGGRAY_NAME,
@@ -178,7 +176,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBarcode = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                       true,
-                                                                      AddToolRuleType.ADD_ONLY_ONCE,
+                                                                      AddToolRuleType.ALLOWED,
                                                                       "Barcode",
                                                                       7,
                                                                       TextKey.TOOL_BARCODE_NAME,
@@ -186,7 +184,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBead = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    true,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+                                                                   AddToolRuleType.ALLOWED,
                                                                    "Bead",
                                                                    11,
                                                                    TextKey.TOOL_BEAD_NAME,
@@ -194,7 +192,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBlemish = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                       false,
-                                                                      AddToolRuleType.ADD_ONLY_ONCE,
+                                                                      AddToolRuleType.ALLOWED,
                                                                       "Blemish",
                                                                       5,
                                                                       TextKey.TOOL_BLEMISH_LOGIC_NAME,
@@ -202,52 +200,52 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBlob = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    false,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+                                                                   AddToolRuleType.ALLOWED,
                                                                    "Blob",
                                                                    10,
                                                                    TextKey.TOOL_BLOB_NAME,
                                                                    TextKey.TOOL_BLOB_DESCRIPTION);
 
         /// <summary>
-        /// Camera is a sensor-control entry marked CANNOT_ADD, so it is listed in the catalogue but
+        /// Camera is a sensor-control entry marked NOT_ALLOWED_SINGLETON, so it is listed in the catalogue but
         /// cannot be added as a tool.
         /// </summary>
-        private readonly ToolBoxEntry _ToolCamera = new ToolBoxEntry(ToolCategoryType.SENSOR_CONTROL,
+        private readonly ToolBoxEntry _ToolCamera = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                      false,
-                                                                     AddToolRuleType.CANNOT_ADD,
+                                                                     AddToolRuleType.NOT_ALLOWED_SINGLETON,
                                                                      "Camera",
                                                                      9,
                                                                      TextKey.TOOL_VISION_CAM_CFG_NAME,
                                                                      TextKey.TOOL_VISION_CAM_CFG_DESCRIPTION);
 
-        private readonly ToolBoxEntry _ToolEdge = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ADD_ONLY_ONCE,
+        private readonly ToolBoxEntry _ToolEdge = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ALLOWED,
                                                                    "Edge", 14,
                                                                    TextKey.TOOL_EDGE_NAME, TextKey.TOOL_EDGE_DESCRIPTION);
 
         private readonly ToolBoxEntry _ToolLocateEx = new ToolBoxEntry(ToolCategoryType.IMAGE, false,
-                                                                       AddToolRuleType.ADD_ONLY_ONCE,
+                                                                       AddToolRuleType.ALLOWED,
                                                                        "LocateEx", 17,
                                                                        TextKey.TOOL_LOCATEEX_NAME,
                                                                        TextKey.TOOL_LOCATEEX_DESCRIPTION);
 
-        private readonly ToolBoxEntry _ToolMatch = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ADD_ONLY_ONCE,
+        private readonly ToolBoxEntry _ToolMatch = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ALLOWED,
                                                                     "Match", 3,
                                                                     TextKey.TOOL_MATCH_NAME,
                                                                     TextKey.TOOL_MATCH_DESCRIPTION);
 
         //
         // group [1] Measurement Tools
-        private readonly ToolBoxEntry _ToolMath = new ToolBoxEntry(ToolCategoryType.PRE_CALC, false,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+        private readonly ToolBoxEntry _ToolMath = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
+                                                                   AddToolRuleType.ALLOWED,
                                                                    "Math", 13,
                                                                    TextKey.TOOL_MATH_NAME, TextKey.TOOL_MATH_DESCRIPTION);
 
         /// <summary>
-        /// Math, Measure and Logic use the PRE_CALC category even though the comments above place
+        /// Math, Measure and Logic use the ANALYSIS category even though the comments above place
         /// them in separate groups.
         /// </summary>
-        private readonly ToolBoxEntry _ToolMeasure = new ToolBoxEntry(ToolCategoryType.PRE_CALC, false,
-                                                                      AddToolRuleType.ADD_ONLY_ONCE,
+        private readonly ToolBoxEntry _ToolMeasure = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
+                                                                      AddToolRuleType.ALLOWED,
                                                                       "Measure", 18,
                                                                       TextKey.TOOL_MEASURE_NAME,
                                                                       TextKey.TOOL_MEASURE_DESCRIPTION);
@@ -256,15 +254,15 @@ namespace BelveTor.Services
         /// Object is declared under the measurement group but uses the IMAGE category.
         /// </summary>
         private readonly ToolBoxEntry _ToolObject = new ToolBoxEntry(ToolCategoryType.IMAGE, false,
-                                                                     AddToolRuleType.ADD_ONLY_ONCE,
+                                                                     AddToolRuleType.ALLOWED,
                                                                      "Object", 16,
                                                                      TextKey.TOOL_OBJECT_NAME,
                                                                      TextKey.TOOL_OBJECT_DESCRIPTION);
 
         //
         // group [2] Logic Tools
-        private readonly ToolBoxEntry _ToolLogic = new ToolBoxEntry(ToolCategoryType.PRE_CALC, false,
-                                                                    AddToolRuleType.ADD_ONLY_ONCE,
+        private readonly ToolBoxEntry _ToolLogic = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
+                                                                    AddToolRuleType.ALLOWED,
                                                                     "Logic", 19,
                                                                     TextKey.TOOL_LOGIC_NAME, TextKey.TOOL_LOGIC_DESCRIPTION);
         /// <summary>
@@ -273,14 +271,14 @@ namespace BelveTor.Services
         /// </summary>
         private readonly ToolBoxEntry _ToolLineDetect = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                     false,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+                                                                   AddToolRuleType.ALLOWED,
                                                                     "LineDetect",
                                                                     20,
                                                                     TextKey.TOOL_LINEDETECT_NAME,
                                                                     TextKey.TOOL_LINEDETECTION_DESCRIPTION);
         private readonly ToolBoxEntry _ToolCircleDetect = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                     false,
-                                                                   AddToolRuleType.ADD_ONLY_ONCE,
+                                                                   AddToolRuleType.ALLOWED,
                                                                     "CircleDetect",
                                                                     21,
                                                                     TextKey.TOOL_CIRCLEDETECT_NAME,
@@ -380,14 +378,14 @@ namespace BelveTor.Services
 
             // The order of these additions sets the order in which the calibration units are
             // offered.
-            _AvailableCalibrationUnits.Add(UnitsType.PIXEL);
-            _AvailableCalibrationUnits.Add(UnitsType.INCH);
-            _AvailableCalibrationUnits.Add(UnitsType.CENTIMETER);
-            _AvailableCalibrationUnits.Add(UnitsType.MILLIMETER);
-            _AvailableCalibrationUnits.Add(UnitsType.FEET);
-            _AvailableCalibrationUnits.Add(UnitsType.METER);
-            _AvailableCalibrationUnits.Add(UnitsType.INCH_FRACTIONAL);
-            _AvailableCalibrationUnits.Add(UnitsType.YARD);
+            _AvailableCalibrationUnits.Add(UnitsType.PIXELS);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_INCHES);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_CENTIMETERS);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_MILLIMETERS);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_FEET);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_METERS);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_THOUSANDTHS);
+            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_YARDS);
 
 
 
@@ -448,11 +446,11 @@ namespace BelveTor.Services
             }
 
             // Any channel left open from the previous session is put back into preclose with its
-            // current port number. Channels already in CLOSED or PRECLOSE are left as they are.
+            // current port number. Channels already DISCONNECTED or RESERVED are left as they are.
             foreach (ChannelStatus channelStatus in _ChannelStatusList)
             {
-                if (channelStatus.ChannelState != ChannelStateType.CLOSED &&
-                    channelStatus.ChannelState != ChannelStateType.PRECLOSE)
+                if (channelStatus.ChannelState != ChannelStateType.DISCONNECTED &&
+                    channelStatus.ChannelState != ChannelStateType.RESERVED)
                 {
                     channelStatus.SetPreClosed(channelStatus.PortNumber);
                 }
@@ -580,7 +578,7 @@ namespace BelveTor.Services
             // opened is not closed twice.
             if (_CommandPort.IsConnected)
             {
-                _CommandPort.CloseConnection(requestPreClose: true);
+                _CommandPort.CloseConnection(blockUntilClosed: true);
             }
 
             
@@ -797,7 +795,7 @@ namespace BelveTor.Services
                                              // Updates are ignored while the value is INVALID, so
                                              // the action never receives a value the sensor has
                                              // not validated.
-                                             if (dataValue.DataValueState == DataValueState.INVALID)
+                                             if (dataValue.DataValueState == DataValueState.VALUE_UNITIALIZED)
                                                  return;
 
                                              if (e.PropertyName != "ActualValue")

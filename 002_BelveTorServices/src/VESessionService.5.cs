@@ -9,15 +9,11 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 
-using BelveTor.Common;
 using BelveTor.Model;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.MemoryCore;
-using BelveTor.Model.UI;
 using BelveTor.Model.Values;
-using BelveTor.Networking;
-using BelveTor.Networking.TCP;
 
 namespace BelveTor.Services
 {
@@ -135,7 +131,7 @@ namespace BelveTor.Services
                     if (arg != null) {
                         arg.PendingValue = (int)ToolIndex;
                     }
-                    this._TeachCommandValue.ExecuteCommandOnServer(FrameLockType.MaintainFrameLock);
+                    this._TeachCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_TEACH);
                     return;
                 }
             }
@@ -162,7 +158,7 @@ namespace BelveTor.Services
                     {
                         arg.PendingValue = (int)ToolIndex;
                     }
-                    this._BarcodeAutoLearnCommandValue.ExecuteCommandOnServer(FrameLockType.MaintainFrameLock);
+                    this._BarcodeAutoLearnCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_TEACH);
                     return;
                 }
             }
@@ -186,7 +182,7 @@ namespace BelveTor.Services
                         return;
                     }
 
-                    this._SetReferenceAnchorCommandValue.ExecuteCommandOnServer(FrameLockType.MaintainFrameLock);
+                    this._SetReferenceAnchorCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_TEACH);
                     break;
                 }
             }
@@ -244,7 +240,7 @@ namespace BelveTor.Services
                 throw new Exception("Attempt to access method argument failed");
             }
             arg.PendingValue = inspectionName;
-            this.Log.DebugFormat("Sending product change: {0}", inspectionName);
+            Log.DebugFormat("Sending product change: {0}", inspectionName);
             if (this._ProductChangeByNameCommandValue != null && !this._ProductChangeByNameCommandValue.IsRequestPending) {
                 this._ProductChangeByNameCommandValue.ExecuteCommandOnServer();
             }
@@ -262,7 +258,7 @@ namespace BelveTor.Services
 
             // The ushort widens to int, so 0 to 65535 is passed unchanged.
             arg.PendingValue = inspectionNumber;
-            this.Log.DebugFormat("Sending product change: {0}", inspectionNumber);
+            Log.DebugFormat("Sending product change: {0}", inspectionNumber);
 
             if (this._ProductChangeByNumberCommandValue != null && !this._ProductChangeByNumberCommandValue.IsRequestPending) {
                 this._ProductChangeByNumberCommandValue.ExecuteCommandOnServer();
@@ -275,7 +271,7 @@ namespace BelveTor.Services
                 throw new Exception("Attempt to AddInspection when not up and running");
             }
 
-            this.Log.Debug("Sending Sensor.Inspection.AddInspection");
+            Log.Debug("Sending Sensor.Inspection.AddInspection");
             if (this._AddInspectionCommandValue != null && !this._AddInspectionCommandValue.IsRequestPending) {
                 this._AddInspectionCommandValue.ExecuteCommandOnServer();
             }
@@ -287,7 +283,7 @@ namespace BelveTor.Services
                 throw new Exception("Attempt to AddNewInspection when not up and running");
             }
 
-            this.Log.Debug("Sending Sensor.Inspection.AddNewInspection");
+            Log.Debug("Sending Sensor.Inspection.AddNewInspection");
 
             Integer32Value inspNumberArg = (Integer32Value)_AddNewInspectionCommandValue.GetParam("Sensor.System.ProductChange.AddNewInspection.Arguments.InspectionNumber");
             if (inspNumberArg == null) {
@@ -302,7 +298,7 @@ namespace BelveTor.Services
             inspNameArg.PendingValue = inspectionName;
 
             if (onComplete != null) {
-                this.AttachOnCompletedAction(_AddNewInspectionCommandValue, onComplete);
+                AttachOnCompletedAction(_AddNewInspectionCommandValue, onComplete);
             }
 
             if (this._AddNewInspectionCommandValue != null && !this._AddNewInspectionCommandValue.IsRequestPending) {
@@ -316,10 +312,10 @@ namespace BelveTor.Services
                 throw new Exception("Attempt to AddInspection when not up and running");
             }
 
-            this.Log.Debug("Sending Sensor.Inspection.AddInspection");
+            Log.Debug("Sending Sensor.Inspection.AddInspection");
             // The action is attached even when the command is already pending and is not re-sent.
             // It then completes with the earlier request.
-            this.AttachOnCompletedAction(_AddInspectionCommandValue, onComplete);
+            AttachOnCompletedAction(_AddInspectionCommandValue, onComplete);
             if (this._AddInspectionCommandValue != null && !this._AddInspectionCommandValue.IsRequestPending) {
                 this._AddInspectionCommandValue.ExecuteCommandOnServer();
             }
@@ -344,11 +340,11 @@ namespace BelveTor.Services
                 throw new Exception("Attempt to access method argument failed");
             }
             arg.PendingValue = inspectionNumber;
-            this.Log.Debug("Sending Sensor.System.ProductChange.RemoveInspection");
+            Log.Debug("Sending Sensor.System.ProductChange.RemoveInspection");
 
             // pullFromServerOnComplete is not read in this method. The completion action is
             // attached whether or not the command is sent.
-            this.AttachOnCompletedAction(_RemoveInspectionCommandValue, onComplete);
+            AttachOnCompletedAction(_RemoveInspectionCommandValue, onComplete);
 
             if (this._RemoveInspectionCommandValue != null && !this._RemoveInspectionCommandValue.IsRequestPending) {
                 this._RemoveInspectionCommandValue.ExecuteCommandOnServer();
@@ -416,7 +412,7 @@ namespace BelveTor.Services
             try {
                 return this.MaintenanceService.UploadInspectionToSensor(inspectionNumber, buffer);
             } catch (Exception) {
-                this.Log.ErrorFormat("UploadInspectionToSensor failure: {0}", inspectionNumber);
+                Log.ErrorFormat("UploadInspectionToSensor failure: {0}", inspectionNumber);
                 throw;
             }
         }
@@ -430,9 +426,9 @@ namespace BelveTor.Services
             // A null buffer is returned as is. Callers must handle null.
             byte[] buffer = this.MaintenanceService.DownloadInspectionFromSensor(inspectionNumber);
             if (buffer == null) {
-                this.Log.Error("Got null byte buffer...");
+                Log.Error("Got null byte buffer...");
             } else {
-                this.Log.ErrorFormat("Got byte buffer, length is:{0}", buffer.Length);
+                Log.ErrorFormat("Got byte buffer, length is:{0}", buffer.Length);
             }
             return buffer;
         }
@@ -444,7 +440,7 @@ namespace BelveTor.Services
             Action<CommandValueException> onComplete
         )
         {
-            this.Log.Debug("Sending Sensor.System.ProductChange.CopyInspection");
+            Log.Debug("Sending Sensor.System.ProductChange.CopyInspection");
 
             // The fields are copied into locals so that the completion action captures the command
             // and directory values as they were at call time.
@@ -465,7 +461,7 @@ namespace BelveTor.Services
             // All three arguments are needed. If any is missing, false is returned and nothing is
             // sent.
             if (sourceSlotArg == null || destinationSlotArg == null || inspectionNameArg == null) {
-                this.Log.Error("Could not get source and destination slot parameter values");
+                Log.Error("Could not get source and destination slot parameter values");
                 return false;
             }
 
@@ -476,7 +472,7 @@ namespace BelveTor.Services
             // The completion action runs after the copy command returns. It waits for any
             // in-flight directory request to finish before passing on the copy result and pulling
             // the directory again, so the refreshed list can include the new slot.
-            this.AttachOnCompletedAction(copyCmdValue, copyError =>
+            AttachOnCompletedAction(copyCmdValue, copyError =>
             {
                 // Wait up to 2 seconds for the inspection directory request to finish...
                 SpinWait.SpinUntil(() => !inspDirectoryValue.IsRequestPending, TimeSpan.FromSeconds(2));
@@ -501,14 +497,14 @@ namespace BelveTor.Services
 
             if (sourceSlotArg == null || destinationSlotArg == null)
             {
-                this.Log.Error("Could not get source and destination slot parameter values");
+                Log.Error("Could not get source and destination slot parameter values");
                 return false;
             }
 
             sourceSlotArg.PendingValue = sourceSlotNum;
             destinationSlotArg.PendingValue = destinationSlotNum;
 
-            this.Log.Debug("Sending Sensor.System.ProductChange.MoveInspection");
+            Log.Debug("Sending Sensor.System.ProductChange.MoveInspection");
 
             if (this._MoveInspectionCommandValue != null && !this._MoveInspectionCommandValue.IsRequestPending)
             {
@@ -527,16 +523,16 @@ namespace BelveTor.Services
 
             if (sourceSlotArg == null || inspectionNameArg == null)
             {
-                this.Log.Error("Could not get source and destination slot parameter values");
+                Log.Error("Could not get source and destination slot parameter values");
                 return false;
             }
 
             sourceSlotArg.PendingValue = slotNum;
             inspectionNameArg.PendingValue = newName;
 
-            this.Log.Debug("Sending Sensor.System.ProductChange.ChangeInspectionName");
+            Log.Debug("Sending Sensor.System.ProductChange.ChangeInspectionName");
 
-            this.AttachOnCompletedAction(_RenameInspectionCommandValue, onComplete);
+            AttachOnCompletedAction(_RenameInspectionCommandValue, onComplete);
 
             if (this._RenameInspectionCommandValue != null && !this._RenameInspectionCommandValue.IsRequestPending)
             {
@@ -554,9 +550,9 @@ namespace BelveTor.Services
             // The list may be null and is returned without change.
             var buffer = this.MaintenanceService.DownloadInspectionSlotListFromSensor();
             if (buffer == null) {
-                this.Log.Error("Got null inspection list");
+                Log.Error("Got null inspection list");
             } else {
-                this.Log.ErrorFormat("Got inspection list, length is:{0}", buffer.Count);
+                Log.ErrorFormat("Got inspection list, length is:{0}", buffer.Count);
             }
 
             return buffer;
@@ -573,8 +569,8 @@ namespace BelveTor.Services
             if (arg != null) {
                 // First throws if no enumeration entry has this TextID, and then nothing is sent.
                 arg.PendingValue = arg.PossibleEntries.First(o => o.TextID == toolTypeName);
-                this.Log.DebugFormat("Sending Sensor.Inspection.AddTool: {0}", toolTypeName);
-                this._AddToolCommandValue.ExecuteCommandOnServer(FrameLockType.SilentlyMaintainFrameLock);
+                Log.DebugFormat("Sending Sensor.Inspection.AddTool: {0}", toolTypeName);
+                this._AddToolCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
             }
         }
 
@@ -593,8 +589,8 @@ namespace BelveTor.Services
             if (toolIndexArg != null && inspectionNumberArg != null) {
                 toolIndexArg.PendingValue = toolIndex;
                 inspectionNumberArg.PendingValue = inspectionNumber;
-                this.Log.DebugFormat("Sending Sensor.Inspection.RemoveTool: {0},{1}", toolIndex, inspectionNumber);
-                this._RemoveToolCommandValue.ExecuteCommandOnServer(FrameLockType.SilentlyMaintainFrameLock);
+                Log.DebugFormat("Sending Sensor.Inspection.RemoveTool: {0},{1}", toolIndex, inspectionNumber);
+                this._RemoveToolCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
             }
         }
 
@@ -612,8 +608,8 @@ namespace BelveTor.Services
             if (toolIndexArg != null && inspectionNumberArg != null) {
                 toolIndexArg.PendingValue = toolIndex;
                 inspectionNumberArg.PendingValue = inspectionNumber;
-                this.Log.DebugFormat("Sending Sensor.Inspection.RemoveAllToolFrom: {0},{1}", toolIndex, inspectionNumber);
-                this._RemoveAllToolsFromCommandValue.ExecuteCommandOnServer(FrameLockType.SilentlyMaintainFrameLock);
+                Log.DebugFormat("Sending Sensor.Inspection.RemoveAllToolFrom: {0},{1}", toolIndex, inspectionNumber);
+                this._RemoveAllToolsFromCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
             }
         }
 
@@ -631,8 +627,8 @@ namespace BelveTor.Services
             if (toolIndexArg != null && inspectionNumberArg != null) {
                 toolIndexArg.PendingValue = toolIndex;
                 inspectionNumberArg.PendingValue = inspectionNumber;
-                this.Log.DebugFormat("Sending Sensor.Inspection.CopyTool: {0},{1}", toolIndex, inspectionNumber);
-                this._CopyToolCommandValue.ExecuteCommandOnServer(FrameLockType.SilentlyMaintainFrameLock);
+                Log.DebugFormat("Sending Sensor.Inspection.CopyTool: {0},{1}", toolIndex, inspectionNumber);
+                this._CopyToolCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
             }
         }
 
@@ -651,8 +647,8 @@ namespace BelveTor.Services
                 sourceIndexArg.PendingValue = sourceToolIndex+1;
                 targetIndexArg.PendingValue = targetToolIndex+1;
 
-                this.Log.DebugFormat("Sending Sensor.Inspection.MoveTool: SourceIndex:{0}, TargetIndex{1}", sourceToolIndex, targetToolIndex);
-                this._MoveToolCommandValue.ExecuteCommandOnServer(FrameLockType.SilentlyMaintainFrameLock);
+                Log.DebugFormat("Sending Sensor.Inspection.MoveTool: SourceIndex:{0}, TargetIndex{1}", sourceToolIndex, targetToolIndex);
+                this._MoveToolCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
             }
         }
 
@@ -766,7 +762,7 @@ namespace BelveTor.Services
                     {
                         // A log file that cannot be parsed is recorded as a runtime error and
                         // skipped. The remaining files are still sent.
-                        RuntimeError.Register(ErrorLocationType.IDCService, (ErrorCodeType)20001, ie.Message);
+                        RuntimeError.Register(ErrorLocationType.SERVICE_SENSOR_SESSION, (ErrorCodeType)20001, ie.Message);
                     }
                     if (ilgFile != null)
                     {

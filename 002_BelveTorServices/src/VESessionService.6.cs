@@ -25,7 +25,7 @@ namespace BelveTor.Services
                     // log.
                     _dataSet = TOCDataSet.Read(br);
 
-                    byte[] capturedImageBytes = _dataSet[PayloadType.SYSTEM_EXPORT_HEADER];
+                    byte[] capturedImageBytes = _dataSet[PayloadType.NEXTGEN_INSPECTION_DATA];
 
                     // The same _capturedInspection instance is reused for every file, so it is
                     // reset before filling and callers get a shared object rather than a new one.
@@ -402,7 +402,7 @@ namespace BelveTor.Services
             p3.PendingValue = (uint)PointListSlotID;
 
             // Runs against the current frame so the edit applies to the image being shown.
-            _EditCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.FrameLockCurrent);
+            _EditCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
         }
 
         public void SetAbortCalibrationCommand()
@@ -412,7 +412,7 @@ namespace BelveTor.Services
                 Log.ErrorFormat("Trying to set method _AbortCalibrationCommandValue before initializing it");
                 return;
             }
-            _AbortCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.FrameLockCurrent);
+            _AbortCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
         }
 
         public void SetPreviewCalibrationCommand()
@@ -422,7 +422,7 @@ namespace BelveTor.Services
                 Log.ErrorFormat("Trying to set method _PreviewCalibrationCommandValue initializing it");
                 return;
             }
-            _PreviewCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.FrameLockCurrent);
+            _PreviewCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
         }
 
         public void ApplyCalibrationChanges(List<byte> bytes)
@@ -454,7 +454,7 @@ namespace BelveTor.Services
                 Log.ErrorFormat("Trying to set method _ApplyCalibrationCommandValue before initializing it");
                 return;
             }
-            _ApplyCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.FrameLockCurrent);
+            _ApplyCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
         }
 
         public void SetCalibrateCommand()
@@ -464,7 +464,7 @@ namespace BelveTor.Services
                 Log.ErrorFormat("Trying to set method _CalibrateCommandValue before initializing it");
                 return;
             }
-            _CalibrateCommandValue.ExecuteCommandOnServer(FrameLockType.FrameLockCurrent);
+            _CalibrateCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);
         }
 
         public List<TransformModeType> AvailableCalibrationModes
@@ -472,11 +472,11 @@ namespace BelveTor.Services
             get
             {
                 List<TransformModeType> modes = new List<TransformModeType>();
-                modes.Add(TransformModeType.Off);
-                modes.Add(TransformModeType.Linear);
-                // Off and Linear are always offered; Calibrated only when the device reports the
+                modes.Add(TransformModeType.DISABLED);
+                modes.Add(TransformModeType.SCALED_UNITS);
+                // DISABLED and SCALED_UNITS are always offered; FOURPOINTS only when the device reports the
                 // feature.
-                if (_FeatureFlags.SupportsFeatureCalibration) modes.Add(TransformModeType.Calibrated);
+                if (_FeatureFlags.SupportsFeatureCalibration) modes.Add(TransformModeType.FOURPOINTS);
                 return modes;
             }
         }

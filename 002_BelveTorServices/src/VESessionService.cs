@@ -1,24 +1,15 @@
 using System;
 using System.Collections.Generic;
-using BelveTor.Common;
 using BelveTor.Model;
 using BelveTor.Model.DataExport;
-using BelveTor.Model.Dictionary;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Model.Inspections;
 using BelveTor.Model.Layouts;
-using BelveTor.Model.Layouts.Values;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
-using BelveTor.Model.MemoryCore.References;
 using BelveTor.Model.ScopeServer;
-using BelveTor.Model.Scripts;
 using BelveTor.Model.UserProfiles;
 using BelveTor.Model.Values;
-using BelveTor.Services.FileConverter;
-using BelveTor.Services.SystemDebugLog;
-using BelveTor.Languages;
 using log4net;
 
 namespace BelveTor.Services
@@ -509,20 +500,20 @@ namespace BelveTor.Services
 
         #region Byte Array Converters for Complex Values
         /// <summary>
-        /// Runs when a calibration settings send finishes. Any of the five expired, not-found or
-        /// timeout states counts as the sensor rejecting the settings and registers a
-        /// CALIBRATION_SETTINGS_NOT_ACCEPTED error. Every other state, including ones not listed
+        /// Runs when a calibration settings send finishes. Any of the listed rejected, failed or
+        /// timeout states counts as the sensor rejecting the settings and registers an
+        /// E_CALIBRATION_NAK error. Every other state, including ones not listed
         /// here, registers no error.
         /// </summary>
         private void _CalibrationSettingsDataValue_ClientRequestCompleted(object sender, ClientRequestCompletedEventArgs e)
         {
-            if (e.DataValueState == DataValueState.REQUEST_EXPIRED ||
-                e.DataValueState == DataValueState.SENT_RESPONSE_NOT_FOUND ||
-                e.DataValueState == DataValueState.UNKNOWN_TIMEOUT ||
-                e.DataValueState == DataValueState.REQUEST_FAILED_TIMEOUT ||
-                e.DataValueState == DataValueState.READY_SYNCBACK_FAILED_TIMEOUT)
+            if (e.DataValueState == DataValueState.WRITE_REJECTED_BY_CLIENT ||
+                e.DataValueState == DataValueState.COMMAND_FAILED ||
+                e.DataValueState == DataValueState.WRITE_REJECTED_TIMEOUT ||
+                e.DataValueState == DataValueState.WRITE_REJECTED_BY_SERVER ||
+                e.DataValueState == DataValueState.WRITE_REJECTED_TIMEOUT)
             {
-                RuntimeError.Register(ErrorLocationType.SENSOR_LINE, ErrorCodeType.CALIBRATION_SETTINGS_NOT_ACCEPTED, "Unable to apply new Calibration Settings");
+                RuntimeError.Register(ErrorLocationType.CALIBRATION_SETTING, ErrorCodeType.E_CALIBRATION_NAK, "Unable to apply new Calibration Settings");
             }
             // The completion flag is set and announced on success and on failure alike, so a
             // waiting view is always released. Afterwards it can only tell whether an error was
@@ -543,12 +534,12 @@ namespace BelveTor.Services
         {
             Log.DebugFormat("OnCommandPortStateEvent (Event==>{0})", e.EventType.ToString());
 
-            if (e.EventType == ChannelStateType.IS_READY)
+            if (e.EventType == ChannelStateType.CONNECTED)
             {
                 ServiceStatusInfo = "Starting Service: Device Dictionary";
                 _DeviceDictionaryService.StartService();
             }
-            else if (e.EventType == ChannelStateType.IS_DISCONNECTED)
+            else if (e.EventType == ChannelStateType.CONNECTION_LOST)
             {
                 if (this.ServiceState == ServiceStateType.SERVICE_RUNNING)
                 {
@@ -562,10 +553,10 @@ namespace BelveTor.Services
                 {
                     // Stopping of sub-services is done at the New Connection event
                     // to enable reconnect retries.
-                    StopService(abortInitiatedFromChild: true, reasonForAbort: "Connection Lost: Command Channel");
+                    StopService(isAborted: true, abortInfo: "Connection Lost: Command Channel");
                 }
             }
-            else if (e.EventType == ChannelStateType.IS_CONNECT_FAILED)
+            else if (e.EventType == ChannelStateType.CONNECTING_FAILED)
             {
                 if (this.ServiceState == ServiceStateType.SERVICE_RUNNING)
                 {
@@ -577,10 +568,10 @@ namespace BelveTor.Services
                 {
                     // Stopping of sub-services is done at the New Connection event
                     // to enable reconnect retries.
-                    StopService(abortInitiatedFromChild: true, reasonForAbort: "Connection attempt failed: Command Channel");
+                    StopService(isAborted: true, abortInfo: "Connection attempt failed: Command Channel");
                 }
             }
-            else if (e.EventType == ChannelStateType.IS_SERVICE_ABORTED)
+            else if (e.EventType == ChannelStateType.CONNECTION_ABORTED)
             {
                 if (this.ServiceState == ServiceStateType.SERVICE_RUNNING)
                 {
@@ -592,7 +583,7 @@ namespace BelveTor.Services
                 {
                     // Stopping of sub-services is done at the New Connection event
                     // to enable reconnect retries.                    
-                    StopService(abortInitiatedFromChild: true, reasonForAbort: "Connection Aborted: Command Channel");
+                    StopService(isAborted: true, abortInfo: "Connection Aborted: Command Channel");
                 }
             }
             else
@@ -615,7 +606,7 @@ namespace BelveTor.Services
             {
                 if (_ServiceState == ServiceStateType.SERVICE_STARTING)
                 {
-                    this.StopService(abortInitiatedFromChild: true, reasonForAbort: "Subservice failure detected");
+                    this.StopService(isAborted: true, abortInfo: "Subservice failure detected");
                 }
                 else if (_ServiceState == ServiceStateType.SERVICE_RUNNING)
                 {
@@ -693,26 +684,26 @@ namespace BelveTor.Services
             {
                 // Latch is used instead of Register, and only for the version checks, so the
                 // version error is kept for display after the session stops.
-                RuntimeError.Latch(ErrorLocationType.INIT_DEVICEDICT,
-                                   ErrorCodeType.DESKTOP_LOW_42,
+                RuntimeError.Latch(ErrorLocationType.SERVICE_DEVICE_DICTIONARY,
+                                   ErrorCodeType.E_PROTOCOL_TOO_LOW,
                                    "The sensor device dictionary is too old to be supported");
 
-                StopService(abortInitiatedFromChild: true, reasonForAbort: "Service Aborted: Sensor version too low for this application");
+                StopService(isAborted: true, abortInfo: "Service Aborted: Sensor version too low for this application");
             }
             else if (e.EventType == DeviceDictionaryEventType.DICTIONARY_PROTOCOL_HIGH)
             {
-                RuntimeError.Latch(ErrorLocationType.INIT_DEVICEDICT,
-                                   ErrorCodeType.DESKTOP_HIGH_42,
+                RuntimeError.Latch(ErrorLocationType.SERVICE_DEVICE_DICTIONARY,
+                                   ErrorCodeType.E_PROTOCOL_TOO_HIGH,
                                    "The sensor device dictionary is too new to be supported");
-                StopService(abortInitiatedFromChild: true, reasonForAbort: "Service Aborted: Sensor version too high for this application");
+                StopService(isAborted: true, abortInfo: "Service Aborted: Sensor version too high for this application");
             }
             else if (e.EventType == DeviceDictionaryEventType.DICTIONARY_RELEASE_TYPE_MISMATCH)
             {
-                RuntimeError.Latch(ErrorLocationType.INIT_DEVICEDICT,
-                                   ErrorCodeType.DESKTOP_MISMATCH_42,
+                RuntimeError.Latch(ErrorLocationType.SERVICE_DEVICE_DICTIONARY,
+                                   ErrorCodeType.E_RELEASE_TYPE_MISMATCH,
                                    "Attempt to connect to sensor with release type mismatch");
 
-                StopService(abortInitiatedFromChild: true, reasonForAbort: "Service Aborted: Sensor vs. Remote GUI release type mismatch");
+                StopService(isAborted: true, abortInfo: "Service Aborted: Sensor vs. Remote GUI release type mismatch");
             }
             else if (e.EventType == DeviceDictionaryEventType.DICTIONARY_AVAILABLE)
             {
@@ -721,17 +712,17 @@ namespace BelveTor.Services
                 _DeviceDictionary = e.DeviceDictionary;
                 // The device dictionary service is stopped as a normal stop, not as a child abort,
                 // since it has finished its work.
-                _DeviceDictionaryService.StopService(abortInitiatedFromChild: false);
+                _DeviceDictionaryService.StopService(isAborted: false);
                 ServiceStatusInfo = "Starting Service: Layout Dictionary";
                 _LayoutDictionaryService.StartService();
             }
             else if (e.EventType == DeviceDictionaryEventType.DICTIONARY_PARSE_FAILED)
             {
-                StopService(abortInitiatedFromChild: true, reasonForAbort: "Service Failed: Device Dictionary Parse Failure");
+                StopService(isAborted: true, abortInfo: "Service Failed: Device Dictionary Parse Failure");
             }
             else if (e.EventType == DeviceDictionaryEventType.DICTIONARY_NOT_AVAILABLE)
             {
-                StopService(abortInitiatedFromChild: true, reasonForAbort: "Service Failed: Device Dictionary Not Available");
+                StopService(isAborted: true, abortInfo: "Service Failed: Device Dictionary Not Available");
             }
         }
         #endregion Device Dictionary Events

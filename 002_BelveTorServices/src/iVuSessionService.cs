@@ -11,19 +11,19 @@ namespace BelveTor.Services
     /// </summary>
     public class iVuSessionService : SessionService
     {
-        private readonly iVuPEGScreenChannel _iVuPEGScreenChannel = new iVuPEGScreenChannel("iVuPEGScreen", ScopeServer.Scope.DeviceStatusChannel);
+        private readonly iVuPEGScreenChannel _iVuPEGScreenChannel = new iVuPEGScreenChannel("iVuPEGScreen", Model.ScopeServer.Scope.DeviceStatusChannel);
         private void OnPortStateEvent(object sender, ChannelStateEventArgs e)
         {
             // SERVICE_RUNNING is set from the channel's handshake event, not by StartService.
-            if (e.EventType == ChannelStateType.STATE_CHANNEL_HANDSHAKE_COMPLETE)
+            if (e.EventType == ChannelStateType.CONNECTED)
             {
                 ServiceState = ServiceStateType.SERVICE_RUNNING;
                 return;
             }
 
-            if (e.EventType == ChannelStateType.STATE_CHANNEL_ERROR_ABORT ||
-                e.EventType == ChannelStateType.STATE_CHANNEL_FAILED_TO_CONNECT ||
-                e.EventType == ChannelStateType.STATE_CHANNEL_HANDSHAKE_FAILED)
+            if (e.EventType == ChannelStateType.CONNECTION_ABORTED ||
+                e.EventType == ChannelStateType.CONNECTING_FAILED ||
+                e.EventType == ChannelStateType.CONNECTION_LOST)
             {
                 // Any connection failure stops the session as aborted, with an empty status
                 // message.

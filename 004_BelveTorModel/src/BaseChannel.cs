@@ -1,7 +1,6 @@
 using BelveTor.Common;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.ScopeServer;
-using BelveTor.Networking;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -403,6 +402,9 @@ namespace BelveTor.Model
                 // here is the normal in-progress result and is ignored. Any other exception type
                 // ends the attempt.
                 _ChannelSocket.Send(_ChannelDummySendBuffer, 0, 0, SocketFlags.None);
+                // Mono returns from a zero-length Send without touching Connected; there a write
+                // poll is what marks the finished non-blocking connect as connected.
+                _ChannelSocket.Poll(0, SelectMode.SelectWrite);
             }
             catch (Exception exceptionInstance)
             {

@@ -4,11 +4,6 @@ using System.Windows;
 
 using log4net;
 
-using RuntimeLog;
-
-using BelveTor.Common.Enumerations;
-using BelveTor.Common.Interfaces;
-using BelveTor.Model.ApplicationData;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.ScopeServer;
 using BelveTor.Model.MemoryCore;

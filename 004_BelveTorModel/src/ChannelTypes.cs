@@ -59,7 +59,9 @@ namespace BelveTor.Model
         NETADDRC = 4,
         FWUPDATE = 5,
         NOT_FOUND = 6,
-        RESTORE = 7
+        RESTORE = 7,
+        CONNECTED_TO_GUI = 8,
+        CONNECTED_TO_REMOTE_GUI = 9
     }
 
     /// <summary>State of a field</summary>

@@ -7,11 +7,8 @@ using System.Windows;
 
 using log4net;
 
-using RuntimeLog;
+using static BelveTor.Model.RuntimeLog;
 
-using BelveTor.Common.Enumerations;
-using BelveTor.Common.Interfaces;
-using BelveTor.Model.ApplicationData;
 using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.ScopeServer;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using BelveTor.Model.ApplicationData;
 using BelveTor.Model.ErrorHandling;
 
 namespace BelveTor.Model

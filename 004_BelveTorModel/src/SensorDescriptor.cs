@@ -8,7 +8,6 @@ using BelveTor.Networking;
 using BelveTor.Common;
 using BelveTor.Model;
 using BelveTor.Model.Values;
-using BelveTor.Languages.Strings;
 
 using System.Net;                            // for IPAddress
 using System.Net.NetworkInformation;

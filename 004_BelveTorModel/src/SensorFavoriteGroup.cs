@@ -2,8 +2,6 @@
 
 using System.Collections.ObjectModel;
 
-using System.Xml.Serialization;
-
 using System.ComponentModel;
 
 #endregion

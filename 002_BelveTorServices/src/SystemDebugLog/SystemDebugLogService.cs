@@ -203,7 +203,7 @@ namespace BelveTor.Services.SystemDebugLog
 		/// The three timeout constants above are handed to the capture channel here; changing them
 		/// changes how it detects transaction boundaries and a closed port.
 		/// </summary>
-		readonly CaptureChannel _CapturePort = new CaptureChannel("System Debug Log", ErrorLocationType.SYSTEM_LOG_SERVICE, Scope.SystemLogChannel, ChannelConstants.DEBUG_LOG_CHANNEL_TX_BUFFER_SIZE, ChannelConstants.DEBUG_LOG_CHANNEL_RX_BUFFER_SIZE, TRANSMIT_COMPLETION_TIMEOUT_MSEC, RECEIVE_DETECTION_TIMEOUT_MSEC, RECEIVE_COMPLETION_TIMEOUT_MSEC);
+		readonly CaptureChannel _CapturePort = new CaptureChannel("System Debug Log", ErrorLocationType.PORT_SYSTEM_LOG_CAPTURE, Scope.SystemLogChannel, ChannelConstants.DEBUG_LOG_CHANNEL_TX_BUFFER_SIZE, ChannelConstants.DEBUG_LOG_CHANNEL_RX_BUFFER_SIZE, TRANSMIT_COMPLETION_TIMEOUT_MSEC, RECEIVE_DETECTION_TIMEOUT_MSEC, RECEIVE_COMPLETION_TIMEOUT_MSEC);
 
 		ServiceStateType _ServiceState;
 
@@ -369,7 +369,7 @@ namespace BelveTor.Services.SystemDebugLog
 		/// </summary>
 		void OnPortStateEvent(object sender, ChannelStateEventArgs e)
 		{
-			if (e.EventType == ChannelStateType.CHANNEL_CONNECTED)
+			if (e.EventType == ChannelStateType.CONNECTED)
 			{
 				ServiceState = ServiceStateType.SERVICE_RUNNING;
 
@@ -380,7 +380,7 @@ namespace BelveTor.Services.SystemDebugLog
 				// each payload.
 				_CapturePort.BeginReceive(new ReceiveBuffer(0));
 			}
-			else if (e.EventType == ChannelStateType.CHANNEL_CLOSED_FROM_REMOTE || e.EventType == ChannelStateType.CHANNEL_RECEIVE_TIMED_OUT || e.EventType == ChannelStateType.CHANNEL_REMOTE_ERROR)
+			else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
 			{
 				StopService(isAborted: true);
 			}

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -210,6 +209,14 @@ namespace BelveTor.Common.Collections
         /// itemExisting.
         /// </summary>
         protected abstract TOutput HandleInputPropertyChanged(TInput itemInput, TOutput itemExisting);
+
+        /// <summary>
+        /// Copy holding transformNew of each item, at the same index, that follows this collection.
+        /// </summary>
+        public IBulkObservableCollection<T> CreateTransform<T>(Func<TOutput, T> transformNew, Func<TOutput, T, T> handleInputPropertyChanged = null)
+        {
+            return BulkObservableCollectionExtensions.CreateTransform(this, transformNew, handleInputPropertyChanged);
+        }
 
         public bool Contains(TOutput item)
         {

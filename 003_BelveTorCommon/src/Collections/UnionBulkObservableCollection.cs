@@ -261,6 +261,14 @@ namespace BelveTor.Common.Collections
             return master;
         }
 
+        /// <summary>
+        /// Copy holding transformNew of each item, at the same index, that follows this collection.
+        /// </summary>
+        public IBulkObservableCollection<TOutput> CreateTransform<TOutput>(Func<T, TOutput> transformNew, Func<T, TOutput, TOutput> handleInputPropertyChanged = null)
+        {
+            return BulkObservableCollectionExtensions.CreateTransform(this, transformNew, handleInputPropertyChanged);
+        }
+
         public bool Contains(T item)
         {
             return _masterList.Contains(item);

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using log4net;
 
 
 namespace BelveTor.Common.WPF

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Threading;
 using BelveTor.Common.Collections;
 
 namespace BelveTor.Common.WeakEvents

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using BelveTor.Languages;
 using BelveTor.Model.Annotations;
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {

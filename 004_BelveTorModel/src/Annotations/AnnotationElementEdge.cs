@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {

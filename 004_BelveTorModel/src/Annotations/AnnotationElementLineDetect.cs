@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {

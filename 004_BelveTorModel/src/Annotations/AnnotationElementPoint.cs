@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 
 namespace BelveTor.Model.Annotations

@@ -2,8 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using BelveTor.Model.Annotations.UserControls;
-using BelveTor.Model.Common.AnnotationType;
-using BelveTor.Model.Common.ZoomLevels;
+using static BelveTor.Model.Common.ZoomLevels;
 
 namespace BelveTor.Model.Annotations
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {
@@ -19,7 +19,7 @@ namespace BelveTor.Model.Annotations
 		}
 		
 		public AnnotationEntryObjectWidth(AnnotationEntry entry)
-			: base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 75)
+			: base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 76)
 		{
 		}
 		

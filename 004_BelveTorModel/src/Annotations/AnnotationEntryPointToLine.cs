@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Logging;
 
 namespace BelveTor.Model.Annotations
 {

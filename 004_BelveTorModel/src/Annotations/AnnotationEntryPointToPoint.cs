@@ -3,7 +3,6 @@ using System.IO;
 
 using BelveTor.Model.Annotations.UserControls;
 using BelveTor.Model.Common;
-using BelveTor.Model.Logging;
 using point2PointAnnotation = BelveTor.Model.Common.AnnotationType.AnnotationPoint2Point;
 
 namespace BelveTor.Model.Annotations

@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using BelveTor.Model.Annotations.UserControls;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.Logging;
-using BelveTor.Model.Utilities;
 using BelveTor.Model.Values;
 
 namespace BelveTor.Model.Annotations

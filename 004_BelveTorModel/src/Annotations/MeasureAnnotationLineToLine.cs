@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 
 using BelveTor.Model.Common;
-using BelveTor.Model.Common.AnnotationType;
-
-using BelveTor.Model.Controls;
+using static BelveTor.Model.Common.AnnotationType;
 
 namespace BelveTor.Model.Annotations
 {

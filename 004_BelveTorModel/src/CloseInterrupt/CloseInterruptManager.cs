@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows;
-using System.Reflection;
 using BelveTor.Common.WeakEvents;
 using BelveTor.Languages;
 

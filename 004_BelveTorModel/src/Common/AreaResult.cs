@@ -10,6 +10,11 @@ namespace BelveTor.Model.Common
     /// </summary>
     public class AreaResult : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Header text of an area table: the name of its first member, the area index.
+        /// </summary>
+        public const string AREA_INDEX = "AREA_INDEX";
+
         private bool _HasStatistics = false;
         private uint _AreaIndex = 0;
         private uint _StreakStartIndex = 0;

@@ -125,8 +125,8 @@ namespace BelveTor.Model.Common
         public override string ToString()
         {
             return string.Format("C=({0:s},{1:s}), A1=({2:F1}), A2=({3:F1}), R=({4:F2}), W={5}",
-                _Center.X.ToStringForDisplay(GroupSeparator.NONE, Precision),
-                _Center.Y.ToStringForDisplay(GroupSeparator.NONE, Precision),
+                _Center.X.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                _Center.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision),
                 _StartAngle.Degrees,
                 _EndAngle.Degrees,
                 this.Radius,

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.Values.EnumerationValue;
+using static BelveTor.Model.Values.EnumerationValue;
 
 namespace BelveTor.Model.Common
 {

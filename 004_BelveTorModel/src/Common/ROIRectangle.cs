@@ -135,11 +135,11 @@ namespace BelveTor.Model.Common
             return string.Format
             (
                 "LT=({0:s} {1:s}), W={2:s} H={3:s} r={4:s}",
-                _Corner.X.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.No_Separtor, Precision),
-                _Corner.Y.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.No_Separtor, Precision),
-                this.Width.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.No_Separtor, Precision),
-                this.Height.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.No_Separtor, Precision),
-                this.RotationAngle.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.No_Separtor, Precision)
+                _Corner.X.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision),
+                _Corner.Y.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision),
+                this.Width.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision),
+                this.Height.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision),
+                this.RotationAngle.ToStringForDisplay(BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision)
             );
         }
 

@@ -11,8 +11,6 @@ namespace BelveTor.Model.DataExport
 	using BelveTor.Model.CloseInterrupt;
 	using BelveTor.Model.Values;
 	using BelveTor.Model.MemoryCore;
-	using BelveTor.Model.Dictionary;
-	using BelveTor.Model.Common;
 
 	/// <summary>
 	/// Holds the data-export channel map, sends it to the sensor, and reports unsaved changes when

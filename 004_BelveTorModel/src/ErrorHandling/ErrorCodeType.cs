@@ -212,6 +212,8 @@ namespace BelveTor.Model.ErrorHandling
 
         #region MAINTENANCE EVENT CATEGORY
         // not caught between 20161..20199
+        // Base of the maintenance event codes: 20200 + MaintenanceOperationEventType value.
+        MaintenanceMonitorPortMinError = 20200,
         E_MAINTEVENT_FW_UPDATE_ERROR = 20233,
         E_MAINTEVENT_FW_UPDATE_TIMEOUT = 20234,
 

@@ -42,6 +42,7 @@ namespace BelveTor.Model.ErrorHandling
         INDUSTRIAL_PROTOCOL_MAP,
         DATA_EXPORT_MAP,
         CALIBRATION_SETTING,
-        USER_PROFILE
+        USER_PROFILE,
+        LOCATION_APPLICATIONSERVICE
     };
 }

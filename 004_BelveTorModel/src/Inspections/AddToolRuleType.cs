@@ -1,5 +1,3 @@
-using BelveTor.Languages;
-
 namespace BelveTor.Model.Inspections
 {  
     /// <summary>
@@ -13,6 +11,11 @@ namespace BelveTor.Model.Inspections
         NOT_ALLOWED_LICENSE_REQUIRED,
         NOT_ALLOWED_MAX_TOOLS_REACHED,
         NOT_ALLOWED_MAX_INSTANCES_REACHED,
-        NOT_ALLOWED_LOW_SENSOR_MEMORY
+        NOT_ALLOWED_LOW_SENSOR_MEMORY,
+        /// <summary>
+        /// The sensor does not offer the tool and gives no reason, so the availability text is the
+        /// unknown one.
+        /// </summary>
+        NOT_AVAILABLE
     }
 }

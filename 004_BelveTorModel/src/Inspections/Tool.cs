@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Diagnostics;
 using System.Reflection;
-using System.Xml.Linq;
 using BelveTor.Model.Values;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Layouts;

@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using BelveTor.Common;
-using BelveTor.Common.Hardware;
 using BelveTor.Languages;
 
 namespace BelveTor.Model.Inspections

@@ -1,5 +1,3 @@
-using BelveTor.Languages;
-
 namespace BelveTor.Model.Inspections
 {
     /// <summary>

@@ -1,5 +1,3 @@
-using BelveTor.Languages;
-
 namespace BelveTor.Model.Inspections
 {   /// <summary>
     /// WATCH CASE ON THIS ENUM.. BEING RESTORED FROM SENSOR USING ENUM.PARSE

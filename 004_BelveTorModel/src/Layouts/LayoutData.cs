@@ -1,13 +1,60 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
-using BelveTor.Common;
 using BelveTor.Model.Values;
-using log4net;
 using System.Collections.ObjectModel;
 
 namespace BelveTor.Model.Layouts
 {
+    // ********************************************************************
+    /// <summary>
+    /// Node of the layout data tree: pairs a layout item with the data value bound to it. Create
+    /// picks the node type from the kind of layout item, so a layout page or set builds the same
+    /// tree shape as the layout dictionary describes.
+    /// </summary>
+    public abstract class LayoutData : INotifyPropertyChanged
+    {
+        private readonly LayoutItem _LayoutItem;
+        private readonly DataValue _DataValue;
+
+        protected LayoutData(LayoutItem layoutItem, DataValue dataValue)
+        {
+            _LayoutItem = layoutItem;
+            _DataValue = dataValue;
+        }
+
+        /// <summary>
+        /// Builds the node for one layout item; groups and aggregates build their children through
+        /// this same method. Items that have no data node (pages, sets) throw, like unknown
+        /// elements in LayoutItem.Create.
+        /// </summary>
+        public static LayoutData Create(LayoutItem layoutItem, Func<LayoutItem, DataValue> fnDataValue, FeatureFlags featureFlags)
+        {
+            if (layoutItem is LayoutItemGroup)
+                return new LayoutDataGroup((LayoutItemGroup)layoutItem, fnDataValue, featureFlags);
+            if (layoutItem is LayoutItemAggregate)
+                return new LayoutDataAggregate((LayoutItemAggregate)layoutItem, fnDataValue);
+            if (layoutItem is LayoutItemAggregateValue)
+                return new LayoutDataAggregateValue((LayoutItemAggregateValue)layoutItem, fnDataValue);
+            if (layoutItem is LayoutItemSingle)
+                return new LayoutDataSingle(layoutItem, fnDataValue);
+
+            throw new ArgumentException("Unsupported LayoutData item type:" + layoutItem.GetType().Name);
+        }
+
+        public LayoutItem LayoutItem { get { return _LayoutItem; } }
+        public DataValue DataValue { get { return _DataValue; } }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
     // ********************************************************************
     public class LayoutDataSingle : LayoutData
     {
@@ -305,7 +352,7 @@ namespace BelveTor.Model.Layouts
     public class LayoutDataAggregateValue : LayoutData
     {
         public LayoutDataAggregateValue(LayoutItemAggregateValue item, Func<LayoutItem, DataValue> fnDataValue) 
-            : base(item, fnDataValue)
+            : base(item, fnDataValue(item))
         {
         }
         public string ValueType { get { return (this.LayoutItem as LayoutItemAggregateValue).ValueType; } }

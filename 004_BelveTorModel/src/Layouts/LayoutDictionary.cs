@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using BelveTor.Common;
 
 using System.Xml.Linq;
 using System.Security.Cryptography;
-
-using log4net;
 
 
 namespace BelveTor.Model.Layouts

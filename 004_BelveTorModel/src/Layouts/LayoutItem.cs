@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelveTor.Common;
 using BelveTor.Model.Values;
 
 using System.Xml.Linq;
-using log4net;
 
 namespace BelveTor.Model.Layouts
 {

@@ -49,6 +49,45 @@ namespace BelveTor.Model.MemoryCore
         /// <summary>Size of one log entry in bytes.</summary>
         public const int SIZE_BYTES = 340;
 
+        /// <summary>
+        /// Event data types (DataType) that need dictionary look-ups before formatting; the values
+        /// are the firmware's data type IDs, as in the event table's DataTypes enumeration.
+        /// </summary>
+        public enum DataTypes
+        {
+            DATATYPE_ENUM = 8,
+            DATATYPE_MEASURE_TOOL_NODE_REFERENCE = 18,
+            DATATYPE_DIO = 21,
+        }
+
+        /// <summary>
+        /// Source tool types (ToolType), numbered from 0 in this order by the firmware.
+        /// </summary>
+        public enum ToolTypes
+        {
+            SVCUNKNOWN,
+            SVCSENSOR,
+            SVCTOOLBAR,
+            SVCTOOLBAREX,
+            SVCDINPUT,
+            SVCACQUISITION,
+            SVCINPUTVIDEO,
+            SVCDSERVER,
+            SVCDRESULTS,
+            SVCIOTOOL,
+            SVCSERIALCONFIG,
+            SVCAPPCONTROL,
+            SVCSERIALOUT,
+            SVCEXTVARIABLEIN,
+            SVCDIAGNOSTIC,
+            SVCS2CBINBLOB,
+            SVCS2CUISTRINGS,
+            SVCPINTOOL,
+            SVCDBLOB,
+            SVCEXTVARIABLEOUT,
+            SVCDPHOTOCAPTURE,
+        }
+
         private List<TextKey> _CustomTextKeyList = new List<TextKey>();
 
         // Offset = 0:

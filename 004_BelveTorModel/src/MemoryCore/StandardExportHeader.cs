@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using BelveTor.Common.SystemTime;
 
 namespace BelveTor.Model.MemoryCore
 {
@@ -228,6 +227,7 @@ namespace BelveTor.Model.MemoryCore
                _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_TRANSFORM_MISMATCH_MULTIPLIER &&
                _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_TRANSFORM_MISMATCH_UNIT_NAME &&
                _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_TRANSFORM_MISMATCH_PRECISION &&
+               _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_TRANSFORM_MISMATCH_MODE &&
                _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_FEATURES_INCOMPATIBLE &&
                _PayloadType != PAYLOAD_TYPE_INSP_UPLOAD_FEATURES_INCOMPATIBLE_REJECTED &&
                _PayloadType != PAYLOAD_TYPE_COMPATIBLE_PLATFORM_VERSION_LIST &&

@@ -46,9 +46,10 @@ namespace BelveTor.Model.ScopeServer
             public UInt64 TimeStampTicks; // time based on native 64 bits
             /// <summary>
             /// On the wire only the map's bytes follow the header; the array reference itself is
-            /// never serialized.
+            /// never serialized. A reference must sit on a pointer-size boundary, so it is at 16:
+            /// at 12 the type fails to load in a 64-bit process.
             /// </summary>
-            [FieldOffset(12)]
+            [FieldOffset(16)]
             public byte[] EventMap;
 
             public CapturedEvent(uint eventIndex, UInt64 timeStampTicks, byte[] currentEventMap)

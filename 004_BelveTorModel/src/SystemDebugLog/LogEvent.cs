@@ -13,7 +13,6 @@ using BelveTor.Networking;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
-using BelveTor.Model.Dictionary.Bundle;
 using BelveTor.Languages;
 
 #endregion

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelveTor.Model.Dictionary;
 
 /* manage the default option set */
 namespace BelveTor.Model.UserProfiles

@@ -11,7 +11,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
-using log4net;
 using BelveTor.Model.Values;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.ErrorHandling;

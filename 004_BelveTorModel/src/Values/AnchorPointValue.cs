@@ -12,7 +12,6 @@ namespace BelveTor.Model.Values
     using BelveTor.Common.Extensions;
     using BelveTor.Model.Annotations;
     using BelveTor.Model.Common;
-    using BelveTor.Model.DataClients;
     using BelveTor.Model.Dictionary;
 
     public class AnchorPointValue: AggregateDataValue,iVectorAnnotatable
@@ -296,11 +295,11 @@ namespace BelveTor.Model.Values
             switch (member)
             {
                 case 1: // x position
-                    return ActualValue.x.ToStringForDisplay(GroupSeparator.None, Precision);
+                    return ActualValue.x.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 case 2: // y position
-                    return ActualValue.y.ToStringForDisplay(GroupSeparator.None, Precision);
+                    return ActualValue.y.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 case 3: // anchor angle
-                    return ActualValue.theta.ToStringForDisplay(GroupSeparator.None, Precision);
+                    return ActualValue.theta.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 default:
                     return null;
             }

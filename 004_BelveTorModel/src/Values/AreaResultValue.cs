@@ -402,11 +402,11 @@ namespace BelveTor.Model.Values
                 case 3://STREAK_COUNT
                     return temp.StreakCount.ToString();
                 case 4://AREA_CENTROID_X
-                    return temp.Centroid.X.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                    return temp.Centroid.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                 case 5://AREA_CENTROID_Y
-                    return temp.Centroid.Y.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                    return temp.Centroid.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                 case 6://AREA_PIXEL
-                    return temp.PixelArea.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                    return temp.PixelArea.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                 default:
                     // Members 7 and above exist only for results read with statistics; otherwise a
                     // dash is shown instead of zeros.
@@ -414,37 +414,37 @@ namespace BelveTor.Model.Values
                     switch (member)
                     {
                         case 7: //AREA_STATISTICS_PERIMETER
-                            return temp.Perimeter.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.Perimeter.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 8://AREA_STATISTICS_ECCENTRICITY
-                            return temp.Eccentricity.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.Eccentricity.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 9://AREA_STATISTICS_COMPACTNESS
-                            return temp.Compactness.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.Compactness.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 10://AREA_STATISTICS_MINOR_AXIS_LENGTH
-                            return temp.MinorAxisLength.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MinorAxisLength.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 11://AREA_STATISTICS_MAJOR_AXIS_LENGTH
-                            return temp.MajorAxisLength.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MajorAxisLength.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 12://AREA_STATISTICS_MAJOR_AXIS_ANGLE
-                            return temp.MajorAxisAngle.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MajorAxisAngle.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 13://AREA_STATISTICS_RADIUS_RANGE_LOWER
-                            return temp.RadiusRangeLower.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.RadiusRangeLower.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 14://AREA_STATISTICS_RADIUS_RANGE_UPPER
-                            return temp.RadiusRangeUpper.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.RadiusRangeUpper.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 15://AREA_STATISTICS_RADIUS_RANGE_CENTROID_X
-                            return temp.MinimumRadiusCenter.X.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MinimumRadiusCenter.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 16://AREA_STATISTICS_RADIUS_RANGE_CENTROID_Y
-                            return temp.MinimumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MinimumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 17://AREA_STATISTICS_OUT_RANGE_CENTROID_X
-                            return temp.MaximumRadiusCenter.X.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MaximumRadiusCenter.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 18://AREA_STATISTICS_OUT_RANGE_CENTROID_Y
-                            return temp.MaximumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.MaximumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 19://AREA_STATISTICS_BOUNDING_BOX_TOP_LEFT_X
-                            return temp.BoundingBoxTopLeft.X.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.BoundingBoxTopLeft.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 20://AREA_STATISTICS_BOUNDING_BOX_TOP_LEFT_Y
-                            return temp.BoundingBoxTopLeft.Y.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.BoundingBoxTopLeft.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 21://AREA_STATISTICS_BOUNDING_BOX_BOTTOM_RIGHT_X
-                            return temp.BoundingBoxBottomRight.X.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.BoundingBoxBottomRight.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         case 22://AREA_STATISTICS_BOUNDING_BOX_BOTTOM_RIGHT_Y
-                            return temp.BoundingBoxBottomRight.Y.ToStringForDisplay(GroupSeparator.None, this.Precision);
+                            return temp.BoundingBoxBottomRight.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision);
                         default:
                             {
                                 Log.ErrorFormat("Unknown member type: {0}", member);
@@ -469,8 +469,8 @@ namespace BelveTor.Model.Values
                     break;
                 }
                 sb.AppendFormat("Area Index:{0} ", result.AreaIndex);
-                sb.AppendFormat("  Centroid: {0},{1} ", result.Centroid.X.ToStringForDisplay(GroupSeparator.None, this.Precision), result.Centroid.Y.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                sb.AppendFormat("  Pixel Area: {0}\r\n", result.PixelArea.ToStringForDisplay(GroupSeparator.None, this.Precision));
+                sb.AppendFormat("  Centroid: {0},{1} ", result.Centroid.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision), result.Centroid.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                sb.AppendFormat("  Pixel Area: {0}\r\n", result.PixelArea.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
                 if (result.HasStatistics)
                 {
                     if (index >= 3)
@@ -479,18 +479,18 @@ namespace BelveTor.Model.Values
                         break;
                     }
                     sb.Append("    Statistics");
-                    sb.AppendFormat("      Perimeter: {0}\r\n", result.Perimeter.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      Eccentricity: {0}\r\n", result.Eccentricity.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      Compactness: {0}\r\n", result.Compactness.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      MinorAxisLength: {0}\r\n", result.MinorAxisLength.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      MajorAxisLength: {0}\r\n", result.MajorAxisLength.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      MajorAxisAngle: {0}\r\n", result.MajorAxisAngle.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      RadiusRangeLower: {0}\r\n", result.RadiusRangeLower.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      RadiusRangeUpper: {0}\r\n", result.RadiusRangeUpper.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      MinimumRadiusCenter: {0},{1}\r\n", result.MinimumRadiusCenter.X.ToStringForDisplay(GroupSeparator.None, this.Precision), result.MinimumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      MaximumRadiusCenter: {0},{1}\r\n", result.MaximumRadiusCenter.X.ToStringForDisplay(GroupSeparator.None, this.Precision), result.MaximumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      BoundingBoxTopLeft: {0},{1}\r\n", result.BoundingBoxTopLeft.X.ToStringForDisplay(GroupSeparator.None, this.Precision), result.BoundingBoxTopLeft.Y.ToStringForDisplay(GroupSeparator.None, this.Precision));
-                    sb.AppendFormat("      BoundingBoxBottomRight: {0},{1}\r\n", result.BoundingBoxBottomRight.X.ToStringForDisplay(GroupSeparator.None, this.Precision), result.BoundingBoxBottomRight.Y.ToStringForDisplay(GroupSeparator.None, this.Precision));
+                    sb.AppendFormat("      Perimeter: {0}\r\n", result.Perimeter.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      Eccentricity: {0}\r\n", result.Eccentricity.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      Compactness: {0}\r\n", result.Compactness.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      MinorAxisLength: {0}\r\n", result.MinorAxisLength.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      MajorAxisLength: {0}\r\n", result.MajorAxisLength.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      MajorAxisAngle: {0}\r\n", result.MajorAxisAngle.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      RadiusRangeLower: {0}\r\n", result.RadiusRangeLower.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      RadiusRangeUpper: {0}\r\n", result.RadiusRangeUpper.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      MinimumRadiusCenter: {0},{1}\r\n", result.MinimumRadiusCenter.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision), result.MinimumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      MaximumRadiusCenter: {0},{1}\r\n", result.MaximumRadiusCenter.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision), result.MaximumRadiusCenter.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      BoundingBoxTopLeft: {0},{1}\r\n", result.BoundingBoxTopLeft.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision), result.BoundingBoxTopLeft.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
+                    sb.AppendFormat("      BoundingBoxBottomRight: {0},{1}\r\n", result.BoundingBoxBottomRight.X.ToStringForDisplay(GroupSeparator.OMIT, this.Precision), result.BoundingBoxBottomRight.Y.ToStringForDisplay(GroupSeparator.OMIT, this.Precision));
                 }
                 index++;
             }

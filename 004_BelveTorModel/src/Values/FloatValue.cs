@@ -432,7 +432,7 @@ namespace BelveTor.Model.Values
         {
             // The pending value is written here, not the actual value. It is formatted with
             // Precision and without group separators.
-            string strTemp = _PendingValue.ToStringForDisplay(GroupSeparator.None, Precision);
+            string strTemp = _PendingValue.ToStringForDisplay(GroupSeparator.OMIT, Precision);
             // our assumption is that we are going to ascii mode
             for (int byteID = 0; byteID < strTemp.Length; byteID++)
             {
@@ -448,7 +448,7 @@ namespace BelveTor.Model.Values
         /// </summary>
         public override string ToString()
         {
-            return ActualValue.ToStringForDisplay(GroupSeparator.None, Precision);
+            return ActualValue.ToStringForDisplay(GroupSeparator.OMIT, Precision);
         }
     }
 }

@@ -6,7 +6,6 @@ using System;
 
 using BelveTor.Common;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.MotorControl;
 using BelveTor.Model.Common;
 
 namespace BelveTor.Model.Values

@@ -6,7 +6,6 @@ using log4net;
 using BelveTor.Common;
 using System.IO;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.MotorControl;
 using BelveTor.Model.Common;
 
 namespace BelveTor.Model.Values

@@ -8,7 +8,6 @@ using log4net;
 
 using BelveTor.Common;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.MotorControl;
 using BelveTor.Model.Common;
 
 namespace BelveTor.Model.Values

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using BelveTor.Common;
 using BelveTor.Common.Collections;
-using BelveTor.Common.ExceptionHandling;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using log4net;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using BelveTor.Common.ExceptionHandling;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using log4net;

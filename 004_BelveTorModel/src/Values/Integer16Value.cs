@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 
-using BelveTor.Common.ExceptionHandling;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using log4net;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using BelveTor.Common.ExceptionHandling;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using log4net;

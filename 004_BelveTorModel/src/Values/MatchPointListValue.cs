@@ -250,7 +250,7 @@ namespace BelveTor.Model.Values
                         short transformedPixelX = 0;
                         short transformedPixelY = 0;
                         uint idCounter = 0;
-                        ushort toolId = parentPassFailFlag ? (ushort)ToolEnum.RESULT_PASS : (ushort)ToolEnum.RESULT_FAIL;
+                        ushort toolId = parentPassFailFlag ? VectorAnnotationList.SHAPE_STATE_PASS : VectorAnnotationList.SHAPE_STATE_FAIL;
                         ushort color = 2;
                         uint targetId = 0;
 
@@ -405,13 +405,13 @@ namespace BelveTor.Model.Values
             switch (member)
             {
                 case (int)DefinedMatchPointList.centerX:
-                    return matchpoint.Center.X.ToStringForDisplay(GroupSeparator.No, Precision);
+                    return matchpoint.Center.X.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 case (int)DefinedMatchPointList.centerY:
-                    return matchpoint.Center.Y.ToStringForDisplay(GroupSeparator.No, Precision);
+                    return matchpoint.Center.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 case (int)DefinedMatchPointList.rotationDegrees:
-                    return matchpoint.RotationDegrees.ToStringForDisplay(GroupSeparator.No, Precision);
+                    return matchpoint.RotationDegrees.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 case (int)DefinedMatchPointList.quality:
-                    return matchpoint.Quality.ToStringForDisplay(GroupSeparator.No, Precision);
+                    return matchpoint.Quality.ToStringForDisplay(GroupSeparator.OMIT, Precision);
                 default:
                     Log.ErrorFormat("Unknown member type: {0}", member);
                     return null;

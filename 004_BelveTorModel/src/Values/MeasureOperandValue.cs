@@ -99,8 +99,8 @@ namespace BelveTor.Model.Values
                     if (ActualValue.ElementIndex <= count && ActualValue.ElementIndex >= 1)
                     {
                         areaResult = (referencedDataValue as AreaResultValue).ActualValue[ActualValue.ElementIndex - 1];
-                        ReferencedPoint = string.Format("({0:s}, {1:s})", areaResult.Centroid.X.ToStringForDisplay(GroupSeparator.No, Precision),
-                            areaResult.Centroid.Y.ToStringForDisplay(GroupSeparator.No, Precision));
+                        ReferencedPoint = string.Format("({0:s}, {1:s})", areaResult.Centroid.X.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                            areaResult.Centroid.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     }
                     else
                     {
@@ -117,7 +117,7 @@ namespace BelveTor.Model.Values
                     if (ActualValue.ElementIndex <= count && ActualValue.ElementIndex >= 1)
                     {
                         matchPoint = ((MatchPointListValue)referencedDataValue).ActualValue[ActualValue.ElementIndex - 1];
-                        ReferencedPoint = string.Format("({0:s}, {1:s})", matchPoint.Center.X.ToStringForDisplay(GroupSeparator.No, Precision), matchPoint.Center.Y.ToStringForDisplay(GroupSeparator.No, Precision));
+                        ReferencedPoint = string.Format("({0:s}, {1:s})", matchPoint.Center.X.ToStringForDisplay(GroupSeparator.OMIT, Precision), matchPoint.Center.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     }
                     else
                     {
@@ -134,7 +134,7 @@ namespace BelveTor.Model.Values
                     if (ActualValue.ElementIndex <= count && ActualValue.ElementIndex >= 1)
                     {
                         floatPoint = ((FloatPointListValue)referencedDataValue).ActualValue[ActualValue.ElementIndex - 1];
-                        ReferencedPoint = string.Format("({0:s}, {1:s})", floatPoint.X.ToStringForDisplay(GroupSeparator.No, Precision), floatPoint.Y.ToStringForDisplay(GroupSeparator.No, Precision));
+                        ReferencedPoint = string.Format("({0:s}, {1:s})", floatPoint.X.ToStringForDisplay(GroupSeparator.OMIT, Precision), floatPoint.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     }
                     else
                     {
@@ -149,8 +149,8 @@ namespace BelveTor.Model.Values
                     ReferencedSegmentEnd = "-";
                     ReferencedSegmentMid = "-";
                     measureResult = ((MeasureResultValue)referencedDataValue).ActualValue;
-                    ReferencedLine = string.Format("({0:s}, {1:s})", measureResult.ResultLine.Point.X.ToStringForDisplay(GroupSeparator.No, Precision), measureResult.ResultLine.Point.Y.ToStringForDisplay(GroupSeparator.No, Precision));
-                    ReferencedPoint = string.Format("({0:s}, {1:s})", measureResult.ResultPoint.X.ToStringForDisplay(GroupSeparator.No, Precision), measureResult.ResultPoint.Y.ToStringForDisplay(GroupSeparator.No, Precision));
+                    ReferencedLine = string.Format("({0:s}, {1:s})", measureResult.ResultLine.Point.X.ToStringForDisplay(GroupSeparator.OMIT, Precision), measureResult.ResultLine.Point.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                    ReferencedPoint = string.Format("({0:s}, {1:s})", measureResult.ResultPoint.X.ToStringForDisplay(GroupSeparator.OMIT, Precision), measureResult.ResultPoint.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     ReferencedValue = ReferencedLine + " and " + ReferencedPoint;
                     break;
                 case ObjectType.EDGE_LIST:
@@ -164,7 +164,7 @@ namespace BelveTor.Model.Values
                         edge = ((EdgeListValue)referencedDataValue).ActualValue[ActualValue.ElementIndex - 1];
                         // Edges and objects use " - " between X and Y, and a plain "-" when the
                         // index is out of range.
-                        ReferencedPoint = string.Format("({0:s} - {1:s})", edge.locationInImageCoordsX.ToStringForDisplay(GroupSeparator.No, Precision), edge.locationInImageCoordsY.ToStringForDisplay(GroupSeparator.No, Precision));
+                        ReferencedPoint = string.Format("({0:s} - {1:s})", edge.locationInImageCoordsX.ToStringForDisplay(GroupSeparator.OMIT, Precision), edge.locationInImageCoordsY.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     }
                     else
                     {
@@ -181,7 +181,7 @@ namespace BelveTor.Model.Values
                     if (ActualValue.ElementIndex <= count && ActualValue.ElementIndex >= 1)
                     {
                         objectT = ((ObjectListValue)referencedDataValue).ActualValue[ActualValue.ElementIndex - 1];
-                        ReferencedPoint = string.Format("({0:s} - {1:s})", objectT.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.No, Precision), objectT.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.No, Precision));
+                        ReferencedPoint = string.Format("({0:s} - {1:s})", objectT.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision), objectT.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                     }
                     else
                     {

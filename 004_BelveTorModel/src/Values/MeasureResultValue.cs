@@ -252,19 +252,19 @@ public class MeasureResultValue : AggregateDataValue
         switch (member)
         {
             case 1:
-                return ActualValue.ResultPoint.X.ToStringForDisplay(GroupSeparator.None, Precision);
+                return ActualValue.ResultPoint.X.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 2:
-                return ActualValue.ResultPoint.Y.ToStringForDisplay(GroupSeparator.None, Precision);
+                return ActualValue.ResultPoint.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 3:
-                return ActualValue.ResultLine.Point.X.ToStringForDisplay(GroupSeparator.None, Precision);
+                return ActualValue.ResultLine.Point.X.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 4:
-                return ActualValue.ResultLine.Point.Y.ToStringForDisplay(GroupSeparator.None, Precision);
+                return ActualValue.ResultLine.Point.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 5:
-                return ActualValue.ResultLine.Angle.ToStringForDisplay(GroupSeparator.None, Precision);
+                return ActualValue.ResultLine.Angle.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             default: Log.ErrorFormat("Unknown member type: {0}", member);
                 return null;

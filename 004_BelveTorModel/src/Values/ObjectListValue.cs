@@ -363,22 +363,22 @@ public class ObjectListValue : AggregateDataValue
         switch (member)
         {
             case 1:
-                return item.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 2:
-                return item.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 3:
-                return item.widthInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.widthInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 4:
-                return item.locationXInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.locationXInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 5:
-                return item.locationYInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.locationYInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 6:
-                return item.widthInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision);
+                return item.widthInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision);
 
             case 7:
                 return item.polarity.ToString();
@@ -400,12 +400,12 @@ public class ObjectListValue : AggregateDataValue
         foreach (var item in ActualValue)
         {
             sb.AppendFormat("Location X:{0:s} Location Y:{1:s} Width:{2:s} Location X (Path):{3:s} Location Y (Path):{4:s} Width (Path):{5:s} Polarity:{6} \r\n",
-                item.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
-                item.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
-                item.widthInImageCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
-                item.locationXInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
-                item.locationYInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
-                item.widthInPathCoordinate.ToStringForDisplay(GroupSeparator.None, Precision),
+                item.locationXInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                item.locationYInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                item.widthInImageCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                item.locationXInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                item.locationYInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
+                item.widthInPathCoordinate.ToStringForDisplay(GroupSeparator.OMIT, Precision),
                 item.polarity);
 
             // The counter is checked after appending, so 11 objects are listed before the summary.

@@ -475,31 +475,31 @@ namespace BelveTor.Model.Values
             if (_PendingROIType == ROIShapeType.LinePath)
             {
                 value += "LineWithWidth:";
-                value += string.Format("{0:s}", _PendingLine.Start.X.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingLine.Start.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.Start.Y.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingLine.Start.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.End.X.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingLine.End.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.End.Y.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingLine.End.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
                 value += string.Format("{0}", _PendingLine.Width);
             }
             else if (_PendingROIType == ROIShapeType.ArcPath)
             {
                 value += "ArcWithWidth:";
-                value += string.Format("{0:s}", _PendingArc.Center.X.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingArc.Center.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
-                value += string.Format("{0:s}", _PendingArc.Center.Y.ToStringForDisplay(GroupSeparator.None, Precision));
-                value += ":";
-                value += string.Format("{0:s}",
-                    _PendingArc.Radius.ToStringForDisplay(GroupSeparator.None, Precision));
+                value += string.Format("{0:s}", _PendingArc.Center.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
                 value += string.Format("{0:s}",
-                    _PendingArc.StartAngleDegrees.ToStringForDisplay(GroupSeparator.None, Precision));
+                    _PendingArc.Radius.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
                 value += string.Format("{0:s}",
-                    _PendingArc.EndAngleDegrees.ToStringForDisplay(GroupSeparator.None, Precision));
+                    _PendingArc.StartAngleDegrees.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += ":";
+                value += string.Format("{0:s}",
+                    _PendingArc.EndAngleDegrees.ToStringForDisplay(GroupSeparator.OMIT, Precision));
                 value += ":";
                 value += string.Format("{0}",
                     _PendingArc.Width);

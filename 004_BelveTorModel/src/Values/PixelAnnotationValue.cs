@@ -57,7 +57,7 @@ namespace BelveTor.Model.Values
 
                 switch (shapeType)
                 {
-                    case (UInt16)ShapeType.StreakPackedShape:
+                    case (UInt16)VectorAnnotationList.SHAPE_TYPE_STREAKS:
                     {
                         StreakAnnotationList annotationList = null;
 
@@ -93,7 +93,7 @@ namespace BelveTor.Model.Values
                         annotationList.Close();
                         break;
                     }
-                    case (UInt16) ShapeType.PointPackedShape:
+                    case (UInt16) VectorAnnotationList.SHAPE_TYPE_POINTS:
                     {
                         PointAnnotationList annotationList = null;
                         Int16 x = 0;
@@ -124,7 +124,7 @@ namespace BelveTor.Model.Values
 
                         break;
                     }
-                    case (UInt16)ShapeType.PointAnglePackedShape:
+                    case (UInt16)VectorAnnotationList.SHAPE_TYPE_POINTS_ANGLE_QUALITY:
                     {
                         PointAngleAnnotationList annotationList = null;
                         int bytesPerEntry = 16; //(just what we expect)

@@ -2,7 +2,6 @@ using System;
 
 using BelveTor.Networking;
 using BelveTor.Common;
-using BelveTor.Common.IO;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Common;
 

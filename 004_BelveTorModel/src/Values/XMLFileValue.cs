@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using log4net;
 using System.Reflection;
-using BelveTor.Common.Command;
 using BelveTor.Common.Extensions;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Common;

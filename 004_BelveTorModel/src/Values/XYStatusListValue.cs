@@ -261,7 +261,7 @@ namespace BelveTor.Model.Values
             foreach ( XYStatus_T xyStatus in ActualValue )
             {
                 // Precision comes from the base class and sets the displayed decimals.
-                value.AppendFormat( "X:{0:s} Y:{1:s} Status:{2}\r\n", xyStatus.x.ToStringForDisplay( BelveTor.Common.Extensions.GroupSeparator.NoUse, Precision ), xyStatus.y.ToStringForDisplay( BelveTor.Common.Extensions.GroupSeparator.NoUse, Precision ), xyStatus.status );
+                value.AppendFormat( "X:{0:s} Y:{1:s} Status:{2}\r\n", xyStatus.x.ToStringForDisplay( BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision ), xyStatus.y.ToStringForDisplay( BelveTor.Common.Extensions.GroupSeparator.OMIT, Precision ), xyStatus.status );
                 ++count;
                 if ( count > limit && count < ActualValue.Count )
                 {

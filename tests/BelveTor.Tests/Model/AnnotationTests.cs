@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using BelveTor.Model.Annotations;
+using BelveTor.Model.Dictionary;
+using Xunit;
+
+namespace BelveTor.Tests
+{
+    /// <summary>
+    /// J18: vector annotation data read into its typed entries, and pixel annotation data into
+    /// its pixel lists. Drawing them is WPF and is not run here.
+    /// </summary>
+    public class AnnotationTests
+    {
+        /// <summary>List header: UInt16 version, UInt16 tool type, UInt32 entry count.</summary>
+        private static void WriteListHeader(BinaryWriter writer, ToolType toolType, uint count)
+        {
+            writer.Write((ushort)1);
+            writer.Write((ushort)toolType);
+            writer.Write(count);
+        }
+
+        /// <summary>Shape header: UInt32 index, UInt16 state, Single rotation, UInt16 shape type.</summary>
+        private static void WriteShapeHeader(BinaryWriter writer, uint index, ushort state, ushort shapeType)
+        {
+            writer.Write(index);
+            writer.Write(state);
+            writer.Write(0f);
+            writer.Write(shapeType);
+        }
+
+        private static void WritePoints(BinaryWriter writer, params float[] coordinates)
+        {
+            writer.Write((uint)(coordinates.Length / 2));
+            foreach (float coordinate in coordinates)
+            {
+                writer.Write(coordinate);
+            }
+        }
+
+        private static VectorAnnotationList Read(Action<BinaryWriter> write)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            write(writer);
+            writer.Flush();
+            stream.Position = 0;
+
+            var list = new VectorAnnotationList();
+            list.Read(new BinaryReader(stream));
+            return list;
+        }
+
+        [Fact]
+        public void ReadsVectorAnnotationDataIntoTypedEntries()
+        {
+            VectorAnnotationList list = Read(writer =>
+            {
+                WriteListHeader(writer, ToolType.LINE_DETECT_TOOL, 2);
+
+                WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_LINE_DETECT);
+                writer.Write(1f); writer.Write(2f); writer.Write(11f); writer.Write(12f);
+                WritePoints(writer, 1f, 2f, 6f, 7f);
+                WritePoints(writer, 3f, 9f);
+
+                WriteShapeHeader(writer, 1, VectorAnnotationList.SHAPE_STATE_FAIL, VectorAnnotationList.SHAPE_TYPE_POLYGON);
+                WritePoints(writer, 0f, 0f, 10f, 10f, 10f, 20f, 0f, 20f);
+            });
+
+            Assert.Equal(ToolType.LINE_DETECT_TOOL, list.ToolType);
+            Assert.Equal(2u, list.Count);
+
+            var line = Assert.IsType<AnnotationEntryLineDetect>(list.Entries[0]);
+            Assert.Equal(VectorAnnotationList.SHAPE_STATE_PASS, line.ShapeState);
+            Assert.Equal(VectorAnnotationList.SHAPE_TYPE_LINE_DETECT, line.ShapeType);
+            Assert.Equal(11f, line.AnnotationLineDetect.end_point.x);
+            Assert.Equal(new[] { 1f, 6f }, line.AnnotationLineDetect.fitPoints.Select(p => p.x));
+            Assert.Equal(9f, line.AnnotationLineDetect.ignoredPoints.Single().y);
+
+            var polygon = Assert.IsType<AnnotationEntryPolygon>(list.Entries[1]);
+            Assert.Equal(1u, polygon.ShapeIndex);
+            Assert.Equal(VectorAnnotationList.SHAPE_STATE_FAIL, polygon.ShapeState);
+            Assert.Equal(4u, polygon.TotalPoints);
+            // The two lowest-Y points (0,0) and (10,10) make the top segment.
+            Assert.Equal(5.0, polygon.TopmostSegmentCenterPoint.X);
+            Assert.Equal(45.0, polygon.TopmostSegmentAngleDegrees, 6);
+            Assert.Equal(20.0, polygon.BottommostSegmentCenterPoint.Y);
+        }
+
+        [Fact]
+        public void TransitionPointRecordsGatherIntoOneEdgeEntry()
+        {
+            VectorAnnotationList list = Read(writer =>
+            {
+                WriteListHeader(writer, ToolType.EDGE_TOOL, 2);
+                for (int i = 0; i < 2; i++)
+                {
+                    WriteShapeHeader(writer, (uint)i, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_TRANSITION_POINTS);
+                    writer.Write(5f + i); writer.Write(8f);
+                    writer.Write(90f);
+                    writer.Write((int)BelveTor.Model.Common.AnnotationType.AnnotationEdge.TransitionPolarity.FALLING_TRANSITION);
+                    writer.Write((short)1);
+                }
+            });
+
+            var edge = Assert.IsType<AnnotationEntryEdge>(list.Entries.Single());
+            Assert.Equal(new[] { 5f, 6f }, edge.AnnotationEdge.annotationPoints.Select(p => p.x));
+            Assert.Equal(90f, edge.AnnotationEdge.angleDegree);
+            Assert.True(edge.AnnotationEdge.rotationEnabled);
+        }
+
+        [Fact]
+        public void ObjectWidthEntryKeepsItsOwnShapeType()
+        {
+            VectorAnnotationList list = Read(writer =>
+            {
+                WriteListHeader(writer, ToolType.OBJECT_TOOL, 1);
+                WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_RECTANGLE_OBJECTS);
+                writer.Write(4f); writer.Write(5f); writer.Write(3f); writer.Write(0f);
+                writer.Write((int)BelveTor.Model.Common.AnnotationType.AnnotationObjectWidth.ObjectType.BRIGHT);
+            });
+
+            var objectWidth = Assert.IsType<AnnotationEntryObjectWidth>(list.Entries.Single());
+            Assert.Equal(VectorAnnotationList.SHAPE_TYPE_RECTANGLE_OBJECTS, objectWidth.ShapeType);
+            Assert.Equal(3f, objectWidth.AnnotationObjectWidth.annotationPoints.Single().width);
+        }
+
+        [Theory]
+        [InlineData(3u, typeof(InvalidDataException))]
+        [InlineData(4u, typeof(EndOfStreamException))]
+        public void BadPolygonDataIsRefused(uint pointCount, Type expected)
+        {
+            // Three points are refused outright; four announced with only three written run
+            // out of data.
+            Assert.Throws(expected, () => Read(writer =>
+            {
+                WriteListHeader(writer, ToolType.BARCODE_TOOL, 1);
+                WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_POLYGON);
+                writer.Write(pointCount);
+                for (int i = 0; i < 6; i++)
+                {
+                    writer.Write(1f);
+                }
+            }));
+        }
+
+        [Fact]
+        public void GradientPointsKeepTheirBoundsAndRefuseEntriesBeyondTheExpectedCount()
+        {
+            var list = new GradientPointAnnotationList();
+            list.Open(1, ToolType.MATCH_TOOL, 0, VectorAnnotationList.SHAPE_TYPE_POINTS_GRADIENT, 2);
+            list.AddEntry(3, -2, 40);
+            list.AddEntry(7, 5, 0);
+
+            Assert.Throws<Exception>(() => list.AddEntry(1, 1, 1));
+            list.Close();
+            Assert.Throws<Exception>(() => list.AddEntry(1, 1, 1));
+
+            Assert.Equal(2u, list.TotalEntries);
+            Assert.Equal(40, list.Entries[0].Gradient);
+            Assert.Equal(3, list.MinimumXValue);
+            Assert.Equal(-2, list.MinimumYValue);
+            Assert.Equal(5, list.Width);
+            Assert.Equal(8, list.Height);
+        }
+    }
+}
