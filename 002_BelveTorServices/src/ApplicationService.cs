@@ -198,12 +198,14 @@ namespace BelveTor.Services
 			// will be called. If the ping does not complete, OnSensorPingCompleted will
 			// not be called
 			var ipAddress = new System.Net.IPAddress(sensorDescriptor.IPAddress.AddressBytes);
+			bool isPingPending = SensorPingerState == PingerStateType.PING_STARTED;
 			SensorPingerState = PingerStateType.PING_STARTED;
 
 			// The single Ping instance allows one pending async request. SendAsync throws
 			// InvalidOperationException while another is in progress, so any earlier ping is
-			// cancelled first.
-			_SensorPinger.SendAsyncCancel();
+			// cancelled first (only while one is pending: Mono throws when none is).
+			if (isPingPending)
+				_SensorPinger.SendAsyncCancel();
 			try
 			{
 				ScopeChannels.Pinging.State = true;	// Set the pinging scope
@@ -252,9 +254,6 @@ namespace BelveTor.Services
 
 			ServiceStatusInfo = "Establishing Connection: Command Channel " + statusStr;
 
-			//In addition to ensuring canceling the async operation, the following statement causes
-			// e.Reply to be null, thus indicating the cancellation to the following methods
-			_SensorPinger.SendAsyncCancel();
 			// Uses the descriptor current at completion time, which may differ from the pinged one
 			// if StartPinging ran again.
 			StartMaintenanceService(_currentDescriptor);

@@ -207,8 +207,8 @@ namespace BelveTor.Services
                                                                    TextKey.TOOL_BLOB_DESCRIPTION);
 
         /// <summary>
-        /// Camera is a sensor-control entry marked NOT_ALLOWED_SINGLETON, so it is listed in the catalogue but
-        /// cannot be added as a tool.
+        /// Camera is a sensor-control entry marked NOT_ALLOWED_SINGLETON, so it is listed in the
+        /// catalogue but cannot be added as a tool.
         /// </summary>
         private readonly ToolBoxEntry _ToolCamera = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                      false,

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using BelveTor.Model.Annotations;
+using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
+using BelveTor.Model.Values;
 using Xunit;
 
 namespace BelveTor.Tests
@@ -39,34 +41,49 @@ namespace BelveTor.Tests
             }
         }
 
-        private static VectorAnnotationList Read(Action<BinaryWriter> write)
+        private static byte[] Bytes(Action<BinaryWriter> write)
         {
             var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream);
-            write(writer);
-            writer.Flush();
-            stream.Position = 0;
+            using (var writer = new BinaryWriter(stream))
+            {
+                write(writer);
+            }
+            return stream.ToArray();
+        }
 
+        private static VectorAnnotationList Read(Action<BinaryWriter> write)
+        {
             var list = new VectorAnnotationList();
-            list.Read(new BinaryReader(stream));
+            list.Read(new BinaryReader(new MemoryStream(Bytes(write))));
             return list;
         }
 
-        [Fact]
-        public void ReadsVectorAnnotationDataIntoTypedEntries()
+        /// <summary>The values take the data as a capture publishes it.</summary>
+        private static DataValue Publish(DictionaryObject dictionaryObject, byte[] deviceBytes)
         {
-            VectorAnnotationList list = Read(writer =>
-            {
-                WriteListHeader(writer, ToolType.LINE_DETECT_TOOL, 2);
+            DataValue value = new DataValueSet().MakeValue(false, dictionaryObject, 0, 0, new TransformSettings());
+            value.CompleteServerPublish(new BinaryReader(new MemoryStream(deviceBytes)), deviceBytes.Length);
+            return value;
+        }
 
-                WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_LINE_DETECT);
-                writer.Write(1f); writer.Write(2f); writer.Write(11f); writer.Write(12f);
-                WritePoints(writer, 1f, 2f, 6f, 7f);
-                WritePoints(writer, 3f, 9f);
+        [Fact]
+        public void ReadsVectorAndPixelAnnotationDataIntoTheirEntries()
+        {
+            var vector = (VectorAnnotationValue)Publish(
+                new VectorAnnotationObject(AccessType.READ_ONLY, "Sensor.Inspection.Tools.LineDetect.Results.Annotation", 201, 0),
+                Bytes(writer =>
+                {
+                    WriteListHeader(writer, ToolType.LINE_DETECT_TOOL, 2);
 
-                WriteShapeHeader(writer, 1, VectorAnnotationList.SHAPE_STATE_FAIL, VectorAnnotationList.SHAPE_TYPE_POLYGON);
-                WritePoints(writer, 0f, 0f, 10f, 10f, 10f, 20f, 0f, 20f);
-            });
+                    WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_LINE_DETECT);
+                    writer.Write(1f); writer.Write(2f); writer.Write(11f); writer.Write(12f);
+                    WritePoints(writer, 1f, 2f, 6f, 7f);
+                    WritePoints(writer, 3f, 9f);
+
+                    WriteShapeHeader(writer, 1, VectorAnnotationList.SHAPE_STATE_FAIL, VectorAnnotationList.SHAPE_TYPE_POLYGON);
+                    WritePoints(writer, 0f, 0f, 10f, 10f, 10f, 20f, 0f, 20f);
+                }));
+            VectorAnnotationList list = vector.VectorAnnotations;
 
             Assert.Equal(ToolType.LINE_DETECT_TOOL, list.ToolType);
             Assert.Equal(2u, list.Count);
@@ -86,6 +103,31 @@ namespace BelveTor.Tests
             Assert.Equal(5.0, polygon.TopmostSegmentCenterPoint.X);
             Assert.Equal(45.0, polygon.TopmostSegmentAngleDegrees, 6);
             Assert.Equal(20.0, polygon.BottommostSegmentCenterPoint.Y);
+
+            // Pixel header: UInt16 version, Int16 tool type, UInt16 shape state, UInt16 shape
+            // type, UInt32 count; then Int16 x, y per point.
+            var pixel = (PixelAnnotationValue)Publish(
+                new PixelAnnotationObject(AccessType.READ_ONLY, "Sensor.Inspection.Tools.Blob.Results.Pixels", 202, 0),
+                Bytes(writer =>
+                {
+                    writer.Write((ushort)1);
+                    writer.Write((short)ToolType.BLOB_TOOL);
+                    writer.Write(VectorAnnotationList.SHAPE_STATE_PASS);
+                    writer.Write(VectorAnnotationList.SHAPE_TYPE_POINTS);
+                    writer.Write(3u);
+                    foreach (short coordinate in new short[] { 4, 9, 2, 12, 7, 10 })
+                    {
+                        writer.Write(coordinate);
+                    }
+                }));
+
+            var points = Assert.IsType<PointAnnotationList>(pixel.PixelAnnotations);
+            Assert.Equal(ToolType.BLOB_TOOL, points.ToolType);
+            Assert.Equal(3u, points.TotalEntries);
+            Assert.Equal(12, points.Entries[1].Y);
+            Assert.Equal(2, points.MinimumXValue);
+            Assert.Equal(6, points.Width);
+            Assert.Equal(4, points.Height);
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace BelveTor.Tests
         private static DeviceDictionary ParseShippedFile()
         {
             // The session hands the parser the raw payload bytes and their length.
-            byte[] payload = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "dictionary.xml"));
+            byte[] payload = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(new Uri(typeof(DictionaryTests).Assembly.CodeBase).LocalPath), "Data", "dictionary.xml"));
             using (var reader = new BinaryReader(new MemoryStream(payload)))
             {
                 return new DeviceDictionaryParser().ParseDictionary(reader, payload.Length);

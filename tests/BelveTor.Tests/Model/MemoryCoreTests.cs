@@ -82,7 +82,7 @@ namespace BelveTor.Tests
 
         static Integer32Value Value(int numericID)
         {
-            var dictionaryObject = new Integer32Object(AccessType.RW, "Value" + numericID, numericID, numericID, new Integer32Range(-1000000, 1000000), 0);
+            var dictionaryObject = new Integer32Object(AccessType.READ_WRITE, "Value" + numericID, numericID, numericID, new Integer32Range(-1000000, 1000000), 0);
             return new Integer32Value(false, dictionaryObject, 0, 0, new TransformSettings());
         }
 

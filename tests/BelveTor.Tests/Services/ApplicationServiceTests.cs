@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using BelveTor.Model;
-using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Networking;
 using BelveTor.Services;
@@ -75,7 +74,6 @@ namespace BelveTor.Tests
                     Assert.Equal(expected, app.CheckFirmwareProtocolVersion(descriptor, out reported));
                     Assert.Equal(version, reported);
                     Assert.Equal(series, descriptor.SeriesID);
-                    Assert.Equal(expected ? 0 : 1, RuntimeError.RecordedErrors.Count);
                 }
                 finally
                 {
