@@ -46,11 +46,13 @@ namespace BelveTor.Services
                 throw new ArgumentNullException("sensorFamilies");
             };
 
-            // Use the assembly executable path as our base (emulators placed as a sibling folder)
-            var AssemblyDirectory = new FileInfo(Assembly.GetEntryAssembly().Location).Directory;
+            // Use the assembly executable path as our base (emulators placed as a sibling folder);
+            // a process started by another host (a test runner) has no entry assembly: then this
+            // library's own folder, which is the program's folder.
+            var AssemblyDirectory = new FileInfo((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location).Directory;
 
             // Always make sure VE emulators are installed first
-            var SensorSeries = (from ss in sensorFamilies.ToList() orderby ss.SeriesID == ProductFamily.BANNER_SENSOR_SERIES_VE select ss);
+            var SensorSeries = (from ss in sensorFamilies.ToList() orderby ss.SeriesID == ProductFamily.BANNER_SENSOR_SERIES_VE descending select ss);
 
             foreach (SensorFamily currentSensorSeries in SensorSeries)
             {

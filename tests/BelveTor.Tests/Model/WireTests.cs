@@ -134,6 +134,24 @@ namespace BelveTor.Tests
                 new SensorFamily("", "S1", "I1", 5000, 1, "IVUTG", "P1", "T1", "emu", "emu.exe", 752, 480));
         }
 
+        [Fact]
+        public void CompatiblePlatformList_ReadsNodesAndChecksInclusiveVersionRanges()
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            foreach (uint field in new uint[] { 1, 36, 2, 6000, 1, 3, 5010, 2, 2 })
+                writer.Write(field);
+            stream.Position = 0;
+            var platforms = new CompatiblePlatformAndVersionInfo();
+
+            Assert.True(platforms.FromStream(stream));
+            Assert.True(platforms.IsPlatformSupported(6000, 3));
+            Assert.False(platforms.IsPlatformSupported(6000, 4));
+            Assert.False(platforms.IsPlatformSupported(5010, 1));
+            Assert.True(platforms.IsPlatformSupportedRaw(0, 0));    // unset is platform 6000 version 1
+            Assert.False(new CompatiblePlatformAndVersionInfo().FromStream(new MemoryStream(new byte[] { 1, 0, 0, 0, 12, 0, 0, 0, 5, 0, 0, 0 })));
+        }
+
         [Theory]
         [InlineData(0, false, false, false)]
         [InlineData(109, true, false, false)]

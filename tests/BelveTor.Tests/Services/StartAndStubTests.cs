@@ -1,0 +1,222 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
+using BelveTor.Model;
+using BelveTor.Model.MemoryCore;
+using BelveTor.Model.Values;
+using BelveTor.Networking;
+using BelveTor.Services;
+using BelveTor.Stubs;
+using Xunit;
+
+namespace BelveTor.Tests
+{
+    /// <summary>
+    /// The stand-in sensor on 127.0.0.2 and a thread running a dispatcher, as the start program
+    /// has: the application's calls are made on it.
+    /// </summary>
+    public sealed class StandInFixture : IDisposable
+    {
+        public readonly SensorStub Sensor;
+        public readonly Dispatcher Dispatcher;
+        public readonly ApplicationService App;
+
+        public StandInFixture()
+        {
+            string folder = Path.GetDirectoryName(new Uri(typeof(StandInFixture).Assembly.CodeBase).LocalPath);
+            Sensor = new SensorStub(SensorStub.DEFAULT_ADDRESS, Path.Combine(folder, "Data", "stub-dictionary.xml"));
+            Sensor.Start();
+
+            Dispatcher dispatcher = null;
+            using (var ready = new ManualResetEvent(false))
+            {
+                new Thread(() =>
+                {
+                    dispatcher = Dispatcher.CurrentDispatcher;
+                    ready.Set();
+                    Dispatcher.Run();
+                }) { IsBackground = true }.Start();
+                ready.WaitOne();
+            }
+            Dispatcher = dispatcher;
+            App = Call(() => ApplicationService.Instance);
+        }
+
+        /// <summary>Runs the call on the dispatcher's thread and returns its result.</summary>
+        public T Call<T>(Func<T> call)
+        {
+            T result = default(T);
+            Exception error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    try { result = call(); }
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                }));
+                done.WaitOne();
+            }
+            if (error != null)
+                throw error;
+            return result;
+        }
+
+        public void Call(Action call)
+        {
+            Call(() => { call(); return 0; });
+        }
+
+        public void Dispose()
+        {
+            Call(() => App.StopService());
+            Sensor.Dispose();
+        }
+    }
+
+    [Collection("ApplicationService")]
+    public class StartAndStubTests : IClassFixture<StandInFixture>
+    {
+        private readonly StandInFixture _Fixture;
+
+        public StartAndStubTests(StandInFixture fixture)
+        {
+            _Fixture = fixture;
+        }
+
+        // J23: discovery, sending only to the stand-in's address, lists it from its reply.
+        [Fact]
+        public void Discovery_FindsTheStandIn()
+        {
+            Assert.Equal(SensorStub.DEFAULT_ADDRESS, SensorDiscoverySettings.BroadcastAddress.ToString());
+            var app = _Fixture.App;
+            try
+            {
+                // Enabled here, on the dispatcher's thread, in case other tests switched them off.
+                _Fixture.Call(() =>
+                {
+                    app.NetworkNeighborhoodDiscoveryService.IsEnabled = true;
+                    app.SensorNeighborhoodDiscoveryService.IsEnabled = true;
+                });
+                SensorDescriptor found = null;
+                for (int i = 0; i < 50 && found == null; i++)
+                {
+                    Thread.Sleep(200);
+                    found = _Fixture.Call(() =>
+                    {
+                        app.SensorNeighborhoodDiscoveryService.ForceRefresh();
+                        return app.SensorNeighborhoodDiscoveryService.DiscoveredSensors.FirstOrDefault(d => d.IPAddress.Text == SensorStub.DEFAULT_ADDRESS);
+                    });
+                }
+
+                Assert.NotNull(found);
+                Assert.Equal(_Fixture.Sensor.Name, found.Name);
+                Assert.Equal(_Fixture.Sensor.MACAddress, found.MACAddress.Text);
+                Assert.Equal(ProductFamily.BANNER_SENSOR_SERIES_VE, found.SeriesID);
+                Assert.True(found.IsVESensor);
+            }
+            finally
+            {
+                _Fixture.Call(() =>
+                {
+                    app.NetworkNeighborhoodDiscoveryService.IsEnabled = false;
+                    app.SensorNeighborhoodDiscoveryService.IsEnabled = false;
+                });
+            }
+        }
+
+        // J26: connect runs ping, maintenance channel, version check and login query against the
+        // stand-in; its user table refuses a wrong password and grants the right one.
+        [Fact]
+        public void Connect_ReachesLogin_WrongPasswordRefused()
+        {
+            var app = _Fixture.App;
+            var descriptor = Connect();
+
+            uint token;
+            uint wrong = _Fixture.Call(() => app.AttemptLogin("admin", "wrong", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_SAVE_FAILED, wrong);
+            Assert.Equal("", descriptor.LoginName);
+
+            uint right = _Fixture.Call(() => app.AttemptLogin("admin", "admin", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, right);
+            Assert.Equal("admin", descriptor.LoginName);
+            Assert.Equal(115, descriptor.SensorFirmwareProtocolVersion);
+        }
+
+        // J27: the VE session reads release type, protocol version and field of view over the
+        // command channel, downloads the stand-in's dictionary, parses it and builds the Sensor
+        // from it. (Right after, binding the well-known values meets the first one the small
+        // dictionary lacks and the session aborts; with them all, the first value read would
+        // complete through WPF's Application, which Mono lacks.)
+        [Fact]
+        public void Session_DownloadsAndParsesTheStandInsDictionary()
+        {
+            var app = _Fixture.App;
+            var session = app.VESensorSessionService;
+            Connect();
+
+            Sensor sensor = null;
+            var built = new ManualResetEventSlim();
+            PropertyChangedEventHandler onChanged = (s, e) =>
+            {
+                if (e.PropertyName == "Sensor" && session.Sensor != null && sensor == null)
+                {
+                    sensor = session.Sensor;
+                    built.Set();
+                }
+            };
+            session.PropertyChanged += onChanged;
+            try
+            {
+                _Fixture.Call(() => app.StartSessionService());
+                Assert.True(built.Wait(20000));
+            }
+            finally
+            {
+                session.PropertyChanged -= onChanged;
+            }
+
+            lock (_Fixture.Sensor.CommandLog)
+                Assert.Contains("read " + StubCommandPort.OBJECT_MODEL_ID, _Fixture.Sensor.CommandLog);
+            Assert.IsType<EnumerationValue>(sensor.GetDataValue("Sensor.Components.Imager.Trigger"));
+            Assert.IsType<CommandValue>(sensor.GetDataValue("Sensor.System.ProductChange.RemoveInspection"));
+            Assert.IsType<FloatValue>(sensor.GetDataValue(22));
+            Assert.Equal(752, sensor.FOVMaximumWidth);
+
+            // Let the session settle before the next test restarts the connection.
+            for (int i = 0; i < 100 && session.ServiceState == ServiceStateType.SERVICE_STARTING; i++)
+                Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// Starts the connect sequence afresh against the stand-in and waits for its login
+        /// question; returns the descriptor used.
+        /// </summary>
+        private SensorDescriptor Connect()
+        {
+            var app = _Fixture.App;
+            var descriptor = new SensorDescriptor { IPAddress = IPv4Address.Parse(SensorStub.DEFAULT_ADDRESS) };
+            var required = new ManualResetEventSlim();
+            EventHandler<BaseSensorDescriptor> onRequired = (s, d) => required.Set();
+            app.LoginRequired += onRequired;
+            try
+            {
+                _Fixture.Call(() =>
+                {
+                    app.StopService();
+                    app.StartService(descriptor);
+                });
+                Assert.True(required.Wait(20000));
+            }
+            finally
+            {
+                app.LoginRequired -= onRequired;
+            }
+            return descriptor;
+        }
+    }
+}
