@@ -53,7 +53,7 @@ namespace BelveTor.Common.Collections
             // The items are taken now, on the source's thread, while the change is fresh.
             var oldItems = e.OldItems == null ? null : e.OldItems.Cast<T>().ToArray();
             var newItems = e.NewItems == null ? null : e.NewItems.Cast<T>().ToArray();
-            _dispatcher.BeginInvoke(new Action(() =>
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 if (oldItems != null)
                     _items.RemoveRange(e.OldStartingIndex, oldItems.Length);

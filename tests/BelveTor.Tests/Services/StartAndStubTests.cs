@@ -16,7 +16,7 @@ namespace BelveTor.Tests
 {
     /// <summary>
     /// The stand-in sensor on 127.0.0.2 and a thread running a dispatcher, as the start program
-    /// has: the application's calls are made on it.
+    /// has: the application's calls are made on it. The discovery settings come from App.config.
     /// </summary>
     public sealed class StandInFixture : IDisposable
     {
@@ -42,7 +42,9 @@ namespace BelveTor.Tests
                 ready.WaitOne();
             }
             Dispatcher = dispatcher;
-            App = Call(() => ApplicationService.Instance);
+            // Discovery starts switched off: J23 switches it on once it has checked that the
+            // settings send only to the stand-in.
+            App = Call(() => ApplicationServiceTests.App());
         }
 
         /// <summary>Runs the call on the dispatcher's thread and returns its result.</summary>
@@ -95,7 +97,7 @@ namespace BelveTor.Tests
             var app = _Fixture.App;
             try
             {
-                // Enabled here, on the dispatcher's thread, in case other tests switched them off.
+                // Enabled on the dispatcher's thread, whose dispatcher then runs their timers.
                 _Fixture.Call(() =>
                 {
                     app.NetworkNeighborhoodDiscoveryService.IsEnabled = true;
