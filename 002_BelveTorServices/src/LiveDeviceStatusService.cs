@@ -163,51 +163,51 @@ namespace BelveTor.Services
                 }
                 else
                 {
-                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_FORCED))
+                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_INSPECTION_DIRECTORY))
                     {
-                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_FORCED);
+                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_INSPECTION_DIRECTORY);
                     }
                     else
                     {
-                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_CREDENTIALS))
+                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_LOG_FULL))
                         {
-                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_REMOTE_GUI_CREDENTIALS);
+                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_LOG_FULL);
                         }
                         else
                         {
-                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_DISCOVERY))
+                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE))
                             {
-                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_DISCOVERY);
+                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE);
                             }
                             else
                             {
-                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_ONBOARD_DISPLAY))
+                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_FAIL))
                                 {
-                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_REBOOTING_FROM_ONBOARD_DISPLAY);
+                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_FAIL);
                                 }
                                 else
                                 {
-                                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_ADDRESS_CHANGE_FROM_DISCOVERY))
+                                    if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_PASS))
                                     {
-                                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_IP_ADDRESS_CHANGE_FROM_DISCOVERY);
+                                        FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_LIVE_PASS);
                                     }
                                     else
                                     {
-                                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_REBOOT_FROM_USER))
+                                        if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PRODUCT_CHANGE))
                                         {
-                                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_REBOOT_FROM_USER);
+                                            FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PRODUCT_CHANGE);
                                         }
                                         else
                                         {
-                                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_COMMAND_CHANNEL))
+                                            if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_RESULTS_SENDING))
                                             {
-                                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FROM_COMMAND_CHANNEL);
+                                                FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_PERIODIC_RESULTS_SENDING);
                                             }
                                             else
                                             {
-                                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FW_UPDATE_REBOOTING))
+                                                if (_KickoffRequest == Convert.ToUInt16(DeviceStatus.KickoffReasonType.KICKOFF_MANUAL_TEACH))
                                                 {
-                                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_FW_UPDATE_REBOOTING);
+                                                    FireKickoffReasonEvent(DeviceStatus.KickoffReasonType.KICKOFF_MANUAL_TEACH);
                                                 }
                                             }
                                         }

@@ -53,6 +53,16 @@ namespace BelveTor.Model.Common
 
       // 50 -> firmware update reboot (from network stack)
       KICK_OFF_REQUEST_FW_UPDATE_REBOOTING = 50,
+
+      // 60-67 -> requests that the live status service reports by name
+      KICKOFF_INSPECTION_DIRECTORY = 60,
+      KICKOFF_LOG_FULL = 61,
+      KICKOFF_PERIODIC_LIVE = 62,
+      KICKOFF_PERIODIC_LIVE_FAIL = 63,
+      KICKOFF_PERIODIC_LIVE_PASS = 64,
+      KICKOFF_PRODUCT_CHANGE = 65,
+      KICKOFF_PERIODIC_RESULTS_SENDING = 66,
+      KICKOFF_MANUAL_TEACH = 67,
     }
 
   /// <summary>
