@@ -279,7 +279,7 @@ namespace BelveTor.Services
 			// its own state is RUNNING.
 			if (e.State == ServiceStateType.SERVICE_ABORTED || e.State == ServiceStateType.SERVICE_STOPPED )
 			{
-			    RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_CONNECTION_FAILED_TIMEOUT, "The maintenanceService connection failed");
+			    RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.MaitenanceServiceFailed, "The maintenanceService connection failed");
 				_currentDescriptor.IsConnecting = false;
 				if (ServiceState == ServiceStateType.SERVICE_RUNNING)
 				{
@@ -430,7 +430,7 @@ namespace BelveTor.Services
 				// False is returned both here and on latched errors, so callers must check
 				// RecordedErrors to tell failure from "no login needed".
 				descriptor.IsConnecting = false;
-				RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.E_CONNECTION_FAILED_TIMEOUT, "The sensor cannot be found on the network");
+				RuntimeError.Latch(ErrorLocationType.LOCATION_APPLICATIONSERVICE, ErrorCodeType.MaitenanceServiceFailed, "The sensor cannot be found on the network");
 				RuntimeError.RegisterFirst();
 				return false;
 			}

@@ -206,7 +206,7 @@ namespace BelveTor.Services
 			}
 
 			// Any close, timeout or communication failure aborts the service.
-			if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
+			if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
 				StopService(isAborted: true);
 		}
 

@@ -260,7 +260,6 @@ namespace BelveTor.Services
                 }
             }
             else if (e.EventType == ChannelStateType.CONNECTION_ABORTED ||
-                     e.EventType == ChannelStateType.CONNECTION_LOST ||
                      e.EventType == ChannelStateType.CONNECTION_LOST)
             {
                 // A dropped, silent or closed peer aborts the service; reconnecting needs a new

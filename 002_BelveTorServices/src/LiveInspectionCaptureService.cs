@@ -128,7 +128,7 @@ namespace BelveTor.Services
                         _ScopeChannels.Running.State = true;
                         BeginReceivingNextInspectionLocked();
                     }
-                    else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
+                    else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
                     {
                         StopService(true);
                     }

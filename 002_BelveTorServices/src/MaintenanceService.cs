@@ -407,29 +407,38 @@ namespace BelveTor.Services
            Log.DebugFormat("OnPortStateEvent (Event==>{0})", e.EventType.ToString());
            switch (e.EventType)
            {
-              case MaintenanceOperationEventType.INTERNAL_ERROR:
-              case MaintenanceOperationEventType.INSPECTION_UPLOAD_ERROR_FEATURE_INCOMPATIBLE:
+              case MaintenanceOperationEventType.InsufficientMemory:
+              case MaintenanceOperationEventType.UploadVersionMismatch:
+              case MaintenanceOperationEventType.UploadDeviceClassMismatch:
               case MaintenanceOperationEventType.INSPECTION_UPLOAD_ERROR_PARAM:
-              case MaintenanceOperationEventType.IMAGE_UPLOAD_ERROR_TIMEOUT:
+              case MaintenanceOperationEventType.UploadPlatformMismatch:
+              case MaintenanceOperationEventType.UploadParseInspectionFailed:
+              case MaintenanceOperationEventType.UploadParseImageAndAnimationsFailed:
                   RuntimeError.Register(ErrorLocationType.PORT_MAINTENANCE_CHANNEL, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
                  break;
 
-              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_BAD_HEADER:
+              case MaintenanceOperationEventType.DownloadMemoryError:
               case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_NO_SUCH_INSPECTION:
               case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_ERROR_PARAM:
                   RuntimeError.Register(ErrorLocationType.PORT_MAINTENANCE_CHANNEL, (ErrorCodeType)((int)e.EventType + (int)ErrorCodeType.MaintenanceMonitorPortMinError), e.EventType.ToString());
                   break;
 
-              case MaintenanceOperationEventType.DISCONNECTED:
-              case MaintenanceOperationEventType.INSPECTION_UPLOAD_REQUEST_COMPLETED:
-              case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_REQUEST_COMPLETED:
+              case MaintenanceOperationEventType.PowerDown:
+              case MaintenanceOperationEventType.UploadNotCompleted:
+              case MaintenanceOperationEventType.DownloadNotCompleted:
               case MaintenanceOperationEventType.INSPECTION_UPLOAD_COMPLETED:
               case MaintenanceOperationEventType.INSPECTION_DOWNLOAD_COMPLETED:
-              case MaintenanceOperationEventType.SEND_SUCCESS:
-              case MaintenanceOperationEventType.SUCCESS:
+              case MaintenanceOperationEventType.DeviceSettingsUploaded:
+              case MaintenanceOperationEventType.DeviceSettingsDownloaded:
               case MaintenanceOperationEventType.SENSOR_INFO_REQUEST_COMPLETED:
-              case MaintenanceOperationEventType.DEVICE_SETTINGS_UPLOAD_REQUEST_ERROR:
+              case MaintenanceOperationEventType.SensorInfoMaskAndDisplayCodeDeleted:
+              case MaintenanceOperationEventType.DISCONNECTED:
+              case MaintenanceOperationEventType.InvalidSettingsBlock:
               case MaintenanceOperationEventType.FILE_UPLOAD_COMPLETED:
+              case MaintenanceOperationEventType.UploadMoreAnimations:
+              case MaintenanceOperationEventType.UploadParseAnimationsFailed:
+              case MaintenanceOperationEventType.UploadAnimationLengthFailed:
+              case MaintenanceOperationEventType.UploadAnimationDataLengthFailed:
 					  break;
 
               default:

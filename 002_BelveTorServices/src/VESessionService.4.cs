@@ -156,7 +156,7 @@ namespace BelveTor.Services
         //
         private readonly ToolBoxEntry _ToolArea = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    false,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
             "Area",
                                                                    1,
                                                                    TextKey.TOOL_AREA_NAME,
@@ -168,7 +168,7 @@ namespace BelveTor.Services
         /// </summary>
         private readonly ToolBoxEntry _ToolAverageGray = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                           false,
-                                                                          AddToolRuleType.ALLOWED,
+                                                                          AddToolRuleType.ADD_ONLY_ONCE,
                                                                           "AverageGray",
                                                                           12,
                                                                           TextKey.TOOL_AVGGRAY_NAME,
@@ -176,7 +176,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBarcode = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                       true,
-                                                                      AddToolRuleType.ALLOWED,
+                                                                      AddToolRuleType.ADD_ONLY_ONCE,
                                                                       "Barcode",
                                                                       7,
                                                                       TextKey.TOOL_BARCODE_NAME,
@@ -184,7 +184,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBead = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    true,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
                                                                    "Bead",
                                                                    11,
                                                                    TextKey.TOOL_BEAD_NAME,
@@ -192,7 +192,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBlemish = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                       false,
-                                                                      AddToolRuleType.ALLOWED,
+                                                                      AddToolRuleType.ADD_ONLY_ONCE,
                                                                       "Blemish",
                                                                       5,
                                                                       TextKey.TOOL_BLEMISH_LOGIC_NAME,
@@ -200,7 +200,7 @@ namespace BelveTor.Services
 
         private readonly ToolBoxEntry _ToolBlob = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                    false,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
                                                                    "Blob",
                                                                    10,
                                                                    TextKey.TOOL_BLOB_NAME,
@@ -218,17 +218,17 @@ namespace BelveTor.Services
                                                                      TextKey.TOOL_VISION_CAM_CFG_NAME,
                                                                      TextKey.TOOL_VISION_CAM_CFG_DESCRIPTION);
 
-        private readonly ToolBoxEntry _ToolEdge = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ALLOWED,
+        private readonly ToolBoxEntry _ToolEdge = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ADD_ONLY_ONCE,
                                                                    "Edge", 14,
                                                                    TextKey.TOOL_EDGE_NAME, TextKey.TOOL_EDGE_DESCRIPTION);
 
         private readonly ToolBoxEntry _ToolLocateEx = new ToolBoxEntry(ToolCategoryType.IMAGE, false,
-                                                                       AddToolRuleType.ALLOWED,
+                                                                       AddToolRuleType.ADD_ONLY_ONCE,
                                                                        "LocateEx", 17,
                                                                        TextKey.TOOL_LOCATEEX_NAME,
                                                                        TextKey.TOOL_LOCATEEX_DESCRIPTION);
 
-        private readonly ToolBoxEntry _ToolMatch = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ALLOWED,
+        private readonly ToolBoxEntry _ToolMatch = new ToolBoxEntry(ToolCategoryType.IMAGE, false, AddToolRuleType.ADD_ONLY_ONCE,
                                                                     "Match", 3,
                                                                     TextKey.TOOL_MATCH_NAME,
                                                                     TextKey.TOOL_MATCH_DESCRIPTION);
@@ -236,7 +236,7 @@ namespace BelveTor.Services
         //
         // group [1] Measurement Tools
         private readonly ToolBoxEntry _ToolMath = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
                                                                    "Math", 13,
                                                                    TextKey.TOOL_MATH_NAME, TextKey.TOOL_MATH_DESCRIPTION);
 
@@ -245,7 +245,7 @@ namespace BelveTor.Services
         /// them in separate groups.
         /// </summary>
         private readonly ToolBoxEntry _ToolMeasure = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
-                                                                      AddToolRuleType.ALLOWED,
+                                                                      AddToolRuleType.ADD_ONLY_ONCE,
                                                                       "Measure", 18,
                                                                       TextKey.TOOL_MEASURE_NAME,
                                                                       TextKey.TOOL_MEASURE_DESCRIPTION);
@@ -254,7 +254,7 @@ namespace BelveTor.Services
         /// Object is declared under the measurement group but uses the IMAGE category.
         /// </summary>
         private readonly ToolBoxEntry _ToolObject = new ToolBoxEntry(ToolCategoryType.IMAGE, false,
-                                                                     AddToolRuleType.ALLOWED,
+                                                                     AddToolRuleType.ADD_ONLY_ONCE,
                                                                      "Object", 16,
                                                                      TextKey.TOOL_OBJECT_NAME,
                                                                      TextKey.TOOL_OBJECT_DESCRIPTION);
@@ -262,7 +262,7 @@ namespace BelveTor.Services
         //
         // group [2] Logic Tools
         private readonly ToolBoxEntry _ToolLogic = new ToolBoxEntry(ToolCategoryType.ANALYSIS, false,
-                                                                    AddToolRuleType.ALLOWED,
+                                                                    AddToolRuleType.ADD_ONLY_ONCE,
                                                                     "Logic", 19,
                                                                     TextKey.TOOL_LOGIC_NAME, TextKey.TOOL_LOGIC_DESCRIPTION);
         /// <summary>
@@ -271,14 +271,14 @@ namespace BelveTor.Services
         /// </summary>
         private readonly ToolBoxEntry _ToolLineDetect = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                     false,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
                                                                     "LineDetect",
                                                                     20,
                                                                     TextKey.TOOL_LINEDETECT_NAME,
                                                                     TextKey.TOOL_LINEDETECTION_DESCRIPTION);
         private readonly ToolBoxEntry _ToolCircleDetect = new ToolBoxEntry(ToolCategoryType.IMAGE,
                                                                     false,
-                                                                   AddToolRuleType.ALLOWED,
+                                                                   AddToolRuleType.ADD_ONLY_ONCE,
                                                                     "CircleDetect",
                                                                     21,
                                                                     TextKey.TOOL_CIRCLEDETECT_NAME,
@@ -384,7 +384,7 @@ namespace BelveTor.Services
             _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_MILLIMETERS);
             _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_FEET);
             _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_METERS);
-            _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_THOUSANDTHS);
+            _AvailableCalibrationUnits.Add(UnitsType.INCH_FRACTIONAL);
             _AvailableCalibrationUnits.Add(UnitsType.SPATIAL_YARDS);
 
 

@@ -500,18 +500,18 @@ namespace BelveTor.Services
 
         #region Byte Array Converters for Complex Values
         /// <summary>
-        /// Runs when a calibration settings send finishes. Any of the listed rejected, failed or
+        /// Runs when a calibration settings send finishes. Any of the five expired, not-found or
         /// timeout states counts as the sensor rejecting the settings and registers an
         /// E_CALIBRATION_NAK error. Every other state, including ones not listed
         /// here, registers no error.
         /// </summary>
         private void _CalibrationSettingsDataValue_ClientRequestCompleted(object sender, ClientRequestCompletedEventArgs e)
         {
-            if (e.DataValueState == DataValueState.WRITE_REJECTED_BY_CLIENT ||
-                e.DataValueState == DataValueState.COMMAND_FAILED ||
+            if (e.DataValueState == DataValueState.REQUEST_EXPIRED ||
+                e.DataValueState == DataValueState.SENT_RESPONSE_NOT_FOUND ||
+                e.DataValueState == DataValueState.UNKNOWN_TIMEOUT ||
                 e.DataValueState == DataValueState.WRITE_REJECTED_TIMEOUT ||
-                e.DataValueState == DataValueState.WRITE_REJECTED_BY_SERVER ||
-                e.DataValueState == DataValueState.WRITE_REJECTED_TIMEOUT)
+                e.DataValueState == DataValueState.READY_SYNCBACK_FAILED_TIMEOUT)
             {
                 RuntimeError.Register(ErrorLocationType.CALIBRATION_SETTING, ErrorCodeType.E_CALIBRATION_NAK, "Unable to apply new Calibration Settings");
             }

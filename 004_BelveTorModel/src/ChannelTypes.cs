@@ -118,7 +118,27 @@ namespace BelveTor.Model
         FW_UPDATE_STATUS = 32,
         FW_UPDATE_ERROR = 33,
         FW_UPDATE_TIMEOUT = 34,
-        INTERNAL_ERROR = 35
+        INTERNAL_ERROR = 35,
+
+        // 36-53 -> events that the maintenance service handles by name
+        InsufficientMemory = 36,
+        UploadVersionMismatch = 37,
+        UploadDeviceClassMismatch = 38,
+        UploadPlatformMismatch = 39,
+        UploadParseInspectionFailed = 40,
+        UploadParseImageAndAnimationsFailed = 41,
+        DownloadMemoryError = 42,
+        PowerDown = 43,
+        UploadNotCompleted = 44,
+        DownloadNotCompleted = 45,
+        DeviceSettingsUploaded = 46,
+        DeviceSettingsDownloaded = 47,
+        SensorInfoMaskAndDisplayCodeDeleted = 48,
+        InvalidSettingsBlock = 49,
+        UploadMoreAnimations = 50,
+        UploadParseAnimationsFailed = 51,
+        UploadAnimationLengthFailed = 52,
+        UploadAnimationDataLengthFailed = 53
     }
 
     /// <summary>Type of a network packet</summary>

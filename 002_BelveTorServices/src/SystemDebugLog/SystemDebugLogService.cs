@@ -380,7 +380,7 @@ namespace BelveTor.Services.SystemDebugLog
 				// each payload.
 				_CapturePort.BeginReceive(new ReceiveBuffer(0));
 			}
-			else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
+			else if (e.EventType == ChannelStateType.CONNECTION_LOST || e.EventType == ChannelStateType.CONNECTION_ABORTED)
 			{
 				StopService(isAborted: true);
 			}

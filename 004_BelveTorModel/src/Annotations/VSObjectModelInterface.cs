@@ -117,6 +117,8 @@ namespace BelveTor.Model.Common
         /// <summary>AKA milli-inches</summary>
         SPATIAL_THOUSANDTHS = 155,
         SPATIAL_INCHES = 160,
+        /// <summary>Inches shown as fractions, e.g. 3/8</summary>
+        INCH_FRACTIONAL = 165,
         SPATIAL_FEET = 170,
         SPATIAL_YARDS = 175,
         SPATIAL_USER_STRING = 199,

@@ -29,8 +29,9 @@ namespace BelveTor.Model.ErrorHandling
         // ERRs not caught between 10002 and 10004..
 
         E_SENSOR_PING_FAILED = 10005,
+        MaitenanceServiceFailed = 10006,
 
-        // ERRs not caught between 10006 and 10009..
+        // ERRs not caught between 10007 and 10009..
 
         E_CONNECTION_FAILED_SOCKET_NULL = 10010,
         E_CONNECTION_FAILED_SOCKET_CLOSED = 10011,

@@ -16,6 +16,11 @@ namespace BelveTor.Model.Inspections
         /// The sensor does not offer the tool and gives no reason, so the availability text is the
         /// unknown one.
         /// </summary>
-        NOT_AVAILABLE
+        NOT_AVAILABLE,
+        /// <summary>
+        /// The tool may be added once; the toolbox's own rule for its tools until the sensor's
+        /// list of addable tools arrives.
+        /// </summary>
+        ADD_ONLY_ONCE
     }
 }

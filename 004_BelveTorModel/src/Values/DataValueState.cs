@@ -24,6 +24,12 @@ namespace BelveTor.Model.Values
         EXECUTE_FINISHED,
         EXECUTE_ERROR,
 
-        COMMAND_FAILED
+        COMMAND_FAILED,
+
+        // Ends of a request that the calibration settings send reports as rejected
+        REQUEST_EXPIRED,
+        SENT_RESPONSE_NOT_FOUND,
+        UNKNOWN_TIMEOUT,
+        READY_SYNCBACK_FAILED_TIMEOUT
     }
 }
