@@ -260,9 +260,9 @@ namespace BelveTor.Model.Annotations
             // Both ends of the run update the bounds, with the column as x and the row as y.
             // Convert.ToInt16 throws for indices above 32767.
             UpdatePixelRanges((short)Convert.ToInt16(columnStartIndex), (short)Convert.ToInt16(rowIndex));
-            UpdatePixelRanges((short)Convert.ToInt16(columnEndIndex), (short)Convert.ToInt16(rowIndex));
             _Entries[_TotalEntries].Set(rowIndex, columnStartIndex, columnEndIndex);
             _TotalEntries++;
+            UpdatePixelRanges((short)Convert.ToInt16(columnEndIndex), (short)Convert.ToInt16(rowIndex));
         }
 
         public StreakAnnotationList() : base() { }

@@ -117,7 +117,7 @@ namespace BelveTor.Model.Values
             {
                 _Actual.Clear();
                 _Actual.AddRange(value);
-                FirePropertyChanged("ActualValues");
+                FirePropertyChanged("ActualValue");
             }
         }
 
@@ -169,7 +169,7 @@ namespace BelveTor.Model.Values
                     var value = AssociatedEnums[tmp];
                     _Actual.Add(value);
                 }
-                FirePropertyChanged("ActualList");
+                FirePropertyChanged("ActualValue");
                 Log.DebugFormat("Binary Enumlist Count: {0}", count);
                 if (HasLimits)
                 {

@@ -387,11 +387,11 @@ namespace BelveTor.Model.Values
             {
                 lSB.AppendFormat("{0} {1}\r\n", i, _ActualValue[i].ToString());
                 // Stops after index 10, so up to eleven entries are printed before the "more
-                // entries" line. With 15 entries it prints 0 to 10 and then "... and 5 more
-                // entries", which counts index 10 a second time.
+                // entries" line. With 15 entries it prints 0 to 10 and then "... and 4 more
+                // entries".
                 if (i > 9)
                 {
-                    lSB.AppendFormat("... and {0} more entries", _ActualValue.Count - i);
+                    lSB.AppendFormat("... and {0} more entries", _ActualValue.Count - i - 1);
                     break;
                 }
             }

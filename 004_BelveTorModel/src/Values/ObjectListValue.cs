@@ -409,10 +409,10 @@ public class ObjectListValue : AggregateDataValue
                 item.polarity);
 
             // The counter is checked after appending, so 11 objects are listed before the summary.
-            // For example, with 15 objects the summary says 5 more, although 4 remain unlisted.
+            // For example, with 15 objects the summary says 4 more.
             if (++currentIndex > NUM_EDGES_TO_RETURN)
             {
-                sb.AppendFormat("... {0} more objects...", ActualValue.Count - NUM_EDGES_TO_RETURN);
+                sb.AppendFormat("... {0} more objects...", ActualValue.Count - currentIndex);
                 break;
             }
         }

@@ -374,7 +374,7 @@ namespace BelveTor.Model.Values
         //return only top entries (Wall Sanity Check!!)
         if (i > 9)
         {
-          builder.AppendFormat("... and {0} more entries", _ActualValue.Count - i);
+          builder.AppendFormat("... and {0} more entries", _ActualValue.Count - i - 1);
           break;
         }
       }

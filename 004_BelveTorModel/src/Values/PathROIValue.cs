@@ -447,7 +447,7 @@ namespace BelveTor.Model.Values
 
                     foreach (EnumerationValue.EnumerationRule shapeMapping in rules.Shapes)
                     {
-                        switch (shapeType)
+                        switch (shapeMapping.enumValue)
                         {
                             
                             case (UInt16)ROIShapeType.LinePath:

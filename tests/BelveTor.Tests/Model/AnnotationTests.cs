@@ -206,5 +206,20 @@ namespace BelveTor.Tests
             Assert.Equal(5, list.Width);
             Assert.Equal(8, list.Height);
         }
+
+        [Fact]
+        public void StreakBoundsCoverBothEndsOfEveryRun()
+        {
+            // The first run seeds the bounds; its start column must stay in them.
+            var list = new StreakAnnotationList();
+            list.Open(1, ToolType.BLOB_TOOL, 0, VectorAnnotationList.SHAPE_TYPE_STREAKS, 2);
+            list.AddEntry(4, 2, 9);
+            list.AddEntry(5, 3, 6);
+            list.Close();
+
+            Assert.Equal(2, list.MinimumXValue);
+            Assert.Equal(8, list.Width);
+            Assert.Equal(2, list.Height);
+        }
     }
 }

@@ -360,5 +360,74 @@ namespace BelveTor.Tests
             StringValue.Rules rules = new StringValue.Rules(1, 32, type, type == StringValue.StringType.ToolName);
             Assert.Equal(expected, rules.ValidateString(text, new List<string> { "Edge 2" }));
         }
+
+        /// <summary>
+        /// A path ROI's limits list the shapes the tool allows; each listed shape is allowed, not
+        /// the shape the value holds now.
+        /// </summary>
+        [Fact]
+        public void PathRulesAllowEachListedShape()
+        {
+            PathROIValue path = (PathROIValue)new DataValueSet().MakeValue(false, new PathROIObject(AccessType.READ_WRITE, "Sensor.Test.Path", 109, 0), 0, 0, new TransformSettings());
+            path.HasLimits = true;
+            Publish(path, Bytes(w =>
+            {
+                w.Write((ushort)0); w.Write((ushort)0); w.Write((ushort)ROIShapeType.LinePath);
+                w.Write(10f); w.Write(20f); w.Write(110f); w.Write(20f); w.Write(8u);
+                w.Write((ushort)60); w.Write((ushort)1);
+                for (int i = 0; i < 4; i++) w.Write((ushort)0);
+                for (int i = 0; i < 6; i++) w.Write(0f);
+                w.Write(0u); w.Write(0u); w.Write(2u); w.Write(0u);
+                w.Write((ushort)ROIShapeType.LinePath); w.Write((ushort)0);
+                w.Write((ushort)ROIShapeType.ArcPath); w.Write((ushort)0);
+            }));
+            Assert.Equal(new[] { ROIShapeType.LinePath, ROIShapeType.ArcPath }, path.PathRules.AllowedPaths.ToArray());
+        }
+
+        /// <summary>
+        /// An enumeration list announces its actual value under that name when the sensor
+        /// publishes it and when a write finishes.
+        /// </summary>
+        [Fact]
+        public void EnumListAnnouncesItsActualValue()
+        {
+            EnumListValue modes = (EnumListValue)new DataValueSet().MakeValue(false, new EnumListObject(AccessType.READ_WRITE, "Sensor.Test.Modes", 111, 0, ModeSet()), 0, 0, new TransformSettings());
+            int notices = 0;
+            modes.PropertyChanged += (s, e) => { if (e.PropertyName == "ActualValue") notices++; };
+
+            Publish(modes, Bytes(w => { w.Write(2u); w.Write(0); w.Write(2); }));
+            Assert.Equal(new[] { "Off", "Auto" }, modes.ActualValue.Select(e => e.TextID).ToArray());
+            Assert.Equal(1, notices);
+
+            modes.PendingValue = new[] { modes.AssociatedEnums[1] };
+            modes.CompleteClientWriteToServer(DataValueState.WRITE_FINISHED);
+            Assert.Equal("On", modes.ActualValue.Single().TextID);
+            Assert.Equal(2, notices);
+        }
+
+        /// <summary>
+        /// The text forms of long lists list the first eleven entries and then count the ones
+        /// left out.
+        /// </summary>
+        [Fact]
+        public void LongListTextCountsTheEntriesLeftOut()
+        {
+            DataValueSet set = new DataValueSet();
+            ObjectListValue objects = (ObjectListValue)set.MakeValue(false, new ObjectListObject(AccessType.READ_ONLY, "Sensor.Test.Objects", 112, 0, RangeTypeDefs()), 0, 0, new TransformSettings());
+            Publish(objects, Bytes(w => { w.Write(12); for (int i = 0; i < 12 * 7; i++) w.Write(0); }));
+            Assert.EndsWith("... 1 more objects...", objects.ToString());
+
+            OperandListValue operands = (OperandListValue)set.MakeValue(false, new OperandListObject(AccessType.READ_ONLY, "Sensor.Test.Operands", 113, 0), 0, 0, new TransformSettings());
+            Publish(operands, Bytes(w => { w.Write(12); for (int i = 0; i < 12; i++) { w.Write(1); w.Write(2); w.Write(3); w.Write(new byte[20]); w.Write(0); } }));
+            Assert.EndsWith("... and 1 more entries", operands.ToString());
+
+            GenericReferenceListValue references = (GenericReferenceListValue)set.MakeValue(false, new GenericReferenceListObject(AccessType.READ_ONLY, "Sensor.Test.References", 114, 0), 0, 0, new TransformSettings());
+            Publish(references, Bytes(w =>
+            {
+                w.Write((ushort)1); w.Write((ushort)0); w.Write(12);
+                for (int i = 0; i < 12; i++) { w.Write(GenericReferenceListValue.GENERIC_REFERENCE_TYPE_VCI_INPUT_BLOCK); w.Write(1); w.Write(2); w.Write(3); w.Write(new byte[20]); w.Write(0); }
+            }));
+            Assert.EndsWith("... and 1 more entries", references.ToString());
+        }
     }
 }
