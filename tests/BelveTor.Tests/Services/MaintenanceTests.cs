@@ -114,7 +114,8 @@ namespace BelveTor.Tests
         }
 
         // J36 firmware: the manifest is previewed, then the whole file goes up and the status
-        // replies come in to the last one (rebooting); a file without a manifest is refused.
+        // replies come in to the last one (rebooting); a manifest the sensor finds invalid stops
+        // the update.
         [Fact]
         public void Firmware_SendsManifestThenUpdate_StatusesToTheEnd()
         {
@@ -130,11 +131,14 @@ namespace BelveTor.Tests
                 if (e.ExportHeaderType == StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_REBOOTING)
                     rebooting.Set();
             };
-            // 32 padding bytes, a checksum, the manifest size (8), then manifest and payload.
-            byte[] firmware = new byte[32 + 4 + 4 + 8 + 100];
-            BitConverter.GetBytes(8u).CopyTo(firmware, 36);
+            // 32 padding bytes, a checksum, the manifest size, then manifest and payload; the
+            // client previews the first size + 4 bytes.
+            byte[] firmware = new byte[148];
+            BitConverter.GetBytes(60u).CopyTo(firmware, 36);
             File.WriteAllBytes(FilePath("fw.bin"), firmware);
-            File.WriteAllBytes(FilePath("bad.bin"), new byte[10]);
+            byte[] bad = (byte[])firmware.Clone();
+            BitConverter.GetBytes(8u).CopyTo(bad, 36);
+            File.WriteAllBytes(FilePath("bad.bin"), bad);
 
             _Fixture.App.MaintenanceService.Updated += onUpdated;
             try
@@ -150,7 +154,7 @@ namespace BelveTor.Tests
                 Assert.Equal(new uint[] { 102, 103, 104, 105 }, statuses);
             Assert.Equal(firmware, _Fixture.Sensor.Firmware);
 
-            Assert.StartsWith("error: no answer to the manifest", Run("firmware " + FilePath("bad.bin")));
+            Assert.StartsWith("error: the sensor refused the manifest of " + FilePath("bad.bin") + " (reply 130)", Run("firmware " + FilePath("bad.bin")));
         }
 
         // J24: a UDP login with a wrong password is refused, and settings sent without a granted

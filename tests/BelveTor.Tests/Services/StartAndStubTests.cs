@@ -15,13 +15,16 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// The stand-in sensor on 127.0.0.2 and a thread running a dispatcher, as the start program
-    /// has: the application's calls are made on it. The discovery settings come from App.config.
+    /// The stand-in sensor on 127.0.0.2 and one thread running a dispatcher for the whole test
+    /// run, as the start program's main thread: the application's calls are made on it. The
+    /// discovery settings come from App.config.
     /// </summary>
     public sealed class StandInFixture : IDisposable
     {
+        private static readonly Lazy<Dispatcher> SharedDispatcher = new Lazy<Dispatcher>(StartDispatcher);
+
         public readonly SensorStub Sensor;
-        public readonly Dispatcher Dispatcher;
+        public readonly Dispatcher Dispatcher = SharedDispatcher.Value;
         public readonly ApplicationService App;
 
         public StandInFixture()
@@ -30,21 +33,25 @@ namespace BelveTor.Tests
             Sensor = new SensorStub(SensorStub.DEFAULT_ADDRESS, Path.Combine(folder, "Data", "stub-dictionary.xml"));
             Sensor.Start();
 
+            // Discovery starts switched off: J23 switches it on once it has checked that the
+            // settings send only to the stand-in.
+            App = Call(() => ApplicationServiceTests.App());
+        }
+
+        private static Dispatcher StartDispatcher()
+        {
             Dispatcher dispatcher = null;
-            using (var ready = new ManualResetEvent(false))
+            using (var running = new ManualResetEvent(false))
             {
                 new Thread(() =>
                 {
                     dispatcher = Dispatcher.CurrentDispatcher;
-                    ready.Set();
+                    dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => running.Set()));
                     Dispatcher.Run();
                 }) { IsBackground = true }.Start();
-                ready.WaitOne();
+                running.WaitOne();
             }
-            Dispatcher = dispatcher;
-            // Discovery starts switched off: J23 switches it on once it has checked that the
-            // settings send only to the stand-in.
-            App = Call(() => ApplicationServiceTests.App());
+            return dispatcher;
         }
 
         /// <summary>Runs the call on the dispatcher's thread and returns its result.</summary>
@@ -60,7 +67,10 @@ namespace BelveTor.Tests
                     catch (Exception ex) { error = ex; }
                     finally { done.Set(); }
                 }));
-                done.WaitOne();
+                // Mono's dispatcher can lose the mark of a queued call when a timer's call is
+                // queued at the same moment; one more call at the same priority marks it again.
+                while (!done.WaitOne(1000))
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { }));
             }
             if (error != null)
                 throw error;
