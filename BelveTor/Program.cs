@@ -22,7 +22,7 @@ namespace BelveTor
     public static partial class Program
     {
         private static readonly string HELP =
-            "commands: discover | connect ADDRESS | login USER PASSWORD | session | read PATH | write PATH VALUE" + MAINTENANCE_HELP + " | quit";
+            "commands: discover | connect ADDRESS | login USER PASSWORD | session | read PATH | write PATH VALUE" + MAINTENANCE_HELP + SESSION_HELP + " | quit";
 
         private static ApplicationService _Application;
         private static SensorDescriptor _Descriptor;
@@ -86,6 +86,7 @@ namespace BelveTor
         private static void Hook(ApplicationService application)
         {
             HookMaintenance(application);
+            HookSession(application);
             application.PropertyChanged += (s, e) => PrintStatus(e, "status", application.ServiceStatusInfo);
             application.ServiceFailure += (s, e) => Console.WriteLine("failure: " + e.Errorinfo);
             application.LoginRequired += (s, d) => Console.WriteLine("login required by {0} (login USER PASSWORD)", d.IPAddress);
@@ -165,6 +166,8 @@ namespace BelveTor
                         return;
                 }
                 if (RunMaintenance(words))
+                    return;
+                if (RunSession(words))
                     return;
                 Console.WriteLine("error: unknown command '{0}'. {1}", line.Trim(), HELP);
             }

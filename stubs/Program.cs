@@ -19,7 +19,7 @@ namespace BelveTor.Stubs
 
             SensorStub sensor = new SensorStub(address, dictionary);
             sensor.Start();
-            Console.WriteLine("Stand-in sensor '{0}' ({1}) on {2}: discovery UDP 19995, command 38511, maintenance 38512, capture 38513-38518. Users: {3}. Ctrl+C ends it.",
+            Console.WriteLine("Stand-in sensor '{0}' ({1}) on {2}: discovery UDP 19995, command 38511, maintenance 38512, capture 38513-38518, screen 32300. Users: {3}. Ctrl+C ends it.",
                               sensor.Name, sensor.SeriesID, address, string.Join(", ", sensor.Users.Keys));
             Thread.Sleep(Timeout.Infinite);
             return 0;

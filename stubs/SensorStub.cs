@@ -25,7 +25,7 @@ namespace BelveTor.Stubs
         /// <summary>The loopback address used when none is given.</summary>
         public static readonly string DEFAULT_ADDRESS = "127.0.0.2";
 
-        /// <summary>The ports of the VE session's capture channels, which are only accepted and held.</summary>
+        /// <summary>The ports of the VE session's capture channels (served in StubCapturePorts.cs).</summary>
         public static readonly int[] HELD_PORTS =
         {
             ServicePortAssignments.SystemLogChannel, ServicePortAssignments.LiveDeviceStatusChannel,
@@ -105,10 +105,7 @@ namespace BelveTor.Stubs
 
             Listen(ServicePortAssignments.MaintenanceChannel, socket => new StubMaintenancePort(this).Serve(socket));
             Listen(ServicePortAssignments.GUICommandChannel, socket => new StubCommandPort(this).Serve(socket));
-            foreach (int port in HELD_PORTS)
-            {
-                Listen(port, Hold);
-            }
+            StartCapturePorts();
         }
 
         public void Dispose()
@@ -231,15 +228,6 @@ namespace BelveTor.Stubs
                     });
                 }
             });
-        }
-
-        /// <summary>Keeps a capture channel open, sending nothing, until the client closes it.</summary>
-        private static void Hold(Socket socket)
-        {
-            byte[] buffer = new byte[4096];
-            while (socket.Receive(buffer) > 0)
-            {
-            }
         }
 
         private static void StartThread(ThreadStart start)

@@ -91,7 +91,7 @@ namespace BelveTor.Stubs
                     }
                 case "execute":
                 case "executebg":
-                    return "OK\r\n";
+                    return _Sensor.Execute(op, args);
                 default:
                     return "ERROR Unknown command " + op + "\r\n";
             }

@@ -21,7 +21,7 @@ namespace BelveTor.Tests
     /// </summary>
     public sealed class StandInFixture : IDisposable
     {
-        private static readonly Lazy<Dispatcher> SharedDispatcher = new Lazy<Dispatcher>(StartDispatcher);
+        internal static readonly Lazy<Dispatcher> SharedDispatcher = new Lazy<Dispatcher>(StartDispatcher);
 
         public readonly SensorStub Sensor;
         public readonly Dispatcher Dispatcher = SharedDispatcher.Value;
