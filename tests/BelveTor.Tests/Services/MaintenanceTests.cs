@@ -15,11 +15,21 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
+    /// One stand-in sensor and one dispatcher thread for the whole collection, as the
+    /// application service they drive is one per process (a second fixture's stand-in on the
+    /// same address and a second dispatcher leave the next class hanging).
+    /// </summary>
+    [CollectionDefinition("ApplicationService")]
+    public class ApplicationServiceCollection : ICollectionFixture<StandInFixture>
+    {
+    }
+
+    /// <summary>
     /// The maintenance and discovery-side commands of the start program against the stand-in
     /// sensor on 127.0.0.2, each typed as a user would and run on the dispatcher's thread.
     /// </summary>
     [Collection("ApplicationService")]
-    public class MaintenanceTests : IClassFixture<StandInFixture>, IDisposable
+    public class MaintenanceTests : IDisposable
     {
         private readonly StandInFixture _Fixture;
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "maintenance-tests-" + Guid.NewGuid().ToString("N"));

@@ -90,7 +90,7 @@ namespace BelveTor.Tests
     }
 
     [Collection("ApplicationService")]
-    public class StartAndStubTests : IClassFixture<StandInFixture>
+    public class StartAndStubTests
     {
         private readonly StandInFixture _Fixture;
 
