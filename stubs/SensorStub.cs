@@ -236,34 +236,72 @@ namespace BelveTor.Stubs
         }
 
         /// <summary>
-        /// One value per dictionary object, by its dotted text ID: empty text for strings and
-        /// aggregates, 0 for the rest; then the values the connect sequence reads.
+        /// One value per dictionary object, by its dotted text ID, in the text form the client's
+        /// value class reads (InitialValue); then the values the connect sequence and the
+        /// session's descriptor bindings read, from the settings.
         /// </summary>
         private Dictionary<string, string> ReadInitialValues(string dictionaryXml)
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
-            XElement root = XDocument.Parse(dictionaryXml).Root.Element("ObjectModel");
-            AddValues(values, root, (string)root.Attribute("TextID"));
+            XElement dictionary = XDocument.Parse(dictionaryXml).Root;
+            Dictionary<string, string> enumerations = dictionary.Descendants("Enumeration")
+                .ToDictionary(e => (string)e.Attribute("TypeID"), e => (string)e.Element("Enumerator").Attribute("TextID"));
+            XElement root = dictionary.Element("ObjectModel");
+            AddValues(values, enumerations, root, (string)root.Attribute("TextID"));
 
             values["Sensor.Info.Device.ReleaseType"] = "RELEASE";
             values["Sensor.Info.ProtocolVersion"] = FirmwareProtocolVersion.ToString();
             values["Sensor.Components.Imager.FOV.MaxWidth"] = "752";
             values["Sensor.Components.Imager.FOV.MaxHeight"] = "480";
+            values["Sensor.Info.Device.SensorName"] = Name;
+            values["Sensor.Info.Device.Model"] = DeviceType;
+            values["Sensor.Info.Device.SerialNumber"] = SerialNumber;
+            values["Sensor.Info.Device.FirmwareVersion"] = SoftwareVersion;
+            values["Sensor.Info.Device.SeriesID"] = SeriesID;
+            values["Sensor.Info.Device.FamilyID"] = FamilyID;
+            values["Sensor.Communications.Ethernet.IPAddress"] = Address.ToString();
+            values["Sensor.Communications.Ethernet.MACAddress"] = MACAddress;
+            values["Sensor.Communications.Ethernet.SubnetMask"] = SubNetMask;
+            values["Sensor.Communications.Ethernet.Gateway"] = Gateway;
             return values;
         }
 
-        private static void AddValues(Dictionary<string, string> values, XElement node, string path)
+        private static void AddValues(Dictionary<string, string> values, Dictionary<string, string> enumerations, XElement node, string path)
         {
             foreach (XElement element in node.Elements())
             {
                 string id = path + "." + (string)element.Attribute("TextID");
                 if (element.Name == "Node")
-                    AddValues(values, element, id);
+                    AddValues(values, enumerations, element, id);
                 else if (element.Name == "Object" || element.Name == "Method")
-                {
-                    string type = (string)element.Attribute("TypeID");
-                    values[id] = type == "String" || type == "File" || type == "ROI2D" || type == "Integer32Range" ? "" : "0";
-                }
+                    values[id] = InitialValue((string)element.Attribute("TypeID"), enumerations);
+            }
+        }
+
+        /// <summary>
+        /// A value of the type in its text form: an enumeration's first enumerator; empty for
+        /// strings, files, byte arrays and aggregates; a DIO definition's seven fields, 0 each; an
+        /// inspection directory with slots available and no entry; 0 for the rest.
+        /// </summary>
+        private static string InitialValue(string type, Dictionary<string, string> enumerations)
+        {
+            string enumerator;
+            if (enumerations.TryGetValue(type, out enumerator))
+                return enumerator;
+            switch (type)
+            {
+                case "String":
+                case "File":
+                case "ByteArray":
+                case "ROI2D":
+                case "Integer32Range":
+                    return "";
+                case "DIO_Definition":
+                    return "(0:0:0:0:0:0:0)";
+                case "InspectionInfoList":
+                    return "TRUE,";
+                default:
+                    return "0";
             }
         }
     }

@@ -349,8 +349,8 @@ namespace BelveTor.Tests
     }
 
     /// <summary>
-    /// The stand-in sensor for these tests: started on its own loopback address with the
-    /// session dictionary beside the tests, and the Sensor the session builds from that dictionary.
+    /// The stand-in sensor for these tests: started on its own loopback address with its own
+    /// dictionary (copied beside the tests), and the Sensor the session builds from that dictionary.
     /// </summary>
     internal static class StandIn
     {
@@ -360,7 +360,7 @@ namespace BelveTor.Tests
 
         public static string DictionaryPath
         {
-            get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(StandIn).Assembly.CodeBase).LocalPath), "Data", "session-dictionary.xml"); }
+            get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(StandIn).Assembly.CodeBase).LocalPath), "Data", "stub-dictionary.xml"); }
         }
 
         public static SensorStub Start()

@@ -161,9 +161,9 @@ namespace BelveTor.Tests
 
         // J27: the VE session reads release type, protocol version and field of view over the
         // command channel, downloads the stand-in's dictionary, parses it and builds the Sensor
-        // from it. (Right after, binding the well-known values meets the first one the small
-        // dictionary lacks and the session aborts; with them all, the first value read would
-        // complete through WPF's Application, which Mono lacks.)
+        // from it, binds its well-known values (each of the type it casts to) and pulls them:
+        // the first pull reaches the stand-in. (That read completes through WPF's Application,
+        // which Mono lacks, and the session aborts there.)
         [Fact]
         public void Session_DownloadsAndParsesTheStandInsDictionary()
         {
@@ -202,6 +202,8 @@ namespace BelveTor.Tests
             // Let the session settle before the next test restarts the connection.
             for (int i = 0; i < 100 && session.ServiceState == ServiceStateType.SERVICE_STARTING; i++)
                 Thread.Sleep(50);
+            lock (_Fixture.Sensor.CommandLog)
+                Assert.Contains(_Fixture.Sensor.CommandLog, r => r.Trim() == "read Sensor.Inspection.Inputs.Name");
         }
 
         /// <summary>
