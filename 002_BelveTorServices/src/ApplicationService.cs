@@ -275,7 +275,7 @@ namespace BelveTor.Services
 		// Here it checks the firmware version and whether a login is required.
 		private void OnMaintenanceServiceEvent(object sender, ServiceEventArgs e)
 		{
-			// Both ABORTED and IDLE count as a failed connection. This service is stopped only if
+			// Both ABORTED and STOPPED count as a failed connection. This service is stopped only if
 			// its own state is RUNNING.
 			if (e.State == ServiceStateType.SERVICE_ABORTED || e.State == ServiceStateType.SERVICE_STOPPED )
 			{
@@ -378,7 +378,7 @@ namespace BelveTor.Services
 				int min = 0;
 				int max = 0;
 				// An unknown series keeps min 0 and max 0, so any version above 0, for example 4,
-				// latches FirmwareVersionTooNew.
+				// latches E_PROTOCOL_TOO_HIGH.
 				if (descriptor.SeriesID == ProductFamily.BANNER_SENSOR_SERIES_VE || descriptor.SeriesID == ProductFamily.BANNER_SENSOR_SERIES_VE_OLD)
 				{
 					min = Versions.VEFirmwareProtocolMinimum;
@@ -465,7 +465,7 @@ namespace BelveTor.Services
 			if (MaintenanceService != null)
 			{
 				// ABORTED is included so an aborted channel still gets its handler removed and
-				// threads stopped; IDLE is skipped.
+				// threads stopped; STOPPED is skipped.
 				if (MaintenanceService.ServiceState == ServiceStateType.SERVICE_STARTING || MaintenanceService.ServiceState == ServiceStateType.SERVICE_RUNNING ||
 							MaintenanceService.ServiceState == ServiceStateType.SERVICE_ABORTED)
 				{

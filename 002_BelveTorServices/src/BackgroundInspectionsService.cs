@@ -96,7 +96,7 @@ namespace BelveTor.Services
 		}
 
 		/// <summary>
-		/// Allowed only from IDLE or ABORTED. It throws on any other state, on a null sensor, or
+		/// Allowed only from STOPPED or ABORTED. It throws on any other state, on a null sensor, or
 		/// while the port is still connected.
 		/// </summary>
 		public void StartService(Sensor sensor)
@@ -122,7 +122,7 @@ namespace BelveTor.Services
 				_LastChangeSetIndex = 0;
 				ServiceState = ServiceStateType.SERVICE_STARTING;
 				// Connecting is asynchronous; RUNNING is entered only when OnPortStateEvent sees
-				// OPENED.
+				// CONNECTED.
 				_CapturePort.OpenConnection(sensor.Descriptor.IPAddress.Text, ServicePortAssignments.BackgroundInspectionChannel, ChannelConstants.CONNECT_TIMED_OUT_MSEC);
 			}
 		}
@@ -144,7 +144,7 @@ namespace BelveTor.Services
 				}
 
 				// Set before closing so events raised by the close fail the state guards in the
-				// handlers and are ignored, including the CLOSED event that would call StopService
+				// handlers and are ignored, including the CONNECTION_LOST event that would call StopService
 				// again.
 				ServiceState = ServiceStateType.SERVICE_SHUTTING_DOWN;
 

@@ -149,7 +149,7 @@ namespace BelveTor.Services
                 // Resetting to zero on every start lets the first change set of any positive
                 // instance through until a caller sets a new active number.
                 _ActiveSequenceNumber = 0; // latest change sets, avoid out of order inspection inputs and device settings
-                // The service stays in SERVICE_STARTING until the port reports ConnectionOpened,
+                // The service stays in SERVICE_STARTING until the port reports CONNECTED,
                 // which moves it to running in OnPortStateEvent.
                 _SynchronizationPort.OpenConnection(sensor.Descriptor.IPAddress.Text, ServicePortAssignments.ChangeSetSynchChannel, ChannelConstants.CONNECT_TIMED_OUT_MSEC);
             }
@@ -244,7 +244,7 @@ namespace BelveTor.Services
         private void OnPortStateEvent(object sender, ChannelStateEventArgs e)
         {
             // 1.    When this event is Connected then we can start 1 and only 1 receipt based on _ReceiveData
-            // 2.    When this event is Disconnected or AbortedConnection then StopService() due to error on port
+            // 2.    When this event is CONNECTION_LOST or CONNECTION_ABORTED then StopService() due to error on port
 
             if (e.EventType == ChannelStateType.CONNECTED)
             {

@@ -203,7 +203,7 @@ namespace BelveTor.Services
                 // These two lines SHOULD be atomic, and not catchable by isCapturingLog property
                 // Cannot call isCapturingLog property here, as that would generate another scoped measurement still open
                 _CapturedInspection = new CapturedInspection (0);
-                // The buffer must exist before OpenConnection, because the PORT_OPEN handler
+                // The buffer must exist before OpenConnection, because the CONNECTED handler
                 // immediately passes its RXBuffer to BeginReceive.
                 this.ServiceState = ServiceStateType.SERVICE_STARTING;
 

@@ -525,7 +525,7 @@ namespace BelveTor.Services
        
         #region Command Channel State Event Handler
         /// <summary>
-        /// Reacts to command channel state changes. IS_READY starts the chain with the device
+        /// Reacts to command channel state changes. CONNECTED starts the chain with the device
         /// dictionary. The three failure states share one rule: while the session is running, only
         /// a service failure is reported and teardown is left to the next connection. During
         /// startup, the whole service is stopped at once.

@@ -19,24 +19,20 @@ namespace BelveTor.Model.IndustrialProtocols
 		{
 		}
 
-		private readonly ByteArrayValue _IndustrialEthernetMapDataValue;
 		private readonly ChannelDefinitionHeader _ChannelDefinitionHeader = new ChannelDefinitionHeader();
 		private List<ChannelEntry> _channelEntrylist = new List<ChannelEntry>();
 
+		/// <summary>
+		/// The map is read through FromStream; the value it comes from is not kept.
+		/// </summary>
 		public IndustrialEthernetMap(ByteArrayValue industrialEthernetMapDataValue)
 		{
-			_IndustrialEthernetMapDataValue = industrialEthernetMapDataValue;
 		}
 
 		/// <summary>
 		/// Set by callers while the map's value has pending local changes; a completed load clears it.
 		/// </summary>
 		public bool IsMapChanged { get; set; }
-
-		public ByteArrayValue IndustrialEthernetMapDataValue
-		{
-			get { return _IndustrialEthernetMapDataValue; }
-		}
 
 		/// <summary>
 		/// Reads the channel definition header and, for the industrial Ethernet family, the output

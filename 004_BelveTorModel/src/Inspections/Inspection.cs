@@ -10,41 +10,27 @@ namespace BelveTor.Model.Inspections
     public class Inspection : IDisposable
     {
         #region Private Member Variables
-        private readonly bool _IsEmulator;
-        private readonly bool _IsLocked;
         private readonly ObservableCollection<Tool> _Tools = new ObservableCollection<Tool>();
         #endregion // Private Member Variables
 
         #region Construction
         /// <summary>
-        /// The inspection starts with no tools; isLocked is the same input-lock flag the sensor
-        /// gives its data value set.
+        /// The inspection starts with no tools; the emulator and input-lock flags the sensor passes
+        /// are not kept.
         /// </summary>
         public Inspection(bool isEmulator, bool isLocked)
         {
-            _IsEmulator = isEmulator;
-            _IsLocked = isLocked;
         }
         #endregion // Construction
 
         #region Public Interface
-        /// <summary>
-        /// Return true if the inspection belongs to an emulator
-        /// </summary>
-        public bool IsEmulator { get { return (_IsEmulator); } }
-
-        /// <summary>
-        /// Return true if the inspection inputs are locked and may not be edited
-        /// </summary>
-        public bool IsLocked { get { return (_IsLocked); } }
-
         /// <summary>
         /// Return the tools of this inspection, in execution order
         /// </summary>
         public ObservableCollection<Tool> Tools { get { return (_Tools); } }
 
         /// <summary>
-        /// Temporarily unlocks the inputs of every tool, e.g. while auto exposing
+        /// Temporarily locks the inputs of every tool, e.g. while auto exposing
         /// </summary>
         public void TempLock()
         {

@@ -45,14 +45,6 @@ namespace BelveTor.Model.MemoryCore
             TextStreamFormatter.LineToStream(f, indent, "</" + name + ">", "");
         }
 
-        public MemoryBlockHeader MemoryBlockHeader
-        {
-            get
-            {
-                return _MemoryBlockHeader;
-            }
-        }
-
         /// <summary>
         /// The block's unique ID, which instance entries name as their BlockUniqueID.
         /// </summary>

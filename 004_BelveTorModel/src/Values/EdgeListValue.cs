@@ -128,21 +128,6 @@ namespace BelveTor.Model.Values
 
         #region Members
 
-        public override bool MemberSupportedByMathTool(int memberId)
-        {
-            return memberId == 1 || memberId == 2;
-        }
-
-        public override bool MemberSupportedByDataExport(int memberId)
-        {
-            return MemberSupportedByMathTool(memberId);
-        }
-
-        public override bool MemberSupportedByIndustrialProtocols(int memberId)
-        {
-            return MemberSupportedByMathTool(memberId);
-        }
-
         protected override AggregateValue? MemberMapFunction(int memberId, int index)
         {
             if (index >= _ActualValue.Count)
@@ -160,33 +145,6 @@ namespace BelveTor.Model.Values
                     return AggregateValue.FromFloat(edge.locationInImageCoordsY, memberId, memberName, index);
                 default:
                     Log.ErrorFormat("Unknown member type: {0}", memberId);
-                    return null;
-            }
-        }
-
-        /// <summary>
-        /// Rows are 1-based; row 0 is the header.
-        /// </summary>
-        public override string ToString(int index, int member)
-        {
-            if (index == 0 || member == 0)
-            {
-                return "";
-            }
-            if (_ActualValue.Count < index)
-            {
-                return null;
-            }
-
-            Edge_T edge = _ActualValue[index - 1];
-            switch (member)
-            {
-                case 1:
-                    return edge.locationInImageCoordsX.ToStringForDisplay(GroupSeparator.OMIT, Precision);
-                case 2:
-                    return edge.locationInImageCoordsY.ToStringForDisplay(GroupSeparator.OMIT, Precision);
-                default:
-                    Log.ErrorFormat("Unknown member type: {0}", member);
                     return null;
             }
         }

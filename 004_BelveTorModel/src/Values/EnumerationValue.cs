@@ -78,11 +78,6 @@ namespace BelveTor.Model.Values
 
         #region Values
 
-        public EnumerationSet EnumerationSet
-        {
-            get { return _EnumerationSet; }
-        }
-
         /// <summary>
         /// All entries of the enumeration, in the set's order.
         /// </summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
-using log4net;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Serializers;
@@ -18,8 +16,6 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class ROI2DListValue : DataValue, IROIDataValue
     {
-        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         public ROI2DListValue(bool isLocked, ROI2DListObject roi2DListObject, uint instanceIndex, ushort instanceLifeTimeID, TransformSettings transformSettings)
             : base(isLocked, roi2DListObject, instanceIndex, instanceLifeTimeID, transformSettings)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text;
-using log4net;
 using BelveTor.Common.Extensions;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
@@ -18,8 +16,6 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class ROI2DValue : DataValue, IROIDataValue
     {
-        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         internal const int SHAPE_TEXT_FIELDS = 6;
 
         public ROI2DValue(bool isLocked, ROI2DObject roi2DObject, uint instanceIndex, ushort instanceLifeTimeID, TransformSettings transformSettings)

@@ -127,7 +127,6 @@ namespace BelveTor.Model.Values
                 throw new ArgumentNullException("stringObject");
             }
 
-            _StringObject = stringObject;
             _ActualValue = stringObject.DefaultValue;
             _PendingValue = stringObject.DefaultValue;
             _Limits = new Rules((uint)Math.Max(0, stringObject.AllowedLength.Lower), (uint)Math.Max(0, stringObject.AllowedLength.Upper), StringType.Generic, false);
@@ -266,7 +265,6 @@ namespace BelveTor.Model.Values
 
         #region Member Variables
 
-        private readonly StringObject _StringObject;
         private string _ActualValue;
         private string _PendingValue;
         private Rules _Limits;
