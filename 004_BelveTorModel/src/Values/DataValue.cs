@@ -42,7 +42,7 @@ namespace BelveTor.Model.Values
         /// <summary>
         /// Standard Ctor.
         /// </summary>
-        /// <param name="isLocked">True when external updates must not overwrite the pending value (the user edits it).</param>
+        /// <param name="isLocked">True when the value is built locked (IsLocked); a lock does not stop reads or publishes from updating it.</param>
         /// <param name="dictionaryObject">The dictionary object that describes the value.</param>
         /// <param name="instanceIndex">Index of the tool instance the value belongs to.</param>
         /// <param name="instanceLifeTimeID">The ID of a life time of that instance.</param>
@@ -237,7 +237,7 @@ namespace BelveTor.Model.Values
         #region Locking
 
         /// <summary>
-        /// A locked value keeps its pending value when the sensor publishes a new actual value.
+        /// Built locked, or locked by TempLock; reads and publishes still bring the pending value in step.
         /// </summary>
         public bool IsLocked { get { return _IsLocked || _IsTempLocked; } }
 
@@ -367,7 +367,7 @@ namespace BelveTor.Model.Values
                 {
                     dataValueState = DataValueState.READ_FAILED;
                 }
-                else if (!IsLocked)
+                else
                 {
                     OnSynchPendingToActual();
                 }
@@ -430,7 +430,7 @@ namespace BelveTor.Model.Values
                 return;
             }
 
-            if (!isRequestPending && !IsLocked)
+            if (!isRequestPending)
             {
                 OnSynchPendingToActual();
             }

@@ -243,7 +243,7 @@ namespace BelveTor.Model.Values
                 sb.AppendFormat(":{0}", pv[i].TextID);
             }
             sb.Append("}");
-            streamWriter.Write(sb.ToString());
+            streamWriter.Write(sb.ToString().ToCharArray());
             return true;
         }
 

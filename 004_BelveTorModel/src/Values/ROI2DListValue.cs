@@ -122,7 +122,7 @@ namespace BelveTor.Model.Values
                 uint count = streamReader.ReadUInt32();
                 for (uint i = 0; i < count; i++)
                 {
-                    shapes.Add(ROI2DValue.ReadShape(streamReader));
+                    shapes.Add(ROI2DValue.ReadShape(streamReader, out _));
                 }
                 if (HasLimits)
                 {
@@ -152,7 +152,7 @@ namespace BelveTor.Model.Values
                     {
                         throw new Exception("Incorrect number of parameters for ROI2D");
                     }
-                    shapes.Add(ROI2DValue.ParseShape(parameters, 0));
+                    shapes.Add(ROI2DValue.ParseShape(parameters, 0, out _));
                 }
             }
 
@@ -170,7 +170,7 @@ namespace BelveTor.Model.Values
             builder.AppendFormat("({0})", _PendingValue.Count);
             foreach (ROIShape shape in _PendingValue)
             {
-                builder.Append(ROI2DValue.FormatShape((ROIRectangle)shape, Precision));
+                builder.Append(ROI2DValue.FormatShape((ROIRectangle)shape, shape.ShapeType, Precision));
             }
             streamWriter.Write(builder.ToString().ToCharArray());
             return true;

@@ -83,6 +83,7 @@ namespace BelveTor.Model.Values
 
         protected override void OnSynchPendingToActual()
         {
+            _PendingShapeType = _ActualShapeType;
             if (!_PendingShape.Equals(_ActualShape))
             {
                 _PendingShape.Set(_ActualShape);
@@ -92,6 +93,7 @@ namespace BelveTor.Model.Values
 
         protected override void OnSynchActualToPending()
         {
+            _ActualShapeType = _PendingShapeType;
             if (!_ActualShape.Equals(_PendingShape))
             {
                 _ActualShape.Set(_PendingShape);
@@ -108,7 +110,7 @@ namespace BelveTor.Model.Values
             ROIRectangle shape;
             if (isBinary)
             {
-                shape = ReadShape(streamReader);
+                shape = ReadShape(streamReader, out _ActualShapeType);
                 if (HasLimits)
                 {
                     ReadRules(streamReader, _ShapeRules);
@@ -122,7 +124,7 @@ namespace BelveTor.Model.Values
                 {
                     throw new Exception("Incorrect number of parameters for ROI2D");
                 }
-                shape = ParseShape(parameters, 0);
+                shape = ParseShape(parameters, 0, out _ActualShapeType);
             }
 
             if (!shape.Equals(_ActualShape))
@@ -135,19 +137,20 @@ namespace BelveTor.Model.Values
 
         public override bool OnGetValueToStream(BinaryWriter streamWriter)
         {
-            streamWriter.Write(FormatShape(_PendingShape, Precision).ToCharArray());
+            streamWriter.Write(FormatShape(_PendingShape, _PendingShapeType, Precision).ToCharArray());
             return true;
         }
 
         /// <summary>
-        /// Reads one shape in the binary form.
+        /// Reads one shape in the binary form; the shape type read comes out apart, as the
+        /// ROIRectangle that holds the bounding box is always a rectangle.
         /// </summary>
-        internal static ROIRectangle ReadShape(BinaryReader streamReader)
+        internal static ROIRectangle ReadShape(BinaryReader streamReader, out ROIShapeType shapeType)
         {
             streamReader.ReadUInt16(); // header
             streamReader.ReadUInt16(); // reserved
-            ushort shapeType = streamReader.ReadUInt16();
-            if (shapeType != (ushort)ROIShapeType.Rectangle && shapeType != (ushort)ROIShapeType.Ellipse && shapeType != (ushort)ROIShapeType.Circle)
+            shapeType = (ROIShapeType)streamReader.ReadUInt16();
+            if (shapeType != ROIShapeType.Rectangle && shapeType != ROIShapeType.Ellipse && shapeType != ROIShapeType.Circle)
             {
                 throw new Exception(string.Format("ROI2D: shape {0} not implemented", shapeType));
             }
@@ -198,8 +201,9 @@ namespace BelveTor.Model.Values
         /// <summary>
         /// Parses "shape type:corner X:corner Y:width:height:rotation" from parameters[offset].
         /// </summary>
-        internal static ROIRectangle ParseShape(string[] parameters, int offset)
+        internal static ROIRectangle ParseShape(string[] parameters, int offset, out ROIShapeType shapeType)
         {
+            shapeType = (ROIShapeType)Convert.ToUInt16(parameters[offset]);
             ROIRectangle shape = new ROIRectangle();
             shape.Corner = new XYPoint(Convert.ToDouble(parameters[offset + 1]), Convert.ToDouble(parameters[offset + 2]));
             shape.Width = Convert.ToDouble(parameters[offset + 3]);
@@ -208,10 +212,10 @@ namespace BelveTor.Model.Values
             return shape;
         }
 
-        internal static string FormatShape(ROIRectangle shape, int precision)
+        internal static string FormatShape(ROIRectangle shape, ROIShapeType shapeType, int precision)
         {
             return string.Format("({0}:{1}:{2}:{3}:{4}:{5})",
-                (ushort)shape.ShapeType,
+                (ushort)shapeType,
                 shape.Corner.X.ToStringForDisplay(GroupSeparator.OMIT, precision),
                 shape.Corner.Y.ToStringForDisplay(GroupSeparator.OMIT, precision),
                 shape.Width.ToStringForDisplay(GroupSeparator.OMIT, precision),
@@ -230,6 +234,8 @@ namespace BelveTor.Model.Values
 
         private readonly ROIRectangle _ActualShape = new ROIRectangle();
         private readonly ROIRectangle _PendingShape = new ROIRectangle();
+        private ROIShapeType _ActualShapeType;
+        private ROIShapeType _PendingShapeType;
         private readonly ROIShapeRules _ShapeRules = ROIShapeRules.Create2MPRulesSearch();
 
         #endregion

@@ -140,12 +140,14 @@ namespace BelveTor.Tests
             ReadReply(modeCopy, Encoding.ASCII.GetBytes("auto"));
             Assert.Equal("Auto", modeCopy.ActualValue.TextID);
 
-            // ROI: header, shape type and five floats in binary; "(type:x:y:w:h:r)" in text
+            // ROI: header, shape type and five floats in binary; "(type:x:y:w:h:r)" in text, with
+            // the type that was read
             ROI2DValue roi = (ROI2DValue)set.ValueSet.Item("Sensor.Test.SearchROI");
-            Publish(roi, Bytes(w => { w.Write((ushort)0); w.Write((ushort)0); w.Write((ushort)ROIShapeType.Rectangle); w.Write(100f); w.Write(50f); w.Write(200f); w.Write(120f); w.Write(15f); }));
+            Publish(roi, Bytes(w => { w.Write((ushort)0); w.Write((ushort)0); w.Write((ushort)ROIShapeType.Ellipse); w.Write(100f); w.Write(50f); w.Write(200f); w.Write(120f); w.Write(15f); }));
             Assert.Equal(200, roi.ActualShape.Center.X);
             Assert.Equal(110, roi.ActualShape.Center.Y);
             Assert.Equal(15, roi.PendingShape.RotationAngle);
+            Assert.StartsWith("(1:", Encoding.ASCII.GetString(Written(roi)));
             ROI2DValue roiCopy = (ROI2DValue)set.MakeValue(false, roi.DictionaryObject, 0, 0, new TransformSettings());
             ReadReply(roiCopy, Written(roi));
             Assert.Equal(roi.ActualShape, roiCopy.ActualShape);
@@ -205,32 +207,6 @@ namespace BelveTor.Tests
             Assert.Equal(0x7777, reader.ReadInt32());
             value.PendingValue = -1;
             Assert.Equal(5, value.PendingValue);
-        }
-
-        /// <summary>
-        /// A locked value (the user edits it) keeps its pending value when the sensor publishes; a
-        /// temporary lock does the same until it is removed.
-        /// </summary>
-        [Fact]
-        public void LockedValueKeepsItsPendingValueOnPublish()
-        {
-            Integer32Object integerObject = new Integer32Object(AccessType.READ_WRITE, "Sensor.Test.Count", 101, 0, new Integer32Range(int.MinValue, int.MaxValue), 0);
-            DataValueSet set = new DataValueSet();
-            Integer32Value locked = (Integer32Value)set.MakeValue(true, integerObject, 0, 0, new TransformSettings());
-            Integer32Value tempLocked = (Integer32Value)set.MakeValue(false, integerObject, 0, 0, new TransformSettings());
-            locked.PendingValue = 3;
-            tempLocked.PendingValue = 3;
-            tempLocked.TempLock();
-
-            Publish(locked, Bytes(w => w.Write(9)));
-            Publish(tempLocked, Bytes(w => w.Write(9)));
-            Assert.Equal(9, locked.ActualValue);
-            Assert.Equal(3, locked.PendingValue);
-            Assert.Equal(3, tempLocked.PendingValue);
-
-            tempLocked.RemoveTempLock();
-            Publish(tempLocked, Bytes(w => w.Write(10)));
-            Assert.Equal(10, tempLocked.PendingValue);
         }
 
         /// <summary>
@@ -386,7 +362,7 @@ namespace BelveTor.Tests
 
         /// <summary>
         /// An enumeration list announces its actual value under that name when the sensor
-        /// publishes it and when a write finishes.
+        /// publishes it and when a write finishes; the write is the text "{count:ID...}".
         /// </summary>
         [Fact]
         public void EnumListAnnouncesItsActualValue()
@@ -400,6 +376,7 @@ namespace BelveTor.Tests
             Assert.Equal(1, notices);
 
             modes.PendingValue = new[] { modes.AssociatedEnums[1] };
+            Assert.Equal("{1:On}", Encoding.ASCII.GetString(Written(modes)));
             modes.CompleteClientWriteToServer(DataValueState.WRITE_FINISHED);
             Assert.Equal("On", modes.ActualValue.Single().TextID);
             Assert.Equal(2, notices);

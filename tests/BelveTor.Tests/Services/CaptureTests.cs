@@ -71,13 +71,14 @@ namespace BelveTor.Tests
         }
 
         // J32: once its event table is read, the debug log service connects, decodes the entries
-        // with their text, and empties its list when the sensor clears the log.
+        // with their text, and empties its list when the sensor clears the log; a Sensor built
+        // locked (a user who may modify inspections) takes the read all the same.
         [Fact]
         public void SystemDebugLog_DecodesEntriesWithTextAndSeesClearing()
         {
             using (SensorStub stub = StandIn.Start())
             {
-                Sensor sensor = StandIn.Sensor(stub);
+                Sensor sensor = StandIn.Sensor(stub, true);
                 var service = new SystemDebugLogService();
                 var cleared = new ManualResetEventSlim();
                 service.LogCleared += () => cleared.Set();
@@ -371,11 +372,11 @@ namespace BelveTor.Tests
         }
 
         /// <summary>The Sensor as the session builds it from the served dictionary.</summary>
-        public static Sensor Sensor(SensorStub stub)
+        public static Sensor Sensor(SensorStub stub, bool isInspectionInputLocked = false)
         {
             DeviceDictionary dictionary = new DeviceDictionaryParser().ParseDictionary(stub.DictionaryXml);
             var descriptor = new SensorDescriptor { IPAddress = IPv4Address.Parse(stub.Address.ToString()) };
-            return new Sensor(descriptor, dictionary, LayoutDictionary.Create("<LayoutManager/>"), 752, 480, false, new FeatureFlags());
+            return new Sensor(descriptor, dictionary, LayoutDictionary.Create("<LayoutManager/>"), 752, 480, isInspectionInputLocked, new FeatureFlags());
         }
 
         public static LogEvent[] Events(SystemDebugLogService service)
