@@ -7,11 +7,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 
 using BelveTor.Model;
-using BelveTor.Networking;
 using BelveTor.Services;
 
 namespace BelveTor.Stubs
@@ -162,7 +162,7 @@ namespace BelveTor.Stubs
                 DiscoveryPacket packet = DiscoveryPacket.ParseDiscoveryPacket(new BinaryReader(new MemoryStream(buffer, 0, count)), count);
                 if (packet is DiscoveryBroadcastPacket)
                 {
-                    byte[] reply = WithLoginAnswer(CreateDiscoveryReply(packet.PacketUniqueID)).ToBytes();
+                    byte[] reply = CreateDiscoveryReply(packet.PacketUniqueID);
                     _DiscoverySocket.SendTo(reply, new IPEndPoint(SubnetBroadcast, ServicePortAssignments.SensorDiscoveryDefaultPortNum));
                 }
                 else if (packet == null)
@@ -170,27 +170,23 @@ namespace BelveTor.Stubs
             }
         }
 
-        public DiscoveryReplyPacket CreateDiscoveryReply(uint packetNumericID)
+        /// <summary>
+        /// The reply to a discovery broadcast, as a sensor writes it: "iVu+RPLY", the broadcast's
+        /// ID, then "Key=Value" fields joined by commas and ended by a zero byte (the layout that
+        /// DiscoveryReplyPacket reads); a due login answer goes with it.
+        /// </summary>
+        private byte[] CreateDiscoveryReply(uint packetNumericID)
         {
-            return new DiscoveryReplyPacket(packetNumericID)
+            List<string> fields = new List<string>
             {
-                PacketVersion = 1,
-                MACAddress = Networking.MACAddress.FromString(MACAddress),
-                IPAddress = IPv4Address.Parse(Address.ToString()),
-                SubNetMask = IPv4Address.Parse(SubNetMask),
-                GatewayAddress = IPv4Address.Parse(Gateway),
-                Name = Name,
-                DeviceType = DeviceType,
-                SoftwareVersion = SoftwareVersion,
-                ReleaseType = "RELEASE",
-                SeriesID = SeriesID,
-                FamilyID = FamilyID,
-                SerialNumber = SerialNumber,
-                ConnectionState = ConnectionStateType.ONLINE,
-                EthernetLinkStatus = "100 Mbps",
-                MaxNameLength = 32,
-                SecurityEnabled = IsLoginRequired
+                "PacketVersion=1", "MAC=" + MACAddress, "IP=" + Address, "NetMask=" + SubNetMask, "Gateway=" + Gateway,
+                "Name=" + Name, "DeviceType=" + DeviceType, "SoftwareVersion=" + SoftwareVersion, "ReleaseType=RELEASE",
+                "SeriesID=" + SeriesID, "FamilyID=" + FamilyID, "SerialNumber=" + SerialNumber,
+                "EthernetLinkStatus=100 Mbps", "MaxNameLength=32", "SecurityEnabled=" + (IsLoginRequired ? "1" : "0")
             };
+            fields.AddRange(LoginAnswerFields());
+            return Encoding.ASCII.GetBytes(DiscoveryPacket.REPLY_TAG).Concat(BitConverter.GetBytes(packetNumericID))
+                .Concat(Encoding.ASCII.GetBytes(string.Join(",", fields) + "\0")).ToArray();
         }
 
         private void Listen(int port, Action<Socket> serve)

@@ -194,7 +194,7 @@ namespace BelveTor.Stubs
         /// <summary>Tells the client a background preview (50), teach (51) or both (52) stopped.</summary>
         public void AbortBackground(ushort payloadType)
         {
-            Publish(ServicePortAssignments.BackgroundInspectionChannel, ExportFrame(payloadType, 0, new byte[0]));
+            Publish(ServicePortAssignments.BackgroundInspectionChannel, ExportFrame(payloadType, 0));
         }
 
         /// <summary>Publishes the inspection log: its entries, the instance counting down to 0.</summary>
@@ -210,7 +210,7 @@ namespace BelveTor.Stubs
         /// <summary>Stops a publish of the inspection log.</summary>
         public void AbortInspectionLogs()
         {
-            Publish(ServicePortAssignments.InspectionLogChannel, ExportFrame(StandardExportHeader.PAYLOAD_TYPE_PUBLISH_LOG_ABORTED, 0, new byte[0]));
+            Publish(ServicePortAssignments.InspectionLogChannel, ExportFrame(StandardExportHeader.PAYLOAD_TYPE_PUBLISH_LOG_ABORTED, 0));
         }
 
         /// <summary>Adds an entry to the debug log and publishes it.</summary>
@@ -227,7 +227,7 @@ namespace BelveTor.Stubs
         {
             lock (DebugLog)
                 DebugLog.Clear();
-            Publish(ServicePortAssignments.SystemLogChannel, ExportFrame((ushort)StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_RESET, 0, new byte[0]));
+            Publish(ServicePortAssignments.SystemLogChannel, ExportFrame((ushort)StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_RESET, 0));
         }
 
         /// <summary>
@@ -440,9 +440,10 @@ namespace BelveTor.Stubs
             });
         }
 
-        /// <summary>A standard export header (44 bytes) followed by its payload.</summary>
-        private static byte[] ExportFrame(ushort payloadType, uint payloadInstance, byte[] payload)
+        /// <summary>A standard export header (44 bytes) followed by its payload, if any.</summary>
+        internal static byte[] ExportFrame(ushort payloadType, uint payloadInstance, byte[] payload = null)
         {
+            payload = payload ?? new byte[0];
             StandardExportHeader header = new StandardExportHeader(1, (ushort)StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES, 1,
                                                                    payloadType, payloadInstance, 0, (uint)payload.Length);
             Encoding.ASCII.GetBytes(HeaderPrefixes.HEADER_PREFIX_STANDARD_EXPORT).CopyTo(header.Prefix, 0);

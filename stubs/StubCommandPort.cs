@@ -1,8 +1,6 @@
 // Stand-in for the sensor's end of the command channel (TCP 38511): ASCII requests "op args\r\n",
 // answered "OK\r\n", "OK\r\n{NNNNNNN:data}\r\n" or "ERROR text\r\n". Reads and writes go to the
 // values the stand-in keeps; Sensor.Info.ObjectModel is its device dictionary XML.
-using System;
-using System.IO;
 using System.Net.Sockets;
 using System.Text;
 
@@ -85,7 +83,7 @@ namespace BelveTor.Stubs
                         {
                             if (!_Sensor.Values.ContainsKey(id))
                                 return "ERROR Unknown ID " + id + "\r\n";
-                            _Sensor.Values[id] = Unwrap(value);
+                            _Sensor.Values[id] = SensorStub.Unwrap(value);
                         }
                         return "OK\r\n";
                     }
@@ -101,14 +99,6 @@ namespace BelveTor.Stubs
         private static string Payload(string value)
         {
             return string.Format("OK\r\n{{{0:D7}:{1}}}\r\n", Latin1.GetByteCount(value), value);
-        }
-
-        /// <summary>Strings are written as {NNNNNNN:text}; the text is kept.</summary>
-        private static string Unwrap(string value)
-        {
-            if (value.Length >= 10 && value[0] == '{' && value[8] == ':' && value[value.Length - 1] == '}')
-                return value.Substring(9, value.Length - 10);
-            return value;
         }
     }
 }

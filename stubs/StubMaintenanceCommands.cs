@@ -76,7 +76,7 @@ namespace BelveTor.Stubs
                     writer.Write((uint)slots.Length);
                     foreach (ushort s in slots)
                         writer.Write((uint)s);
-                    reply = Export(StandardExportHeader.PAYLOAD_TYPE_INSPECTION_SLOT_LIST, 1, ms.ToArray());
+                    reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_INSPECTION_SLOT_LIST, 1, ms.ToArray());
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_COMPATIBLE_PLATFORM_VERSION_LIST)
                 {
@@ -88,66 +88,66 @@ namespace BelveTor.Stubs
                     foreach (uint[] platform in sensor.Platforms)
                         foreach (uint field in platform)
                             writer.Write(field);
-                    reply = Export(StandardExportHeader.PAYLOAD_TYPE_COMPATIBLE_PLATFORM_VERSION_LIST, 1, ms.ToArray());
+                    reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_COMPATIBLE_PLATFORM_VERSION_LIST, 1, ms.ToArray());
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_DOWNLOAD_INSPECTION)
                 {
                     byte[] inspection;
                     if (slot < 1 || slot > sensor.SlotCount)
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, slot);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, slot);
                     else if (!sensor.Inspections.TryGetValue(slot, out inspection))
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_NO_SUCH_INSPECTION, slot);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_NO_SUCH_INSPECTION, slot);
                     else
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_INSPECTION_DEFINITION, slot, inspection);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_INSPECTION_DEFINITION, slot, inspection);
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_UPLOAD_INSPECTION)
                 {
                     if (slot < 1 || slot > sensor.SlotCount || payload.Length == 0)
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, slot);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, slot);
                     else
                     {
                         sensor.Inspections[slot] = payload;
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, slot);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, slot);
                     }
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_DOWNLOAD_DEVICE_SETTINGS)
                 {
                     reply = sensor.DeviceSettings == null || sensor.DeviceSettings.Length == 0
-                        ? Export(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_DOWNLOAD_ERROR, 0)
-                        : Export(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_DOWNLOAD, 1, sensor.DeviceSettings);
+                        ? SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_DOWNLOAD_ERROR, 0)
+                        : SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_DOWNLOAD, 1, sensor.DeviceSettings);
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_UPLOAD_DEVICE_SETTINGS)
                 {
                     if (payload.Length == 0)
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_UPLOAD_ERROR, 0);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_UPLOAD_ERROR, 0);
                     else
                     {
                         sensor.DeviceSettings = payload;
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_UPLOAD, 0);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_DEVICE_SETTINGS_UPLOAD, 0);
                     }
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_ENTER_RESTORE_MODE)
                 {
                     sensor.IsInRestoreMode = true;
                     sensor.SkipRestoreUserProfiles = BitConverter.ToUInt32(union, 0) != 0;
-                    reply = Export(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
+                    reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_REBOOT)
                 {
                     sensor.IsInRestoreMode = false;
                     sensor.RebootCount++;
-                    reply = Export(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
+                    reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_HEADER_IMAGE_GRAYSCALE_BMP || payloadType == StandardImportHeader.IMPORT_HEADER_IMAGE_GRAYSCALE_RAW)
                 {
                     bool isBitmap = payload.Length > 2 && payload[0] == 'B' && payload[1] == 'M';
                     if (payload.Length == 0 || (payloadType == StandardImportHeader.IMPORT_HEADER_IMAGE_GRAYSCALE_BMP && !isBitmap))
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, 0);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, 0);
                     else
                     {
                         sensor.LastImage = payload;
                         sensor.LastImageType = payloadType;
-                        reply = Export(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
+                        reply = SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_UPLOAD_COMPLETE, 0);
                     }
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_FIRMWARE_UPDATE_MANIFEST_PREVIEW)
@@ -155,7 +155,7 @@ namespace BelveTor.Stubs
                     // The client sends the file's first bytes: 32 padding, a 4-byte checksum, the
                     // manifest size, and the manifest up to that size plus 4.
                     bool isManifest = payload.Length >= 40 && BitConverter.ToUInt32(payload, 36) + 4 == payload.Length;
-                    reply = Export(isManifest ? StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_VALID_UPGRADING : StandardExportHeader.EXPORT_HEADER_FW_UPDATE_MANIFEST_PREFIX_INVALID, 0);
+                    reply = SensorStub.ExportFrame(isManifest ? StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_VALID_UPGRADING : StandardExportHeader.EXPORT_HEADER_FW_UPDATE_MANIFEST_PREFIX_INVALID, 0);
                 }
                 else if (payloadType == StandardImportHeader.IMPORT_FIRMWARE_UPDATE_MANIFEST_AND_PAYLOAD || payloadType == StandardImportHeader.IMPORT_FIRMWARE_UPDATE_MANIFEST_WITH_RESET)
                 {
@@ -183,7 +183,7 @@ namespace BelveTor.Stubs
             };
             for (int i = 0; i < statuses.Length; i++)
             {
-                byte[] status = Export(statuses[i], (uint)(i + 1));
+                byte[] status = SensorStub.ExportFrame(statuses[i], (uint)(i + 1));
                 stream.Write(status, 0, status.Length);
                 Thread.Sleep(sensor.FirmwareStatusPauseMsec);
             }

@@ -54,18 +54,18 @@ namespace BelveTor.Stubs
             if (payloadType == StandardImportHeader.IMPORT_HEADER_DOWNLOAD_SENSOR_INFO)
             {
                 SensorInfo2 info = new SensorInfo2 { FirmwareProtocolVersion = _Sensor.FirmwareProtocolVersion, Series = _Sensor.SeriesID };
-                return Export(StandardExportHeader.PAYLOAD_TYPE_DOWNLOAD_SENSOR_INFO, 1, ToBytes(info));
+                return SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_DOWNLOAD_SENSOR_INFO, 1, ToBytes(info));
             }
             if (payloadType == StandardImportHeader.IMPORT_HEADER_USER_LOGIN_REQUIRED)
             {
-                return Export((ushort)(_Sensor.IsLoginRequired ? StandardExportHeader.EXPORT_HEADER_USER_LOGIN_REQUIRED : StandardExportHeader.EXPORT_HEADER_USER_LOGIN_NOT_REQUIRED), 0);
+                return SensorStub.ExportFrame((ushort)(_Sensor.IsLoginRequired ? StandardExportHeader.EXPORT_HEADER_USER_LOGIN_REQUIRED : StandardExportHeader.EXPORT_HEADER_USER_LOGIN_NOT_REQUIRED), 0);
             }
             if (payloadType >= StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT && payloadType <= StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_NETWORK_ADDR_AND_NAME)
             {
                 return Login(union);
             }
             // Anything else gets the reply the client takes for a refused request.
-            return Export(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, payloadType);
+            return SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_BAD_PARAMETER, payloadType);
         }
 
         /// <summary>
@@ -80,28 +80,10 @@ namespace BelveTor.Stubs
 
             string password;
             if (!_Sensor.Users.TryGetValue(user, out password))
-                return Export((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_USERNAME_NOT_FOUND, 0);
+                return SensorStub.ExportFrame((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_USERNAME_NOT_FOUND, 0);
             if (Convert.ToBase64String(UserProfile.CalculateMd5HashHex(password)) != Convert.ToBase64String(hash))
-                return Export((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_INCORRECT_PASSWORD, 0);
-            return Export((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_SUCCESS, _Sensor.LoginToken);
-        }
-
-        private static byte[] Export(ushort payloadType, uint payloadInstance, byte[] payload = null)
-        {
-            payload = payload ?? new byte[0];
-            StandardExportHeader header = new StandardExportHeader(1, (ushort)StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES, 1,
-                                                                   payloadType, payloadInstance, 0, (uint)payload.Length);
-            Encoding.ASCII.GetBytes(HeaderPrefixes.HEADER_PREFIX_STANDARD_EXPORT).CopyTo(header.Prefix, 0);
-
-            using (MemoryStream ms = new MemoryStream())
-            {
-                using (BinaryWriter writer = new BinaryWriter(ms))
-                {
-                    header.ToStream(writer);
-                    writer.Write(payload);
-                }
-                return ms.ToArray();
-            }
+                return SensorStub.ExportFrame((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_INCORRECT_PASSWORD, 0);
+            return SensorStub.ExportFrame((ushort)StandardExportHeader.EXPORT_HEADER_USER_LOGIN_SUCCESS, _Sensor.LoginToken);
         }
 
         private static byte[] ToBytes(SensorInfo2 info)

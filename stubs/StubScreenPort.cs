@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using System.Text;
 
 using BelveTor.Model.Common;
 using BelveTor.Model.MemoryCore;
@@ -84,7 +83,7 @@ namespace BelveTor.Stubs
         /// <summary>Ends the session with a kick-off notice carrying the reason.</summary>
         public void Kickoff(uint reason)
         {
-            Send(Frame(StandardExportHeader.PAYLOAD_TYPE_REMOTE_SESSION_KICKOFF, reason, new byte[0]));
+            Send(SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_REMOTE_SESSION_KICKOFF, reason));
         }
 
         /// <summary>The screen: a gray level per pixel, raised by one for each event taken.</summary>
@@ -94,7 +93,7 @@ namespace BelveTor.Stubs
             byte level = (byte)(0x40 + _Sensor.ScreenEvents.Count);
             for (int i = 0; i < screen.Length; i++)
                 screen[i] = level;
-            Send(Frame(StandardExportHeader.PAYLOAD_TYPE_IVU_SCREEN_UPDATE, 0, screen));
+            Send(SensorStub.ExportFrame(StandardExportHeader.PAYLOAD_TYPE_IVU_SCREEN_UPDATE, 0, screen));
         }
 
         private void Send(byte[] frame)
@@ -108,20 +107,6 @@ namespace BelveTor.Stubs
             {
                 // The client went away; the channel ends on its own thread.
             }
-        }
-
-        private static byte[] Frame(ushort payloadType, uint payloadInstance, byte[] payload)
-        {
-            StandardExportHeader header = new StandardExportHeader(1, (ushort)StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES, 1,
-                                                                   payloadType, payloadInstance, 0, (uint)payload.Length);
-            Encoding.ASCII.GetBytes(HeaderPrefixes.HEADER_PREFIX_STANDARD_EXPORT).CopyTo(header.Prefix, 0);
-            byte[] frame = new byte[StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES + payload.Length];
-            using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(new System.IO.MemoryStream(frame)))
-            {
-                header.ToStream(writer);
-                writer.Write(payload);
-            }
-            return frame;
         }
     }
 }

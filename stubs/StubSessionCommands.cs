@@ -120,8 +120,8 @@ namespace BelveTor.Stubs
             }
         }
 
-        /// <summary>String arguments come as {NNNNNNN:text}; the text is kept.</summary>
-        private static string Unwrap(string value)
+        /// <summary>Strings and string arguments come as {NNNNNNN:text}; the text is kept.</summary>
+        internal static string Unwrap(string value)
         {
             if (value.Length >= 10 && value[0] == '{' && value[8] == ':' && value[value.Length - 1] == '}')
                 return value.Substring(9, value.Length - 10);

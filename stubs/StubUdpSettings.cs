@@ -94,20 +94,17 @@ namespace BelveTor.Stubs
             }
         }
 
-        /// <summary>Adds the due login answer to a discovery reply, once.</summary>
-        private DiscoveryReplyPacket WithLoginAnswer(DiscoveryReplyPacket reply)
+        /// <summary>The fields of the due login answer, for the next discovery reply only.</summary>
+        private string[] LoginAnswerFields()
         {
             lock (this)
             {
-                if (_UdpLoginResponse >= 0)
-                {
-                    reply.LoginRequestId = _UdpLoginRequestId;
-                    reply.LoginResponse = _UdpLoginResponse;
-                    reply.LoginToken = _UdpLoginToken;
-                    _UdpLoginResponse = -1;
-                }
+                if (_UdpLoginResponse < 0)
+                    return new string[0];
+                int response = _UdpLoginResponse;
+                _UdpLoginResponse = -1;
+                return new[] { "BLgnReqId=" + _UdpLoginRequestId, "BLgnRsp=" + response, "BLgnTkn=" + _UdpLoginToken };
             }
-            return reply;
         }
 
         private static Dictionary<string, string> ReadFields(byte[] buffer, int offset, int count)

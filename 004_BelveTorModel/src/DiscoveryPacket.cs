@@ -51,26 +51,5 @@ namespace BelveTor.Model
 
             return null;
         }
-
-        /// <summary>
-        /// The packet as sent: tag and numeric ID, then what the packet type adds.
-        /// </summary>
-        public byte[] ToBytes()
-        {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                using (BinaryWriter writer = new BinaryWriter(ms))
-                {
-                    writer.Write(Encoding.ASCII.GetBytes(_PacketType == PacketType.REPLY ? REPLY_TAG : BROADCAST_TAG));
-                    writer.Write(_PacketUniqueID);
-                    WriteBody(writer);
-                }
-                return ms.ToArray();
-            }
-        }
-
-        protected virtual void WriteBody(BinaryWriter writer)
-        {
-        }
     }
 }

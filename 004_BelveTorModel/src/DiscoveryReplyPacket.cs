@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Text;
 
 using BelveTor.Networking;
@@ -150,44 +148,6 @@ namespace BelveTor.Model
                 case "BLgnRsp": LoginResponse = int.Parse(value, CultureInfo.InvariantCulture); break;
                 case "BLgnTkn": LoginToken = uint.Parse(value, CultureInfo.InvariantCulture); break;
             }
-        }
-
-        protected override void WriteBody(BinaryWriter writer)
-        {
-            List<string> fields = new List<string>();
-            fields.Add("PacketVersion=" + PacketVersion.ToString(CultureInfo.InvariantCulture));
-            fields.Add("MAC=" + MACAddress.Text);
-            fields.Add("IP=" + IPAddress.Text);
-            fields.Add("NetMask=" + SubNetMask.Text);
-            fields.Add("Gateway=" + GatewayAddress.Text);
-            fields.Add("Name=" + Name);
-            fields.Add("DeviceType=" + DeviceType);
-            fields.Add("SoftwareVersion=" + SoftwareVersion);
-            fields.Add("BuildNumber=" + BuildNumber);
-            fields.Add("ReleaseType=" + ReleaseType);
-            fields.Add("ReleaseLabel=" + ReleaseLabel);
-            fields.Add("SeriesID=" + SeriesID);
-            fields.Add("FamilyID=" + FamilyID);
-            fields.Add("SerialNumber=" + SerialNumber);
-            fields.Add("InspectionSlot=" + ActiveInspectionSlotNumber.ToString(CultureInfo.InvariantCulture));
-            fields.Add("ConnectionState=" + ((int)ConnectionState).ToString(CultureInfo.InvariantCulture));
-            fields.Add("RemoteGUIConnections=" + TotalRemoteGUIConnections.ToString(CultureInfo.InvariantCulture));
-            fields.Add("EquipmentConnections=" + TotalEquipmentConnections.ToString(CultureInfo.InvariantCulture));
-            fields.Add("EthernetLinkStatus=" + EthernetLinkStatus);
-            fields.Add("PassCount=" + PassCount.ToString(CultureInfo.InvariantCulture));
-            fields.Add("FailCount=" + FailCount.ToString(CultureInfo.InvariantCulture));
-            fields.Add("MissedTriggers=" + MissedTriggerCount.ToString(CultureInfo.InvariantCulture));
-            fields.Add("MaxNameLength=" + MaxNameLength.ToString(CultureInfo.InvariantCulture));
-            fields.Add("SecurityEnabled=" + (SecurityEnabled ? "1" : "0"));
-            if (HasResponse())
-            {
-                fields.Add("BLgnReqId=" + LoginRequestId.ToString(CultureInfo.InvariantCulture));
-                fields.Add("BLgnRsp=" + LoginResponse.ToString(CultureInfo.InvariantCulture));
-                fields.Add("BLgnTkn=" + LoginToken.ToString(CultureInfo.InvariantCulture));
-            }
-
-            writer.Write(Encoding.ASCII.GetBytes(string.Join(",", fields)));
-            writer.Write((byte)0x00);
         }
     }
 }

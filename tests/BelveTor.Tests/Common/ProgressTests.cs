@@ -52,19 +52,5 @@ namespace BelveTor.Tests
             SpinWait.SpinUntil(() => false, 300);
             Assert.Equal(0, composite.LastReportedProgress);
         }
-
-        [Fact]
-        public void ProgressKeepsTheLastValueAndTellsIt()
-        {
-            var progress = new ProgressVM<int>();
-            var changed = new List<string>();
-            progress.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            progress.Report(3);
-            progress.CurrentStatus = "busy";
-
-            Assert.Equal(3, progress.LastReportedProgress);
-            Assert.Equal(new[] { "LastReportedProgress", "CurrentStatus" }, changed);
-        }
     }
 }

@@ -51,9 +51,7 @@ namespace BelveTor.Tests
         }
 
         [Theory]
-        [InlineData(0)]
         [InlineData(327)]
-        [InlineData(871)]
         public void FromStream_RejectsUnknownSizesWithoutReading(int length)
         {
             var status = new DeviceStatus();

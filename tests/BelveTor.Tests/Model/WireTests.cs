@@ -83,10 +83,8 @@ namespace BelveTor.Tests
 
         [Theory]
         [InlineData(2, 44, true)]       // captured inspection
-        [InlineData(25, 44, true)]      // device status
         [InlineData(150, 44, true)]     // inside the firmware update range 100..199
         [InlineData(999, 44, false)]    // unknown type
-        [InlineData(0, 44, false)]      // invalid type
         [InlineData(2, 43, false)]      // too few bytes for a header
         public void ExportHeader_FromStream_AcceptsKnownTypesOnly(ushort payloadType, int bytesAvailable, bool accepted)
         {

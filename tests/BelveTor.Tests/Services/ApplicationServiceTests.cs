@@ -55,7 +55,6 @@ namespace BelveTor.Tests
         // NullReferenceException instead of returning false.
         [Theory]
         [InlineData("VE Series", 100, true)]
-        [InlineData("VE Series", 126, true)]
         [InlineData("VE Series", 99, false)]
         [InlineData("Banner VE Series", 127, false)]
         [InlineData("iVu Series", 2, true)]

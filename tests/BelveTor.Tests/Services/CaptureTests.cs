@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Windows.Threading;
 using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
@@ -126,8 +125,7 @@ namespace BelveTor.Tests
                 DeviceStatus.KickoffReasonType reason = DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_DISABLED;
                 LiveDeviceStatusService service = null;
                 // Mono runs one dispatcher loop per process: the one the start program's tests run.
-                Dispatcher dispatcher = StandInFixture.SharedDispatcher.Value;
-                StandIn.OnDispatcher(dispatcher, () =>
+                StandInFixture.Call(() =>
                 {
                     service = new LiveDeviceStatusService();
                     service.KickoffEvent += (s, e) => { reason = e.KickoffReason; kickoff.Set(); };
@@ -148,7 +146,7 @@ namespace BelveTor.Tests
                 }
                 finally
                 {
-                    StandIn.OnDispatcher(dispatcher, () => { service.StopService(); service.StopThreads(); });
+                    StandInFixture.Call(() => { service.StopService(); service.StopThreads(); });
                 }
             }
         }
@@ -388,25 +386,6 @@ namespace BelveTor.Tests
         public static int Clients(SensorStub stub, int port)
         {
             return stub.CaptureClientCount(port);
-        }
-
-        /// <summary>
-        /// Runs the call on the dispatcher's thread and waits for it (Mono's Dispatcher.Invoke
-        /// from another thread does not return; a call queued as a timer's is may lose its mark,
-        /// which one more call marks again).
-        /// </summary>
-        public static void OnDispatcher(Dispatcher dispatcher, Action call)
-        {
-            using (var done = new ManualResetEvent(false))
-            {
-                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-                {
-                    try { call(); }
-                    finally { done.Set(); }
-                }));
-                while (!done.WaitOne(1000))
-                    dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { }));
-            }
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMsec = 10000)

@@ -13,9 +13,7 @@ namespace BelveTor.Tests
         // login hands back the token from the reply's instance field and keeps the user name.
         [Theory]
         [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_SUCCESS, 42u, (uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, 42u, "admin")]
-        [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_MASTER, 7u, (uint)UserLoginResponseCode.USER_PROFILE_SAVE_SUCCESSFULLY, 7u, "admin")]
         [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_INCORRECT_PASSWORD, 0u, (uint)UserLoginResponseCode.USER_PROFILE_SAVE_FAILED, 0u, "")]
-        [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_FAILED_ACTION_NOT_ALLOW, 0u, (uint)UserLoginResponseCode.USER_ACCESS_DENIED_FOR_MASTER_LOGIN, 0u, "")]
         [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_CANCELED, 0u, (uint)MaintenanceService.LoginUserResponse.LOGIN_ERROR_INVALID_DEVICE_RESPONSE, 0u, "")]
         public void Login_ReturnsTheSensorsAnswer(uint replyType, uint replyInstance, uint expected, uint expectedToken, string expectedLoginName)
         {

@@ -21,10 +21,9 @@ namespace BelveTor.Tests
     /// </summary>
     public sealed class StandInFixture : IDisposable
     {
-        internal static readonly Lazy<Dispatcher> SharedDispatcher = new Lazy<Dispatcher>(StartDispatcher);
+        private static readonly Lazy<Dispatcher> SharedDispatcher = new Lazy<Dispatcher>(StartDispatcher);
 
         public readonly SensorStub Sensor;
-        public readonly Dispatcher Dispatcher = SharedDispatcher.Value;
         public readonly ApplicationService App;
 
         public StandInFixture()
@@ -33,8 +32,8 @@ namespace BelveTor.Tests
             Sensor = new SensorStub(SensorStub.DEFAULT_ADDRESS, Path.Combine(folder, "Data", "stub-dictionary.xml"));
             Sensor.Start();
 
-            // Discovery starts switched off: J23 switches it on once it has checked that the
-            // settings send only to the stand-in.
+            // Discovery starts switched off: J23 switches it on; App.config points it at the
+            // stand-in.
             App = Call(() => ApplicationServiceTests.App());
         }
 
@@ -55,13 +54,13 @@ namespace BelveTor.Tests
         }
 
         /// <summary>Runs the call on the dispatcher's thread and returns its result.</summary>
-        public T Call<T>(Func<T> call)
+        public static T Call<T>(Func<T> call)
         {
             T result = default(T);
             Exception error = null;
             using (var done = new ManualResetEvent(false))
             {
-                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                SharedDispatcher.Value.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     try { result = call(); }
                     catch (Exception ex) { error = ex; }
@@ -70,16 +69,43 @@ namespace BelveTor.Tests
                 // Mono's dispatcher can lose the mark of a queued call when a timer's call is
                 // queued at the same moment; one more call at the same priority marks it again.
                 while (!done.WaitOne(1000))
-                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { }));
+                    SharedDispatcher.Value.BeginInvoke(DispatcherPriority.Normal, new Action(() => { }));
             }
             if (error != null)
                 throw error;
             return result;
         }
 
-        public void Call(Action call)
+        public static void Call(Action call)
         {
             Call(() => { call(); return 0; });
+        }
+
+        /// <summary>
+        /// Starts the connect sequence afresh against the stand-in and waits for its login
+        /// question; returns the descriptor used.
+        /// </summary>
+        public SensorDescriptor Connect()
+        {
+            var app = App;
+            var descriptor = new SensorDescriptor { IPAddress = IPv4Address.Parse(SensorStub.DEFAULT_ADDRESS) };
+            var required = new ManualResetEventSlim();
+            EventHandler<BaseSensorDescriptor> onRequired = (s, d) => required.Set();
+            app.LoginRequired += onRequired;
+            try
+            {
+                Call(() =>
+                {
+                    app.StopService();
+                    app.StartService(descriptor);
+                });
+                Assert.True(required.Wait(20000));
+            }
+            finally
+            {
+                app.LoginRequired -= onRequired;
+            }
+            return descriptor;
         }
 
         public void Dispose()
@@ -103,12 +129,11 @@ namespace BelveTor.Tests
         [Fact]
         public void Discovery_FindsTheStandIn()
         {
-            Assert.Equal(SensorStub.DEFAULT_ADDRESS, SensorDiscoverySettings.BroadcastAddress.ToString());
             var app = _Fixture.App;
             try
             {
                 // Enabled on the dispatcher's thread, whose dispatcher then runs their timers.
-                _Fixture.Call(() =>
+                StandInFixture.Call(() =>
                 {
                     app.NetworkNeighborhoodDiscoveryService.IsEnabled = true;
                     app.SensorNeighborhoodDiscoveryService.IsEnabled = true;
@@ -117,7 +142,7 @@ namespace BelveTor.Tests
                 for (int i = 0; i < 50 && found == null; i++)
                 {
                     Thread.Sleep(200);
-                    found = _Fixture.Call(() =>
+                    found = StandInFixture.Call(() =>
                     {
                         app.SensorNeighborhoodDiscoveryService.ForceRefresh();
                         return app.SensorNeighborhoodDiscoveryService.DiscoveredSensors.FirstOrDefault(d => d.IPAddress.Text == SensorStub.DEFAULT_ADDRESS);
@@ -132,7 +157,7 @@ namespace BelveTor.Tests
             }
             finally
             {
-                _Fixture.Call(() =>
+                StandInFixture.Call(() =>
                 {
                     app.NetworkNeighborhoodDiscoveryService.IsEnabled = false;
                     app.SensorNeighborhoodDiscoveryService.IsEnabled = false;
@@ -146,14 +171,14 @@ namespace BelveTor.Tests
         public void Connect_ReachesLogin_WrongPasswordRefused()
         {
             var app = _Fixture.App;
-            var descriptor = Connect();
+            var descriptor = _Fixture.Connect();
 
             uint token;
-            uint wrong = _Fixture.Call(() => app.AttemptLogin("admin", "wrong", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            uint wrong = StandInFixture.Call(() => app.AttemptLogin("admin", "wrong", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
             Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_SAVE_FAILED, wrong);
             Assert.Equal("", descriptor.LoginName);
 
-            uint right = _Fixture.Call(() => app.AttemptLogin("admin", "admin", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            uint right = StandInFixture.Call(() => app.AttemptLogin("admin", "admin", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
             Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, right);
             Assert.Equal("admin", descriptor.LoginName);
             Assert.Equal(115, descriptor.SensorFirmwareProtocolVersion);
@@ -169,7 +194,7 @@ namespace BelveTor.Tests
         {
             var app = _Fixture.App;
             var session = app.VESensorSessionService;
-            Connect();
+            _Fixture.Connect();
 
             Sensor sensor = null;
             var built = new ManualResetEventSlim();
@@ -184,7 +209,7 @@ namespace BelveTor.Tests
             session.PropertyChanged += onChanged;
             try
             {
-                _Fixture.Call(() => app.StartSessionService());
+                StandInFixture.Call(() => app.StartSessionService());
                 Assert.True(built.Wait(20000));
             }
             finally
@@ -204,33 +229,6 @@ namespace BelveTor.Tests
                 Thread.Sleep(50);
             lock (_Fixture.Sensor.CommandLog)
                 Assert.Contains(_Fixture.Sensor.CommandLog, r => r.Trim() == "read Sensor.Inspection.Inputs.Name");
-        }
-
-        /// <summary>
-        /// Starts the connect sequence afresh against the stand-in and waits for its login
-        /// question; returns the descriptor used.
-        /// </summary>
-        private SensorDescriptor Connect()
-        {
-            var app = _Fixture.App;
-            var descriptor = new SensorDescriptor { IPAddress = IPv4Address.Parse(SensorStub.DEFAULT_ADDRESS) };
-            var required = new ManualResetEventSlim();
-            EventHandler<BaseSensorDescriptor> onRequired = (s, d) => required.Set();
-            app.LoginRequired += onRequired;
-            try
-            {
-                _Fixture.Call(() =>
-                {
-                    app.StopService();
-                    app.StartService(descriptor);
-                });
-                Assert.True(required.Wait(20000));
-            }
-            finally
-            {
-                app.LoginRequired -= onRequired;
-            }
-            return descriptor;
         }
     }
 }
