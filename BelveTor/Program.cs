@@ -22,7 +22,7 @@ namespace BelveTor
     public static partial class Program
     {
         private static readonly string HELP =
-            "commands: discover | connect ADDRESS | login USER PASSWORD | session | read PATH | write PATH VALUE" + MAINTENANCE_HELP + SESSION_HELP + " | quit";
+            "commands: discover | connect ADDRESS | login USER PASSWORD | session | disconnect | read PATH | write PATH VALUE" + MAINTENANCE_HELP + SESSION_HELP + " | quit";
 
         private static ApplicationService _Application;
         private static SensorDescriptor _Descriptor;
@@ -157,6 +157,9 @@ namespace BelveTor
                         return;
                     case "session" when words.Length == 1:
                         _Application.StartSessionService();
+                        return;
+                    case "disconnect" when words.Length == 1:
+                        ApplicationService.Instance.StopService();
                         return;
                     case "read" when words.Length == 2:
                         Read(words[1]);

@@ -45,6 +45,18 @@ namespace BelveTor.Tests
             Directory.Delete(_Folder, true);
         }
 
+        // J26: after a login, disconnect (the UI's disconnect: ApplicationService.StopService)
+        // lets connect start afresh: it reaches the login question again.
+        [Fact]
+        public void DisconnectThenConnect_ReachesLoginRequiredAgain()
+        {
+            Connect();
+            uint token;
+            uint answer = _Fixture.Call(() => _Fixture.App.AttemptLogin("admin", "admin", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, answer);
+            Connect();
+        }
+
         // J36: a restore followed by a backup gives the same bytes, for an inspection slot and
         // for the device settings; the slot list then holds the restored slot.
         [Fact]
@@ -294,7 +306,7 @@ namespace BelveTor.Tests
             return output.ToString();
         }
 
-        /// <summary>Connects afresh to the stand-in (as "connect 127.0.0.2"), up to its login question.</summary>
+        /// <summary>Connects afresh to the stand-in ("disconnect", then as "connect 127.0.0.2"), up to its login question.</summary>
         private void Connect()
         {
             var app = _Fixture.App;
@@ -303,11 +315,8 @@ namespace BelveTor.Tests
             app.LoginRequired += onRequired;
             try
             {
-                _Fixture.Call(() =>
-                {
-                    app.StopService();
-                    app.StartService(new SensorDescriptor { IPAddress = IPv4Address.Parse(SensorStub.DEFAULT_ADDRESS) });
-                });
+                Run("disconnect");
+                _Fixture.Call(() => app.StartService(new SensorDescriptor { IPAddress = IPv4Address.Parse(SensorStub.DEFAULT_ADDRESS) }));
                 Assert.True(required.Wait(20000));
             }
             finally
