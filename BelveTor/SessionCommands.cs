@@ -35,8 +35,17 @@ namespace BelveTor
         private static void HookSession(ApplicationService application)
         {
             VESessionService session = application.VESensorSessionService;
-            // As the session's view does: change sets are taken as soon as their channel is up.
-            session.ReceiveChangeSets = true;
+            // As the session's view does with each Sensor: change sets are taken as soon as their
+            // channel is up (each stop clears that), and the inspection taken last goes with it.
+            session.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != "Sensor")
+                    return;
+                if (session.Sensor != null)
+                    session.ReceiveChangeSets = true;
+                else
+                    _Inspection = null;
+            };
             session.NewDeviceSettingsReceived += (s, e) => PrintChangeSet(session, e.NewChangeSet);
             session.LiveDeviceStatusService.KickoffEvent += (s, e) => Console.WriteLine("kick-off reported by the sensor: " + e.KickoffReason);
             session.InspectionLogsCaptureService.NewItem += (s, e) =>
