@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -21,7 +22,7 @@ namespace BelveTor
     {
         private const string SESSION_HELP =
             " | snap | teach TOOL | product-change SLOT | tool-add TYPE | tool-remove N | ethernet IP MASK GATEWAY | reboot-sensor" +
-            " | config-reset | inspect | logs | debuglog | status | screen | screen-tap X Y | screen-key CODE";
+            " | config-reset | inspect | logs | debuglog | status | emulate FOLDER|off | screen | screen-tap X Y | screen-key CODE";
 
         /// <summary>How long a screen command waits for the sensor's answer.</summary>
         private static readonly TimeSpan SCREEN_WAIT = TimeSpan.FromSeconds(3);
@@ -82,6 +83,7 @@ namespace BelveTor
                 case "logs" when words.Length == 1: Logs(); return true;
                 case "debuglog" when words.Length == 1: DebugLog(); return true;
                 case "status" when words.Length == 1: Status(); return true;
+                case "emulate" when words.Length == 2: Emulate(words[1]); return true;
                 case "screen" when words.Length == 1: Screen(); return true;
                 case "screen-tap" when words.Length == 3: ScreenTap(ushort.Parse(words[1]), ushort.Parse(words[2])); return true;
                 case "screen-key" when words.Length == 2: ScreenKey(ushort.Parse(words[1])); return true;
@@ -166,6 +168,30 @@ namespace BelveTor
             Console.WriteLine("status ({0}, {1} update(s)): passed {2}, failed {3}, frame {4}, slot {5}, {6} inspections/s, ready {7}, kick-off request {8}",
                               status.ServiceState, status.TotalUpdates, raw.TotalPassed, raw.TotalFailed, status.ActiveFrameNumber,
                               status.ActiveInspectionSlotNumber, status.InspectionRatePerSecond, raw.ReadyState, raw.KickoffRequest);
+        }
+
+        /// <summary>
+        /// Image emulation, as its view set it: the folder, the connected sensor's image size,
+        /// bits per pixel and colour as the constraints, then emulation on; "off" switches it off.
+        /// </summary>
+        private static void Emulate(string folder)
+        {
+            if (folder != "off" && !Directory.Exists(folder))
+                throw new DirectoryNotFoundException("no such folder: " + folder);
+            VESessionService session = Session();
+            ImageLoader loader = session.ImageLoader;
+            if (folder == "off")
+            {
+                loader.EmulationEnabled = false;
+                Console.WriteLine("image emulation off");
+                return;
+            }
+            int width = session.FOVMaximumWidth, height = session.FOVMaximumHeight, bits = session.BitsPerPixelValue.ActualValue;
+            bool colour = session.SupportsColorValue.ActualValue;
+            loader.WatchedImageFolder = folder;
+            loader.SetImageConstraints(width, height, bits, colour);
+            loader.EmulationEnabled = true;
+            Console.WriteLine("image emulation on: {0} ({1} x {2}, {3} bits per pixel, colour {4})", folder, width, height, bits, colour);
         }
 
         private static void PrintChangeSet(VESessionService session, ChangeSet changeSet)
