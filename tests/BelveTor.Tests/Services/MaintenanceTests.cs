@@ -45,6 +45,18 @@ namespace BelveTor.Tests
             Directory.Delete(_Folder, true);
         }
 
+        // J26: after a login, disconnect (the UI's disconnect: ApplicationService.StopService)
+        // lets connect start afresh: it reaches the login question again.
+        [Fact]
+        public void DisconnectThenConnect_ReachesLoginRequiredAgain()
+        {
+            _Fixture.Connect();
+            uint token;
+            uint answer = StandInFixture.Call(() => _Fixture.App.AttemptLogin("admin", "admin", StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, out token));
+            Assert.Equal((uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, answer);
+            _Fixture.Connect();
+        }
+
         // J36: a restore followed by a backup gives the same bytes, for an inspection slot and
         // for the device settings; the slot list then holds the restored slot.
         [Fact]

@@ -82,8 +82,8 @@ namespace BelveTor.Tests
         }
 
         /// <summary>
-        /// Starts the connect sequence afresh against the stand-in and waits for its login
-        /// question; returns the descriptor used.
+        /// Starts the connect sequence afresh against the stand-in ("disconnect", then as
+        /// "connect 127.0.0.2") and waits for its login question; returns the descriptor used.
         /// </summary>
         public SensorDescriptor Connect()
         {
@@ -96,7 +96,7 @@ namespace BelveTor.Tests
             {
                 Call(() =>
                 {
-                    app.StopService();
+                    BelveTor.Program.Run("disconnect");
                     app.StartService(descriptor);
                 });
                 Assert.True(required.Wait(20000));
