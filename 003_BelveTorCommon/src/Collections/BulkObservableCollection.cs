@@ -58,6 +58,8 @@ namespace BelveTor.Common.Collections
         {
             if (count <= 0)
                 return;
+            if (index < 0 || Count - index < count)
+                throw new ArgumentOutOfRangeException(nameof(count));
 
             var oldItems = this.Skip(index).Take(count).ToList();
             for (var i = 0; i < count; i++)

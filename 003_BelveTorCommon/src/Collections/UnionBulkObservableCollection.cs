@@ -276,8 +276,7 @@ namespace BelveTor.Common.Collections
 
         public void CopyTo(T[] array, int arrayIndex)
         {
-            // Goes through the enumerator, so the copy is a snapshot of the master list in order.
-            this.ToArray().CopyTo(array, arrayIndex);
+            _masterList.CopyTo(array, arrayIndex);
         }
 
         public int Count

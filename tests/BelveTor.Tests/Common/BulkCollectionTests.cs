@@ -90,6 +90,29 @@ namespace BelveTor.Tests
         }
 
         [Fact]
+        public void RemoveRangeThatDoesNotFitChangesNothing()
+        {
+            var a = new BulkObservableCollection<int>(new[] { 1, 2 });
+            var union = new UnionBulkObservableCollection<int>(a);
+
+            Assert.ThrowsAny<ArgumentException>(() => a.RemoveRange(1, 5));
+
+            Assert.Equal(new[] { 1, 2 }, a);
+            Assert.Equal(a, union);
+        }
+
+        [Fact]
+        public void UnionCopiesOutItsItems()
+        {
+            var union = new UnionBulkObservableCollection<int>(new BulkObservableCollection<int>(new[] { 1, 2 }));
+            var copy = new BulkObservableCollection<int>();
+            copy.AddRange(union);
+
+            Assert.Equal(new[] { 1, 2 }, union.ToArray());
+            Assert.Equal(new[] { 1, 2 }, copy);
+        }
+
+        [Fact]
         public void ClearReportsTheOldItems()
         {
             var c = new BulkObservableCollection<string>(new[] { "a", "b", "c" });
