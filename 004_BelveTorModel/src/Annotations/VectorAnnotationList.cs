@@ -144,11 +144,10 @@ namespace BelveTor.Model.Annotations
                     case SHAPE_TYPE_LINE_TO_LINE: newEntry = new AnnotationEntryLineToLine(this._AnnotationEntry); break;
                     case SHAPE_TYPE_POINT_TO_LINE: newEntry = new AnnotationEntryPointToLine(this._AnnotationEntry); break;
                     case SHAPE_TYPE_FITTED_LINE: newEntry = new AnnotationEntryLocate(this._AnnotationEntry); break;
-                    // Because of the null-coalescing operator, a new edge entry is made only when
-                    // no entry was created earlier in this Read. Otherwise the earlier object
-                    // takes this data.
-                    case SHAPE_TYPE_TRANSITION_POINTS: newEntry = newEntry ?? new AnnotationEntryEdge(this._AnnotationEntry); break;
-                    case SHAPE_TYPE_RECTANGLE_OBJECTS: newEntry = newEntry ?? new AnnotationEntryObjectWidth(this._AnnotationEntry); break;
+                    // Consecutive records of these two shapes go into one entry, whose Read appends
+                    // each of them; after any other shape a new entry is made.
+                    case SHAPE_TYPE_TRANSITION_POINTS: newEntry = newEntry as AnnotationEntryEdge ?? new AnnotationEntryEdge(this._AnnotationEntry); break;
+                    case SHAPE_TYPE_RECTANGLE_OBJECTS: newEntry = newEntry as AnnotationEntryObjectWidth ?? new AnnotationEntryObjectWidth(this._AnnotationEntry); break;
                     case SHAPE_TYPE_LINE_DETECT: newEntry = new AnnotationEntryLineDetect(this._AnnotationEntry); break;
                     case SHAPE_TYPE_CIRCLE_DETECT: newEntry = new AnnotationEntryCircleDetect(this._AnnotationEntry); break;
                     case SHAPE_TYPE_POLYGON: newEntry = new AnnotationEntryPolygon(this._AnnotationEntry); break;

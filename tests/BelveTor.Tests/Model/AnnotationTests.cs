@@ -153,6 +153,29 @@ namespace BelveTor.Tests
         }
 
         [Fact]
+        public void TransitionPointsAndObjectsAfterAnotherShapeGetTheirOwnEntries()
+        {
+            VectorAnnotationList list = Read(writer =>
+            {
+                WriteListHeader(writer, ToolType.EDGE_TOOL, 4);
+                WriteShapeHeader(writer, 0, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_FITTED_LINE);
+                writer.Write(1f); writer.Write(2f); writer.Write(3f); writer.Write(4f);
+                WritePoints(writer);
+                for (int i = 1; i < 3; i++)
+                {
+                    WriteShapeHeader(writer, (uint)i, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_TRANSITION_POINTS);
+                    writer.Write(45f); writer.Write(8f); writer.Write(90f); writer.Write(1); writer.Write((short)1);
+                }
+                WriteShapeHeader(writer, 3, VectorAnnotationList.SHAPE_STATE_PASS, VectorAnnotationList.SHAPE_TYPE_RECTANGLE_OBJECTS);
+                writer.Write(4f); writer.Write(5f); writer.Write(3f); writer.Write(0f); writer.Write(1);
+            });
+
+            Assert.Equal(4f, Assert.IsType<AnnotationEntryLocate>(list.Entries[0]).AnnotationLocate.point2.y);
+            Assert.Equal(2, Assert.IsType<AnnotationEntryEdge>(list.Entries[1]).AnnotationEdge.annotationPoints.Count);
+            Assert.IsType<AnnotationEntryObjectWidth>(list.Entries[2]);
+        }
+
+        [Fact]
         public void ObjectWidthEntryKeepsItsOwnShapeType()
         {
             VectorAnnotationList list = Read(writer =>
