@@ -247,7 +247,16 @@ namespace BelveTor.Model.ScopeServer
 
         private static void OnSocketReceiveBufferCallback(IAsyncResult ar)
         {
-            if (((Socket)ar.AsyncState).Connected == false) 
+            // The receive ends with 0 bytes, or an error, when the viewer has closed.
+            int received = 0;
+            try
+            {
+                received = ((Socket)ar.AsyncState).EndReceive(ar);
+            }
+            catch (Exception)
+            {
+            }
+            if (received == 0) 
             {
                 _TCPSocket = null;
                 _TXTimer.Enabled = false;

@@ -12,7 +12,7 @@ namespace BelveTor.Tests
     public class ScopeServerTests
     {
         // J13: a scope viewer on loopback gets the table of contents, then event packets that show
-        // a pulse made in this process.
+        // a pulse made in this process; the viewers after it get theirs in turn.
         [Fact]
         public void Client_ReceivesTableOfContentsAndPulse()
         {
@@ -62,6 +62,19 @@ namespace BelveTor.Tests
                     }
                 }
                 Assert.True(pulseSeen);
+            }
+
+            // Each next viewer, once the one before has closed, gets its table of contents.
+            for (int viewer = 2; viewer <= 3; viewer++)
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(endPoint);
+                    client.ReceiveTimeout = 5000;
+                    var reader = new BinaryReader(client.GetStream());
+                    reader.ReadBytes(30);
+                    Assert.Equal(StandardExportHeader.PAYLOAD_TYPE_SCOPE_TOC, reader.ReadUInt16());
+                }
             }
         }
 
