@@ -47,7 +47,7 @@ namespace BelveTor.Tests
                     var receiveBuffer = new ReceiveBuffer(0);
                     Assert.True(channel.BeginReceive(receiveBuffer));
 
-                    sensor.Send(ExportFrame(StandardExportHeader.PAYLOAD_TYPE_CAPTURED_INSPECTION, 7, new byte[] { 1, 2, 3, 4 }));
+                    sensor.Send(FakeMaintenanceSensor.Reply(StandardExportHeader.PAYLOAD_TYPE_CAPTURED_INSPECTION, 7, new byte[] { 1, 2, 3, 4 }));
                     Assert.True(captured.Wait(5000));
                     Assert.Equal(StandardExportHeader.PAYLOAD_TYPE_CAPTURED_INSPECTION, capture.StandardExportHeader.PayloadType);
                     Assert.Equal(7u, capture.StandardExportHeader.PayloadInstance);
@@ -69,7 +69,7 @@ namespace BelveTor.Tests
                     Assert.Equal(0x01020304u, releasedFrame);
 
                     Assert.True(channel.BeginReceive(new ReceiveBuffer(0)));
-                    sensor.Send(ExportFrame(999, 0, new byte[0]));
+                    sensor.Send(FakeMaintenanceSensor.Reply(999, 0, new byte[0]));
                     Assert.True(aborted.Wait(5000));
                     Assert.Equal(ChannelStateType.CONNECTION_ABORTED, channel.ChannelStatus.ChannelState);
                 }
@@ -89,7 +89,7 @@ namespace BelveTor.Tests
         public void ExportHeader_FromStream_AcceptsKnownTypesOnly(ushort payloadType, int bytesAvailable, bool accepted)
         {
             var header = new StandardExportHeader();
-            var reader = new BinaryReader(new MemoryStream(ExportFrame(payloadType, 3, new byte[0])));
+            var reader = new BinaryReader(new MemoryStream(FakeMaintenanceSensor.Reply(payloadType, 3, new byte[0])));
 
             Assert.Equal(accepted, header.FromStream(reader, bytesAvailable));
         }
@@ -164,15 +164,6 @@ namespace BelveTor.Tests
             Assert.Equal(measureTool2, flags.SupportsMeasureTool_2);
             Assert.Equal(bandwidthLimit, flags.SupportsVMBandwidthLimit);
             Assert.False(flags.SupportsMatchInputsSensitivity);
-        }
-
-        private static byte[] ExportFrame(ushort payloadType, uint payloadInstance, byte[] payload)
-        {
-            var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream);
-            new StandardExportHeader(1, 44, 1, payloadType, payloadInstance, 0, (uint)payload.Length).ToStream(writer);
-            writer.Write(payload);
-            return stream.ToArray();
         }
 
         private static byte[] Receive(Socket socket, int length)
