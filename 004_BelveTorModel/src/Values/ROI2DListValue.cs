@@ -88,6 +88,7 @@ namespace BelveTor.Model.Values
 
         protected override void OnSynchPendingToActual()
         {
+            _PendingShapeTypes = new List<ROIShapeType>(_ActualShapeTypes);
             if (!AreEqual(_ActualValue, _PendingValue))
             {
                 Copy(_ActualValue, _PendingValue);
@@ -97,6 +98,7 @@ namespace BelveTor.Model.Values
 
         protected override void OnSynchActualToPending()
         {
+            _ActualShapeTypes = new List<ROIShapeType>(_PendingShapeTypes);
             if (!AreEqual(_PendingValue, _ActualValue))
             {
                 Copy(_PendingValue, _ActualValue);
@@ -117,12 +119,14 @@ namespace BelveTor.Model.Values
         protected override bool OnSetValueFromStream(BinaryReader streamReader, int streamLengthBytes, bool isBinary)
         {
             List<ROIShape> shapes = new List<ROIShape>();
+            _ActualShapeTypes.Clear();
             if (isBinary)
             {
                 uint count = streamReader.ReadUInt32();
                 for (uint i = 0; i < count; i++)
                 {
-                    shapes.Add(ROI2DValue.ReadShape(streamReader, out _));
+                    shapes.Add(ROI2DValue.ReadShape(streamReader, out ROIShapeType shapeType));
+                    _ActualShapeTypes.Add(shapeType);
                 }
                 if (HasLimits)
                 {
@@ -152,7 +156,8 @@ namespace BelveTor.Model.Values
                     {
                         throw new Exception("Incorrect number of parameters for ROI2D");
                     }
-                    shapes.Add(ROI2DValue.ParseShape(parameters, 0, out _));
+                    shapes.Add(ROI2DValue.ParseShape(parameters, 0, out ROIShapeType shapeType));
+                    _ActualShapeTypes.Add(shapeType);
                 }
             }
 
@@ -168,9 +173,10 @@ namespace BelveTor.Model.Values
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("({0})", _PendingValue.Count);
-            foreach (ROIShape shape in _PendingValue)
+            for (int i = 0; i < _PendingValue.Count; i++)
             {
-                builder.Append(ROI2DValue.FormatShape((ROIRectangle)shape, shape.ShapeType, Precision));
+                ROIShapeType shapeType = i < _PendingShapeTypes.Count ? _PendingShapeTypes[i] : _PendingValue[i].ShapeType;
+                builder.Append(ROI2DValue.FormatShape((ROIRectangle)_PendingValue[i], shapeType, Precision));
             }
             streamWriter.Write(builder.ToString().ToCharArray());
             return true;
@@ -234,6 +240,9 @@ namespace BelveTor.Model.Values
 
         private readonly List<ROIShape> _ActualValue = new List<ROIShape>();
         private readonly List<ROIShape> _PendingValue = new List<ROIShape>();
+        // the shape type read for each shape, by index: the ROIRectangle that holds it is always a rectangle
+        private List<ROIShapeType> _ActualShapeTypes = new List<ROIShapeType>();
+        private List<ROIShapeType> _PendingShapeTypes = new List<ROIShapeType>();
         private readonly ROIShapeListRules _ShapeRules = ROIShapeListRules.Create2MPRulesMask();
 
         #endregion

@@ -266,6 +266,24 @@ namespace BelveTor.Tests
         }
 
         /// <summary>
+        /// Each mask of a list is written back with the shape type it was read with.
+        /// </summary>
+        [Fact]
+        public void MaskListWritesEachShapeTypeBack()
+        {
+            ROI2DListValue masks = (ROI2DListValue)MakeSet(new ROI2DListObject(AccessType.READ_WRITE, "Sensor.Test.Masks", 107, 0)).ValueSet.Item("Sensor.Test.Masks");
+            Publish(masks, Bytes(w =>
+            {
+                w.Write(2u);
+                w.Write((ushort)0); w.Write((ushort)0); w.Write((ushort)ROIShapeType.Rectangle); w.Write(0f); w.Write(0f); w.Write(40f); w.Write(40f); w.Write(0f);
+                w.Write((ushort)0); w.Write((ushort)0); w.Write((ushort)ROIShapeType.Circle); w.Write(300f); w.Write(300f); w.Write(60f); w.Write(60f); w.Write(0f);
+            }));
+            string written = Encoding.ASCII.GetString(Written(masks));
+            Assert.StartsWith("(2)(0:", written);
+            Assert.Contains(")(2:300", written);
+        }
+
+        /// <summary>
         /// Losing the data (omitted, disabled or missing) clears list values once; results that
         /// come back are read again.
         /// </summary>
