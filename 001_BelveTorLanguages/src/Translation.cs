@@ -165,12 +165,12 @@ namespace BelveTor.Languages
 
             // get all the text elements
             var textObjects = ((XmlElement)doc.SelectSingleNode("translations")).ChildNodes.OfType<XmlElement>().ToArray();
-            // Only the first element whose id equals the key name exactly is changed. The
+            // Only the first element whose normalised id equals the key name is changed. The
             // dictionary is updated even when no element matches.
             foreach (var te in textObjects)
             {
                 // update the value of the textkey element for the value
-                if (te.Attributes["id"].InnerText == textKey.ToString())
+                if (XmlId2TextKeyName(te.Attributes["id"].InnerText) == textKey.ToString())
                 {
                     te.InnerText = value;
                     break;
@@ -248,7 +248,7 @@ namespace BelveTor.Languages
         {
             // Uppercases and turns dots and plus signs into underscores. For example,
             // menu.file+open becomes MENU_FILE_OPEN.
-            return xmlId.ToUpper().Replace('.', '_').Replace("+", "_");
+            return xmlId.ToUpperInvariant().Replace('.', '_').Replace("+", "_");
         }
 
         /// <summary>
