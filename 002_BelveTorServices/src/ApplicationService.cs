@@ -7,7 +7,7 @@ using BelveTor.Model.ScopeServer;
 
 namespace BelveTor.Services
 {
-	public class ApplicationService
+	public class ApplicationService : INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Created eagerly when the type initializes. The constructor registers series, starts
@@ -265,6 +265,7 @@ namespace BelveTor.Services
 			// StopMaintenanceService.
 			if (MaintenanceService.ServiceState != ServiceStateType.SERVICE_RUNNING && MaintenanceService.ServiceState != ServiceStateType.SERVICE_STARTING)
 			{
+				MaintenanceService.ServiceEvent -= OnMaintenanceServiceEvent;
 				MaintenanceService.ServiceEvent += OnMaintenanceServiceEvent;
 				MaintenanceService.StartService(descriptor);
 				MaintenanceService.StartThreads();
@@ -299,7 +300,11 @@ namespace BelveTor.Services
 						_currentDescriptor.SensorFirmwareProtocolVersion = firmwareProtocolNum;
 
 						bool isLoginRequired = IsLoginRequired(_currentDescriptor, firmwareProtocolNum);
-						if (isLoginRequired && !SkipAutoLogin)
+						if (RuntimeError.RecordedErrors.Count > 0)
+						{
+							_currentDescriptor.IsConnecting = false;
+						}
+						else if (isLoginRequired && !SkipAutoLogin)
 						{
 							FireLoginRequiredEvent(_currentDescriptor);
 						}
