@@ -102,6 +102,7 @@ namespace BelveTor.Services
         private ServiceStateType _ServiceState;
         private readonly ServiceChannels _ScopeChannels = Scope.SynchService;
         private readonly SynchronizationChannel _SynchronizationPort = new SynchronizationChannel("Change Sets", Scope.SynchChannel);
+        private readonly object _ReceiveLock = new object();
         #endregion
         #region Constructor
         public ChangeSetCaptureService()
@@ -201,9 +202,12 @@ namespace BelveTor.Services
                     _ReceiveData = value;
                     // Turning the flag on while running restarts the receive loop that
                     // OnCaptureEvent stops when the flag is false.
-                    if (_ReceiveData && ServiceState == ServiceStateType.SERVICE_RUNNING)
+                    lock (_ReceiveLock)
                     {
-                        BeginReceivingNextChangeSet();
+                        if (_ReceiveData && ServiceState == ServiceStateType.SERVICE_RUNNING && !_SynchronizationPort.IsReceiving)
+                        {
+                            BeginReceivingNextChangeSet();
+                        }
                     }
                 }
             }
@@ -254,9 +258,12 @@ namespace BelveTor.Services
                 ServiceState = ServiceStateType.SERVICE_RUNNING;
                 _ScopeChannels.Running.State = true; ;
 
-                if (_ReceiveData)
+                lock (_ReceiveLock)
                 {
-                    BeginReceivingNextChangeSet();
+                    if (_ReceiveData && !_SynchronizationPort.IsReceiving)
+                    {
+                        BeginReceivingNextChangeSet();
+                    }
                 }
             }
             else if (e.EventType == ChannelStateType.CONNECTION_ABORTED ||
@@ -348,9 +355,12 @@ namespace BelveTor.Services
             // The next receive is started only after the current change set has been fully
             // handled, so at most one receive is ever outstanding. An abort above, or a cleared
             // receive flag, ends the loop here.
-            if (_ReceiveData && ServiceState == ServiceStateType.SERVICE_RUNNING)
+            lock (_ReceiveLock)
             {
-                BeginReceivingNextChangeSet();
+                if (_ReceiveData && ServiceState == ServiceStateType.SERVICE_RUNNING && !_SynchronizationPort.IsReceiving)
+                {
+                    BeginReceivingNextChangeSet();
+                }
             }
         }
         #endregion
