@@ -38,6 +38,7 @@ namespace BelveTor.Services
         /// Ordered list of usable image paths; the current index cycles through it.
         /// </summary>
         private readonly List<String> _imageDictionary = new List<string>();
+        private readonly object _imageListLock = new object();
         private String _WatchedImageFolder = "";
         /// <summary>
         /// Starts at -1 so the first forward step selects index 0.
@@ -226,7 +227,10 @@ namespace BelveTor.Services
             bool bWasRunning = _internalTriggerModeTimer.Enabled;
 
             _internalTriggerModeTimer.Enabled = false;
-            FillImageDictionary();
+            lock (_imageListLock)
+            {
+                FillImageDictionary();
+            }
 
             if (_EmulationEnabled)
             {
@@ -335,26 +339,30 @@ namespace BelveTor.Services
         /// </summary>
         private void UploadNextImage(int indexIncrement = 1)
         {
-            if (_imageDictionary.Count == 0)
+            String[] imagePathList;
+            lock (_imageListLock)
             {
-                return;
-            }
+                if (_imageDictionary.Count == 0)
+                {
+                    return;
+                }
 
-            // Skip this image while the previous one is still being transferred
-            if (ApplicationService.Instance.VESensorSessionService.ImageIOBusy)
-            {
-                return;
-            }
+                // Skip this image while the previous one is still being transferred
+                if (ApplicationService.Instance.VESensorSessionService.ImageIOBusy)
+                {
+                    return;
+                }
 
-            // C# remainder keeps the sign, so with 3 images an index of 0 and a step of -1 gives
-            // -1, which the next lines turn into 2.
-            _currentImageIndex = (_currentImageIndex + indexIncrement) % _imageDictionary.Count;
-            if (_currentImageIndex < 0)
-            {
-                _currentImageIndex += _imageDictionary.Count;
-            }
+                // C# remainder keeps the sign, so with 3 images an index of 0 and a step of -1 gives
+                // -1, which the next lines turn into 2.
+                _currentImageIndex = (_currentImageIndex + indexIncrement) % _imageDictionary.Count;
+                if (_currentImageIndex < 0)
+                {
+                    _currentImageIndex += _imageDictionary.Count;
+                }
 
-            var imagePathList = new String[] { _imageDictionary[_currentImageIndex] };
+                imagePathList = new String[] { _imageDictionary[_currentImageIndex] };
+            }
 
             Task.Run(() => ApplicationService.Instance.VESensorSessionService.PushImagesToSensor(imagePathList, false));
         }
