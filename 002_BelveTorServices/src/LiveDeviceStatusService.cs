@@ -378,6 +378,11 @@ namespace BelveTor.Services
             if (ChannelStateType.CONNECTED == e.EventType)
             {
                 //  Connection completed change the state to running unless it was aborted.
+                if (ServiceStateType.SERVICE_STARTING != ServiceState)
+                {
+                    _DeviceStatusPort.CloseConnection(true);
+                    return;
+                }
                 _ScopeChannels.Running.State = true;
                 if (_RefreshEnabled)
                 {
