@@ -140,6 +140,8 @@ namespace BelveTor.Services
         {
             Task.Run(() =>
             {
+                try
+                {
                 lock (_MainLock)
                 {
                     if (ServiceState != ServiceStateType.SERVICE_RUNNING)
@@ -176,6 +178,12 @@ namespace BelveTor.Services
 
                     ReleaseUnwantedFrameLocked();
                     BeginReceivingNextInspectionLocked();
+                }
+                }
+                catch (Exception)
+                {
+                    StopService(true);
+                    return;
                 }
 
                 FireEvent_NewCapturedInspectionReceived();
