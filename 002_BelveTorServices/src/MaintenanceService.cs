@@ -351,8 +351,10 @@ namespace BelveTor.Services
                     WaitFor(waitHandle);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(string.Format("SendFileToSensor failed for {0}", fileName.FullName), ex);
+                FireEvent_Updated(new MaintenanceOperationEventArgs(MaintenanceOperationEventType.INTERNAL_ERROR, 0, 0));
             }
         }
 
