@@ -391,7 +391,7 @@ namespace BelveTor.Services
             // filter unsupported devices
             UpdateSensorType(newSensorDescriptor, replyPacket);
 
-            lock (DiscoveredSensors)
+            lock (_DiscoveredSensors)
                _DiscoveredSensors.Add(newSensorDescriptor);
 
             Log.DebugFormat("Add(newSensorDescriptor) new count: {0}", _DiscoveredSensors.Count);
@@ -602,7 +602,11 @@ namespace BelveTor.Services
       {
          using (new ScopeSentinel(Scope.Timers.SensorNeighborhoodRefreshTimer)) // tag-nh
          {
-            foreach(SensorDescriptor tempDeviceInfo in this.DiscoveredSensors)
+            SensorDescriptor[] sensorsSnapshot;
+            lock (_DiscoveredSensors)
+               sensorsSnapshot = _DiscoveredSensors.ToArray();
+
+            foreach(SensorDescriptor tempDeviceInfo in sensorsSnapshot)
             {
                TimeSpan tsExpiry;
                ConnectionStateType cStateType = tempDeviceInfo.ConnectionState;
