@@ -276,6 +276,8 @@ namespace BelveTor.Services.SystemDebugLog
 				}
 				catch (Exception ex)
 				{
+					if (_xmlFileValue != null)
+						_xmlFileValue.PropertyChanged -= OnFinishServiceStart;
 					Log.ErrorFormat("Exception SystemDebugLogService::StartService:\r\n{0}", ex.Message);
 					throw ex;
 				}
@@ -305,6 +307,7 @@ namespace BelveTor.Services.SystemDebugLog
 			}
 			catch (Exception ex)
 			{
+				_xmlFileValue.PropertyChanged -= OnFinishServiceStart;
 				Log.ErrorFormat("Exception SystemDebugLogService::StartService:\r\n{0}", ex.Message);
 				throw ex;
 			}
@@ -338,6 +341,9 @@ namespace BelveTor.Services.SystemDebugLog
 					_ScopeChannels.SetStopWhenAlreadyStopping();
 					return;
 				}
+
+				if (_xmlFileValue != null)
+					_xmlFileValue.PropertyChanged -= OnFinishServiceStart;
 
 				// Close the connection
 				if(_CapturePort.IsConnected)
