@@ -427,6 +427,11 @@ namespace BelveTor.Services
        {
            bool pullInspectionDirectoryValue = false;
 
+           if (_InspectionDirectoryValue.IsRequestPending)
+           {
+               return;
+           }
+
            if (e.PropertyName == "InspectionDirectoryChangeCount")
            {
                if (_LiveDeviceStatusService.RawDeviceStatus.InspectionDirectoryChangeCount > _InspectionDirectoryChangeCount)
