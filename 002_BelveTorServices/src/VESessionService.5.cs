@@ -738,11 +738,12 @@ namespace BelveTor.Services
         public void PushImagesToSensor(string[] imageFileNames, bool validateRequired)
         {
             // Re-entrant pushes are dropped silently while a push is in progress. The busy flag is
-            // set before the null check, so a null array throws with the flag still set, and any
-            // later push returns at once.
+            // cleared on every exit, including when an exception is thrown.
             if (_ImageIOBusy)
                 return;
             _ImageIOBusy = true;
+            try
+            {
 
             if (imageFileNames == null)
                 throw new ArgumentNullException("imageFileNames");
@@ -798,10 +799,14 @@ namespace BelveTor.Services
                 }
             }
 
-            // The flag is cleared and the completion event fired only on a normal finish. An
-            // exception from a send leaves the flag set and fires no event.
-            _ImageIOBusy = false;
-            this.MaintenanceService.FireEvent_ImageSnapSentCompleted();
+            }
+            finally
+            {
+                // The flag is cleared and the completion event fired on every exit, including
+                // when a send throws.
+                _ImageIOBusy = false;
+                this.MaintenanceService.FireEvent_ImageSnapSentCompleted();
+            }
         }
 
         public bool ValidateBmpFile(string bmpFileName)
