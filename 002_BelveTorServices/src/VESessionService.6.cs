@@ -17,7 +17,7 @@ namespace BelveTor.Services
     {
         CapturedInspection GetCapturedInspectionFromInspLogFIle(FileInfo logFileName)
         {
-            using (FileStream fs = new FileStream(logFileName.FullName, FileMode.Open))
+            using (FileStream fs = new FileStream(logFileName.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (BinaryReader br = new BinaryReader(fs))
                 {
