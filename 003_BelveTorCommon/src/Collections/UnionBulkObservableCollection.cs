@@ -101,6 +101,11 @@ namespace BelveTor.Common.Collections
         /// </summary>
         private void observedCollection_CollectionChangedBulk(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                rebuildFromSources();
+                return;
+            }
             // maybe the collection that calls this event is the base collection itself, in which
             // case it may appear in multiple indexes
             var sendingCollection = (IBulkObservableCollection<T>)sender;
@@ -166,6 +171,11 @@ namespace BelveTor.Common.Collections
         {
             // Null items should only occur for Reset.
             // OldStartingIndex and NewStartingIndex will be -1 for Reset.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                rebuildFromSources();
+                return;
+            }
 
             if (e.OldItems != null)
             {
@@ -176,8 +186,11 @@ namespace BelveTor.Common.Collections
                 }
 
                 // Offset is taken after the list of sources has changed. Sources before the
-                // removed ones are unmoved, so the offset still holds.
-                var collectionOffset = itemIndexOfCollection(e.OldStartingIndex);
+                // removed ones are unmoved, so the offset still holds, except when sources move
+                // earlier, whose items are then taken out of the count again.
+                var collectionOffset = e.Action == NotifyCollectionChangedAction.Move && e.NewStartingIndex < e.OldStartingIndex
+                    ? itemIndexOfCollection(e.OldStartingIndex + e.OldItems.Count) - e.OldItems.Cast<IBulkObservableCollection<T>>().Sum(c => c.Count)
+                    : itemIndexOfCollection(e.OldStartingIndex);
 
                 var removalList = new List<T>();
 
@@ -228,6 +241,24 @@ namespace BelveTor.Common.Collections
         /// Collections are observed master is a list of lists, indicating which collections we are observing to form our union.
         /// </summary>
         private readonly IBulkObservableCollection<IBulkObservableCollection<T>> _observedCollections;
+
+        private void rebuildFromSources()
+        {
+            foreach (var stale in _hasEvents.Where(c => !_observedCollections.Contains(c)).ToList())
+            {
+                stale.CollectionChangedBulk -= observedCollection_CollectionChangedBulk;
+                _hasEvents.Remove(stale);
+            }
+            _masterList.RemoveRange(0, _masterList.Count);
+            foreach (var observedList in _observedCollections)
+            {
+                _masterList.AddRange(observedList);
+                if (_hasEvents.Add(observedList))
+                {
+                    observedList.CollectionChangedBulk += observedCollection_CollectionChangedBulk;
+                }
+            }
+        }
 
         private void OnCollectionChanged(NotifyCollectionChangedEventArgs args)
         {
