@@ -68,6 +68,18 @@ namespace BelveTor.Common.Collections
             // Filled only after it is inserted and subscribed, because the handler rejects
             // non-empty lists.
             internalList.AddRange(observedList);
+            observedList.CollectionChangedBulk += observedList_CollectionChangedBulk;
+        }
+
+        private void observedList_CollectionChangedBulk(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            for (var i = 0; i < _observedCollections.Count && i < _internalLists.Count; i++)
+            {
+                if (!ReferenceEquals(_observedCollections[i], sender)) continue;
+                var internalList = _internalLists[i];
+                internalList.RemoveRange(internalList.ToList());
+                internalList.AddRange(_observedCollections[i]);
+            }
         }
 
         /// <summary>
@@ -81,6 +93,7 @@ namespace BelveTor.Common.Collections
             {
                 throw new Exception("internal list out of sequence with observed list");
             }
+            observedList.CollectionChangedBulk -= observedList_CollectionChangedBulk;
 
             // Emptied before removal, because the handler rejects removing a non-empty list.
             observedListCopy.RemoveRange(observedList);
@@ -161,6 +174,15 @@ namespace BelveTor.Common.Collections
                     var masterIndex = itemIndexOfCollection(e.NewStartingIndex);
                     var newItems = (IBulkObservableCollection<T>)e.NewItems[0];
                     var oldItems = (IBulkObservableCollection<T>)e.OldItems[0];
+                    var internalList = _internalLists[e.NewStartingIndex];
+                    oldItems.CollectionChangedBulk -= observedList_CollectionChangedBulk;
+                    internalList.CollectionChanged -= internalList_CollectionChanged;
+                    internalList.CollectionChangedBulk -= internalList_CollectionChangedBulk;
+                    internalList.RemoveRange(internalList.ToList());
+                    internalList.AddRange(newItems);
+                    internalList.CollectionChanged += internalList_CollectionChanged;
+                    internalList.CollectionChangedBulk += internalList_CollectionChangedBulk;
+                    newItems.CollectionChangedBulk += observedList_CollectionChangedBulk;
 
                     // Bulk subscribers get the old and new items. Plain subscribers get Reset, as
                     // a multi-item replace cannot go to them one by one.
