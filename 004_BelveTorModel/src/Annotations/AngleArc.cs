@@ -57,12 +57,12 @@ namespace BelveTor.Model.Annotations
 
             SweepDirection sweepDirection;
             bool isLargeArc;
-            // A directional arc never uses the large-arc flag. A sweep over pi is instead drawn
-            // counterclockwise, along the short way round.
+            // A directional arc uses the large-arc flag only for a full circle. Any other sweep over
+            // pi is instead drawn counterclockwise, along the short way round.
             if (this.Directional)
             {
-                sweepDirection = aa > Math.PI ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
-                isLargeArc = false;
+                sweepDirection = aa > Math.PI && !path_figure.IsClosed ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
+                isLargeArc = path_figure.IsClosed;
             }
             else
             {
