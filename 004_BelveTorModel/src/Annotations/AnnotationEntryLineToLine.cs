@@ -16,8 +16,7 @@ namespace BelveTor.Model.Annotations
         public AnnotationLine2Line Line2LineAnnotation
         {
             get { return _line2LineAnnotation; }
-            // The setter copies field by field into the stored struct. Theta is not part of what
-            // it copies.
+            // The setter copies field by field into the stored struct, theta included.
             set
             {
                 _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
@@ -27,7 +26,7 @@ namespace BelveTor.Model.Annotations
 
                 _line2LineAnnotation.startLine.line.point.x = value.startLine.line.point.x;
                 _line2LineAnnotation.startLine.line.point.y = value.startLine.line.point.y;
-                _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
+                _line2LineAnnotation.startLine.line.theta = value.startLine.line.theta;
                 _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
                 _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
 
@@ -38,7 +37,7 @@ namespace BelveTor.Model.Annotations
 
                 _line2LineAnnotation.endLine.line.point.x = value.endLine.line.point.x;
                 _line2LineAnnotation.endLine.line.point.y = value.endLine.line.point.y;
-                _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
+                _line2LineAnnotation.endLine.line.theta = value.endLine.line.theta;
                 _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
                 _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
 
