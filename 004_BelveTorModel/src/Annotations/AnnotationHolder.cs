@@ -191,7 +191,7 @@ namespace BelveTor.Model.Annotations
                 foreach (var entry in iVectorAnnotatable.VectorAnnotations.Entries)
                 {
                     AnnotationElement annotationElement = null;
-                    if ((_VectorAnnotationElements.Count == 1) && (_VectorAnnotationElements[0] is AnnotationElementAnchorPoint))
+                    if ((_VectorAnnotationElements.Count == 1) && (_VectorAnnotationElements[0] is AnnotationElementAnchorPoint) && (entry is AnnotationEntryAnchorPoint))
                     {
                         annotationElement = _VectorAnnotationElements[0];
 
