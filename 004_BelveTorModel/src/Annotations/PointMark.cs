@@ -35,7 +35,12 @@ namespace BelveTor.Model.Annotations
 
         public static readonly DependencyProperty PointProperty =
             DependencyProperty.Register("Point", typeof(Point), typeof(PointMark),
-            new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender, OnPointChanged));
+
+        private static void OnPointChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((PointMark)d).geometry.Center = (Point)e.NewValue;
+        }
 
         static PointMark()
         {
