@@ -9,29 +9,36 @@ namespace BelveTor.Model.Annotations
     /// </summary>
     public sealed class Projection2Lines : Shape
     {
-        /// <summary>
-        /// Point1 registers ProjectionTriangle as its owner type, so the property lives in that
-        /// type's registry rather than on this class.
-        /// </summary>
         public static readonly DependencyProperty Point1Property = DependencyProperty.Register(
            "Point1",
             typeof(Point),
-            typeof(ProjectionTriangle),
+            typeof(Projection2Lines),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
 
         /// <summary>
-        /// The registered name is "Point2End" while the CLR wrapper is Point2; bindings and styles
+        /// The registered name is "Point2", matching the CLR wrapper; bindings and styles
         /// go by the registered name.
         /// </summary>
         public static readonly DependencyProperty Point2Property = DependencyProperty.Register(
-            "Point2End",
+            "Point2",
             typeof(Point),
-            typeof(ProjectionTriangle),
+            typeof(Projection2Lines),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
+
+        private static void OnPointChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            Projection2Lines shape = d as Projection2Lines;
+            if (shape != null)
+            {
+                shape.UpdateGeometry();
+            }
+        }
 
         private GeometryGroup _group = new GeometryGroup();
 
@@ -103,8 +110,8 @@ namespace BelveTor.Model.Annotations
             set
             {
                 this.SetValue(Point1Property, value);
-                // The line geometries are rebuilt on each set through the wrapper only. A value
-                // set through SetValue directly or by a binding does not reach UpdateGeometry.
+                // The line geometries are rebuilt on each set, through the wrapper or through the
+                // property changed callback for values set by SetValue or a binding.
                 this.UpdateGeometry();
             }
         }
