@@ -159,16 +159,21 @@ namespace BelveTor.Model.Annotations
 
         public static readonly DependencyProperty PointProperty =
             DependencyProperty.Register("Point", typeof(Point), typeof(ProjectionLine),
-            new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender, OnGeometryPropertyChanged));
         public static readonly DependencyProperty AngleProperty =
             DependencyProperty.Register("Angle", typeof(double), typeof(ProjectionLine),
-            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, OnGeometryPropertyChanged));
         public static readonly DependencyProperty BoundingRectangleProperty =
             DependencyProperty.Register("BoundingRectangle", typeof(Rect), typeof(ProjectionLine),
-            new FrameworkPropertyMetadata(new Rect(0, 0, 0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(new Rect(0, 0, 0, 0), FrameworkPropertyMetadataOptions.AffectsRender, OnGeometryPropertyChanged));
         public static readonly DependencyProperty BoundProperty =
             DependencyProperty.Register("Bound", typeof(bool), typeof(ProjectionLine),
-            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender, OnGeometryPropertyChanged));
+
+        private static void OnGeometryPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ProjectionLine)d).UpdateGeometry();
+        }
 
         static ProjectionLine()
         {
