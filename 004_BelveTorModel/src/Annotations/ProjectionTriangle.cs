@@ -20,7 +20,8 @@ namespace BelveTor.Model.Annotations
             typeof(ProjectionTriangle),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
 
         /// <summary>
         /// Gets or sets the start point of the DX line.
@@ -37,8 +38,8 @@ namespace BelveTor.Model.Annotations
             set
             {
                 this.SetValue(PointDXStartProperty, value);
-                // The line geometries follow only through this setter. A binding or SetValue that
-                // skips the wrapper leaves the lines at their previous points.
+                // The line geometries also follow a binding or SetValue that skips the wrapper,
+                // through the property changed callback.
                 this.UpdateGeometry();
             }
         }
@@ -53,7 +54,8 @@ namespace BelveTor.Model.Annotations
             typeof(ProjectionTriangle),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
 
         /// <summary>
         /// Gets or sets the end point of the DX line.
@@ -84,7 +86,8 @@ namespace BelveTor.Model.Annotations
             typeof(ProjectionTriangle),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
 
         /// <summary>
         /// Gets or sets the start point of the DY line.
@@ -113,7 +116,8 @@ namespace BelveTor.Model.Annotations
             typeof(ProjectionTriangle),
             new FrameworkPropertyMetadata(
                 new Point(0, 0),
-                FrameworkPropertyMetadataOptions.AffectsRender));
+                FrameworkPropertyMetadataOptions.AffectsRender,
+                OnPointChanged));
 
         /// <summary>
         /// Gets or sets the end point of the DY line.
@@ -175,7 +179,7 @@ namespace BelveTor.Model.Annotations
 
             // Combine the two lines
             this.group.Children.Add(this.lineDX);
-            // Both lines stay at (0, 0) until a point property is set through its wrapper, because
+            // Both lines stay at (0, 0) until a point property is set, because
             // the constructor never calls UpdateGeometry.
             this.group.Children.Add(this.lineDY);
 
@@ -187,11 +191,19 @@ namespace BelveTor.Model.Annotations
         private void UpdateGeometry()
         {
             // Start and end points are copied from the dependency properties. A later change to a
-            // property does not move the lines until a setter runs again.
+            // property moves the lines through the property changed callback.
             this.lineDX.StartPoint = this.PointDXStart;
             this.lineDX.EndPoint = this.PointDXEnd;
             this.lineDY.StartPoint = this.PointDYStart;
             this.lineDY.EndPoint = this.PointDYEnd;
+        }
+
+        /// <summary>
+        /// Updates the line geometries when a point property changes.
+        /// </summary>
+        private static void OnPointChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ProjectionTriangle)d).UpdateGeometry();
         }
 
         /// <summary>
