@@ -34,8 +34,8 @@ namespace BelveTor.Model.Annotations.UserControls
 
             // Set location and rotation of this top-level control (centered about anchor point)
             Margin = new System.Windows.Thickness(
-                pointX - 25.5,
-                pointY - 25.5,
+                pointX - 25.5 * Common.ZoomLevels.ImagerResolutionScaleFactor,
+                pointY - 25.5 * Common.ZoomLevels.ImagerResolutionScaleFactor,
                 0,
                 0);
             // Rotation is about the centre of the control (0.5, 0.5), not its top-left corner.
@@ -55,8 +55,8 @@ namespace BelveTor.Model.Annotations.UserControls
             set
             {
                 Margin = new System.Windows.Thickness(
-                    value.Point.X - 25.5,
-                    value.Point.Y - 25.5,
+                    value.Point.X - 25.5 * Common.ZoomLevels.ImagerResolutionScaleFactor,
+                    value.Point.Y - 25.5 * Common.ZoomLevels.ImagerResolutionScaleFactor,
                     0,
                     0);
 
