@@ -709,9 +709,35 @@ namespace BelveTor.Model
                 return false;
             }
 
-            // If there is nothing to receive, the we just cycle
+            // If there is nothing to receive, check the receive timeouts and then just cycle
             if (bytesAvailable <= 0)
+            {
+                if (_ChannelRXReceivedBytes > 0)
+                {
+                    if (_ChannelRXFinalTimeoutMsec > 0 &&
+                        _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXFinalTimeoutMsec))
+                    {
+                        RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
+                              ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_PARTIAL_DATA,
+                              "Receive timeout detected (partial data received)");
+                        _ChannelScopeGroup.RXTimeout.PulseHigh(1);
+                        ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
+                        return false;
+                    }
+                }
+                else if (_ChannelRXInitialTimeoutMsec > 0 &&
+                    _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXInitialTimeoutMsec))
+                {
+                    RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
+                          ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_NO_DATA,
+                          "Receive timeout detected (no data received)");
+                    _ChannelScopeGroup.RXTimeout.PulseHigh(2);
+                    ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
+                    return false;
+                }
+
                 return true;
+            }
 
             // Actually do work here...
             _ChannelScopeGroup.RXActive.State = true;
@@ -720,12 +746,12 @@ namespace BelveTor.Model
             if (_ChannelRXRequiredBytes > 0)
             {
                 // For a bounded receive, accept no more than the bytes still owed. For an
-                // unbounded receive (required == -1), take everything available.
+                // unbounded receive (required == -1), take everything available that fits in the buffer.
                 bytesToReceive = _ChannelRXRequiredBytes - _ChannelRXReceivedBytes;
             }
             else
             {
-                bytesToReceive = bytesAvailable;
+                bytesToReceive = Math.Min(bytesAvailable, _ChannelRXBuffer.Length - _ChannelRXBufferOffset - _ChannelRXReceivedBytes);
             }
 
             // This step is very important as it durably defends against some pathlogical logic conditions
