@@ -52,7 +52,7 @@ namespace BelveTor.Model
         private ChangeTrackedInt _TotalRXEvents = new("TotalRXEvents", 0);
         private ChangeTrackedInt _TotalTXErrors = new("TotalTXErrors", 0);
         private ChangeTrackedInt _TotalRXErrors = new("TotalRXErrors", 0);
-        private ChangeTrackedInt _TotalNACKs = new("TotalNACKS", 0);
+        private ChangeTrackedInt _TotalNACKs = new("TotalNACKs", 0);
         private ChangeTrackedString _ConnectionDetails = new("ConnectionDetails", "n/a");
 
         private ErrorHandling.RuntimeError? _ErrorInstance = null; // error if there is one (connection lost, connection aborted)
