@@ -358,17 +358,41 @@ namespace BelveTor.Model.DataExport
 			List<ChannelEntry> originalEntries = new List<ChannelEntry>(ChannelEntrylist);
 			_channelEntrylist.Clear();
 
-			if (!FromStream(stream))
+			bool wasInitialLoad = _IsInitialLoad;
+			bool wasMapChanged = IsMapChanged;
+			_IsInitialLoad = true;
+			IsMapChanged = false;
+			stream.Position = 0;
+			bool loaded = FromStream(stream);
+			_IsInitialLoad = wasInitialLoad;
+			IsMapChanged = wasMapChanged;
+			if (!loaded)
 			{
 				return false;
 			}
 
-			// Compares references rather than contents.
-			if (ChannelEntrylist != originalEntries)
+			// Compares the serialised contents of both lists.
+			if (ChannelEntrylist.Count != originalEntries.Count ||
+				!EntriesToBytes(ChannelEntrylist).SequenceEqual(EntriesToBytes(originalEntries)))
 			{
 				return false;
 			}
 			return true;
+		}
+
+		private static byte[] EntriesToBytes(List<ChannelEntry> entries)
+		{
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(stream);
+			foreach (ChannelEntry entry in entries)
+			{
+				if (entry != null)
+				{
+					entry.ToStream(writer);
+				}
+			}
+			writer.Flush();
+			return stream.ToArray();
 		}
 
 		/// <summary>
