@@ -903,6 +903,7 @@ namespace BelveTor.Model.Dictionary
             EnumerationSet enumerationSet) :
             base(ObjectType.INSPECTION_EVENT_LIST, accessType, textID, numericID, resourceID)
         {
+            Enumerations = enumerationSet;
         }
     }
 
