@@ -49,7 +49,7 @@ namespace BelveTor.Model.Dictionary
 
         public NodeReferenceObject Clone()
         {
-            return new NodeReferenceObject(AccessType, TextID, NumericID, ResourceID, ToolId, NodeReferenceIndex,NodeReferenceMember);
+            return new NodeReferenceObject(AccessType, TextID, NumericID, ResourceID, ToolId, NodeReferenceIndex,NodeReferenceMember) { NodeReferenceNumericId = NodeReferenceNumericId };
         }
 
         /// <summary>
