@@ -9,7 +9,7 @@ namespace BelveTor.Model.Dictionary
 {
     /// <summary>
     /// A set of node references keyed both by numeric ID and by text. Every entry is a CONSTANT
-    /// object that carries the set's own text and numeric ID, not the ID of its key.
+    /// object that carries the text and numeric ID of its own keys.
     /// </summary>
     public class NodeReferenceSet : ILanguageResource, IEnumerable<NodeReferenceObject>, IEnumerable
     {
@@ -40,14 +40,14 @@ namespace BelveTor.Model.Dictionary
                 var value = dictionary[key];
                 // Duplicate text values in the source dictionary are handled by
                 // MultiKeyDictionary.Add, not checked here.
-                _entries.Add(key, value, new NodeReferenceObject(AccessType.CONSTANT, textID, numericID, 0));
+                _entries.Add(key, value, new NodeReferenceObject(AccessType.CONSTANT, value, key, 0));
             }
         }
 
         public bool ContainsEntry(NodeReferenceObject entry)
         {
-            // Looks the entry up by its own NumericID. Since stored entries carry the set's
-            // numeric ID, this matches only when that ID is also a key in the set.
+            // Looks the entry up by its own NumericID. Stored entries carry their own key's
+            // numeric ID, so this matches entries held by this set.
             return _entries.ContainsKey(entry.NumericID) && (_entries[entry.NumericID] == entry);
         }
 
@@ -133,7 +133,7 @@ namespace BelveTor.Model.Dictionary
 
         #region Methods
         /// <summary>
-        /// Returns the stored object's TextID, which is the set's ID, not the text key for
+        /// Returns the stored object's TextID, which is the text key for
         /// numericID. A missing key surfaces whatever the MultiKeyDictionary indexer does.
         /// </summary>
         public string GetValue(int numericID)
