@@ -17,8 +17,7 @@ namespace BelveTor.Model.Dictionary
 
         /// <summary>
         /// Format is an int32 ID, then a uint32 byte count, then that many UTF-8 bytes. The result
-        /// is "ID text", e.g. "7 label". The text is sliced by byte count, so a multibyte string or
-        /// a short read can make Append throw.
+        /// is "ID text", e.g. "7 label". The text is decoded from the bytes actually read.
         /// </summary>
         public override string ToString(BinaryReader reader)
         {
@@ -27,8 +26,8 @@ namespace BelveTor.Model.Dictionary
             var buffer = reader.ReadBytes((int)length);
             var sb = new StringBuilder();
             sb.AppendFormat("{0} ", id);
-            var text = Encoding.UTF8.GetString(buffer, 0, (int)length);
-            sb.Append(text, 0, (int)length);
+            var text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+            sb.Append(text);
             return (sb.ToString());
         }
     }
