@@ -23,15 +23,15 @@ namespace BelveTor.Model
         public static extern bool FreeLibrary(IntPtr hModule);
 
         /// <summary>
-        /// The native exports are bound as Cdecl delegates while their names carry stdcall-style
+        /// The native exports are bound as StdCall delegates to match their stdcall-style name
         /// decoration, so these attributes and the native calling convention must agree or the
         /// stack is left unbalanced after each call.
         /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate UInt16 devStart();
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate Int32 devStop(UInt16 portNumber);
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate Int32 devVersion();
 
         devStart _DevStartFunction;
@@ -84,7 +84,10 @@ namespace BelveTor.Model
             //obtain the function point for teh devStart function in our loaded library
             IntPtr funcPtr = GetProcAddress(_LibraryPtr, "_devStart@0");
             if (funcPtr.Equals(IntPtr.Zero))
+            {
+                UnloadEmulator();
                 throw new Exception("Failure obtaining 'devStart' function");
+            }
 
             // A failure to wrap a function pointer is logged and reported as false, but the
             // library stays loaded, so IsLoaded is true while some delegates may still be null.
@@ -104,7 +107,10 @@ namespace BelveTor.Model
             // single 16-bit port widened to 4 bytes on the stack.
             funcPtr = GetProcAddress(_LibraryPtr, "_devStop@4");
             if (funcPtr.Equals(IntPtr.Zero))
+            {
+                UnloadEmulator();
                 throw new Exception("Failure obtaining 'devStop' function");
+            }
 
             try
             {
@@ -119,7 +125,10 @@ namespace BelveTor.Model
 
             funcPtr = GetProcAddress(_LibraryPtr, "_version@0");
             if (funcPtr.Equals(IntPtr.Zero))
+            {
+                UnloadEmulator();
                 throw new Exception("Failure obtaining 'version' function");
+            }
 
             try
             {
