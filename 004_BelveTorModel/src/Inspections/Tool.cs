@@ -1248,7 +1248,8 @@ namespace BelveTor.Model.Inspections
             if (ResultsUpdated != null)
                 ResultsUpdated = null;
 
-            DisposedObjectsTest.Add("~Tool " + _ToolNameValue.ActualValue);
+            if (_ToolNameValue != null)
+                DisposedObjectsTest.Add("~Tool " + _ToolNameValue.ActualValue);
         }
 
         /// <summary>
