@@ -105,6 +105,9 @@ namespace BelveTor.Model.MemoryCore
             writer.Write(_SlotNumber);
             writer.Write(_LayoutIndex);
             writer.Write(_ChangeSetIndex);
+            writer.Write(_CRC32);
+            for (UInt32 textId = 0; textId < MAX_INSPECTION_TEXT_ID_LENGTH; textId++)
+                writer.Write(textId < _InspectionName.Length ? (byte)_InspectionName[(int)textId] : (byte)0);
 
             return true;
         }
@@ -117,7 +120,7 @@ namespace BelveTor.Model.MemoryCore
         /// <param name="name">Name of this object.</param>
         public void ToStream(Stream f, int indent, String name)
         {
-            // Text dump lists the same four fields the binary writer emits.
+            // Text dump lists the four leading numeric fields the binary writer emits.
             TextStreamFormatter.LineToStream(f, indent, "<" + name + ">", "");
             indent++;
             TextStreamFormatter.LineToStream(f, indent, "ChangeSetType", _ChangeSetType.ToString());
