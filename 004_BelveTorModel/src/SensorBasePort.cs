@@ -208,8 +208,11 @@ namespace BelveTor.Model
 
                     // The socket is nulled at the end, which makes IsConnected false for the
                     // derived channels.
-                    _Socket.Shutdown(SocketShutdown.Both);
-                    _Socket.Disconnect(false);
+                    if (_Socket.Connected)
+                    {
+                        _Socket.Shutdown(SocketShutdown.Both);
+                        _Socket.Disconnect(false);
+                    }
                     _Socket.Close();
                     _Socket.Dispose();
                     _Socket = null;
