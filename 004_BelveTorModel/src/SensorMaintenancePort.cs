@@ -285,6 +285,14 @@ namespace BelveTor.Model
                         {
                             // ignored
                         }
+                        finally
+                        {
+                            if (_Socket != null)
+                            {
+                                _Socket.Close();
+                                _Socket = null;
+                            }
+                        }
                     }
 
                     // flag as disconnected and release any blocked operations.
@@ -912,16 +920,14 @@ namespace BelveTor.Model
                                     _ReceiveState = ReceiveStateType.RECEIVED;
                                     _ChannelStatus.SetRXCompleted();
 
-                                    // A payload instance of zero leaves the buffer not ready and
-                                    // never signals the wait handle, so a caller waiting on
-                                    // BeginReceiveData's event stays blocked until something else
-                                    // sets it.
+                                    // A payload instance of zero leaves the buffer not ready; the
+                                    // wait handle is signalled in either case.
                                     if (_StandardExportHeader.PayloadInstance > 0)
                                     {
                                         _RXBufferReady = true;
                                         _RXBufferCount = (int) _StandardExportHeader.PayloadInfo.SizeBytes;
-                                        HandleRxComplete(MaintenanceOperationEventType.SUCCESS);
                                     }
+                                    HandleRxComplete(MaintenanceOperationEventType.SUCCESS);
                                 }
                             }
                             break;
