@@ -347,7 +347,10 @@ namespace BelveTor.Model.SystemDebugLog
 			int enumIndex = BitConverter.ToInt32(entry.Data, 12);
 
 			if (enumSetResourceId == 0)
-				Debugger.Break();
+			{
+				if (Debugger.IsAttached)
+					Debugger.Break();
+			}
 			else if (_dictionary != null)
 			{
 				//
@@ -374,7 +377,7 @@ namespace BelveTor.Model.SystemDebugLog
 			// attached debugger but still returns SYSLOG_CATEGORIES_INFO.
 			if (resourceID == 0)
 			{
-				if (resourceIndex != 0)
+				if (resourceIndex != 0 && Debugger.IsAttached)
 				{
 					Debugger.Break();
 				}
@@ -801,9 +804,9 @@ namespace BelveTor.Model.SystemDebugLog
 			// not match the written layout, import would drift off record boundaries.
 			header.EntrySize = 340;
 
-			// OpenWrite does not truncate. Writing over a longer existing file leaves its old
-			// trailing bytes after the new content.
-			using (var stream = File.OpenWrite(path))
+			// Create truncates an existing file, so no old trailing bytes remain after the new
+			// content.
+			using (var stream = File.Create(path))
 			{
 				using (var writer = new BinaryWriter(stream))
 				{
