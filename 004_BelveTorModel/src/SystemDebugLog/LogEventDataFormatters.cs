@@ -264,7 +264,10 @@ namespace BelveTor.Model.SystemDebugLog
                     float radius = BitConverter.ToSingle(entry.Data, 12);
                     float startAngle = BitConverter.ToSingle(entry.Data, 16);
                     float sweepAngle = BitConverter.ToSingle(entry.Data, 20);
-                    // This reads bytes 24-27, which is beyond the 24-byte minimum checked above.
+                    // The width is bytes 24-27, beyond the 24-byte minimum checked above, so the
+                    // arc needs 28 bytes.
+                    if (! CheckLength(entry.Data, 28))
+                        return null;
                     float lineWidth = BitConverter.ToSingle(entry.Data, 24);
                     data = String.Format(LocalizationConverter.ConvertTextKey((TextKey)HostTextKeys.PATH_SHAPE_ARC), x, y, radius, startAngle, sweepAngle, lineWidth);
                     break;
@@ -376,13 +379,13 @@ namespace BelveTor.Model.SystemDebugLog
             if (! CheckLength(entry.Data, 12))
                 return null;
 
-            // The payload order is nodeId (0), instance (4), type (8). Only the type number and
+            // The payload order is nodeId (0), instance (4), type (8). Only the node id and
             // the custom text key appear in the text.
             uint nodeInstanceId = BitConverter.ToUInt32(entry.Data, 4);
             uint nodeId = BitConverter.ToUInt32(entry.Data, 0);
             uint nodeType = BitConverter.ToUInt32(entry.Data, 8);
 
-            string value = String.Format(LocalizationConverter.ConvertTextKey((TextKey)HostTextKeys.NODE_NAME), nodeType, LocalizationConverter.ConvertTextKey(entry.CustomTypeTextKey));
+            string value = String.Format(LocalizationConverter.ConvertTextKey((TextKey)HostTextKeys.NODE_NAME), nodeId, LocalizationConverter.ConvertTextKey(entry.CustomTypeTextKey));
             // An all-zero reference replaces the formatted text with the localized "none".
             if (nodeId == 0 && nodeInstanceId == 0 && nodeType == 0)
                 value = LocalizationConverter.ConvertTextKey((TextKey)HostTextKeys.NONE);
