@@ -207,7 +207,7 @@ namespace BelveTor.Model.UserProfiles
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Name == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
 		}
 
 		/// <summary>
