@@ -185,9 +185,9 @@ namespace BelveTor.Model.Values
                         AreaResult temporaryResult = null;
                         if (hasStatistics)
                         {
-                            // This branch also reads the four bounding box points unconditionally,
-                            // whatever the version, unlike the in-place update above, which checks
-                            // HasBlobExtendsSupport.
+                            // Like the in-place update above, this branch reads the four bounding
+                            // box points only when HasBlobExtendsSupport allows it, and fills them
+                            // with 0s otherwise.
                             if (this.SupportRWC())
                             {
                                 temporaryResult = new AreaResult(
@@ -209,10 +209,10 @@ namespace BelveTor.Model.Values
                                         new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Max Radius Center
                                         new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Min Radius Center RWC
                                         new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()),  // Max Radius Center RWC
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Top Left
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Bottom Right
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Top Left RWC
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()) // Bottom Right RWC
+                                        this.HasBlobExtendsSupport() ? new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()) : new XYPoint(0, 0), // Top Left
+                                        this.HasBlobExtendsSupport() ? new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()) : new XYPoint(0, 0), // Bottom Right
+                                        this.HasBlobExtendsSupport() ? new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()) : new XYPoint(0, 0), // Top Left RWC
+                                        this.HasBlobExtendsSupport() ? new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()) : new XYPoint(0, 0) // Bottom Right RWC
                                     );
                             }
                             else
@@ -236,8 +236,8 @@ namespace BelveTor.Model.Values
                                         new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Max Radius Center
                                         new XYPoint(0, 0), // Min Radius Center RWC does not exist, populate with 0s.
                                         new XYPoint(0, 0),  // Max Radius Center RWC does not exist, populate with 0s.
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Top Left
-                                        new XYPoint(streamReader.ReadSingle(), streamReader.ReadSingle()), // Bottom Right
+                                        new XYPoint(0, 0), // Top Left does not exist, populate with 0s.
+                                        new XYPoint(0, 0), // Bottom Right does not exist, populate with 0s.
                                         new XYPoint(0, 0), // Top Left RWC does not exist, populate with 0s.
                                         new XYPoint(0, 0) // Bottom Right RWC does not exist, populate with 0s.
                                     );
