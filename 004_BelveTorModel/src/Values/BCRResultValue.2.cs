@@ -193,7 +193,7 @@ namespace BelveTor.Model.Values
             streamWriter.Write(ActualValue.Type);
             streamWriter.Write(ActualValue.Length);
             streamWriter.Write(ActualValue.Buffer, 0, (int)ActualValue.Length);
-            streamWriter.Write(ActualValue.ScanGrade);
+            streamWriter.Write((byte)ActualValue.ScanGrade);
 
             return true;
         }
