@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -275,7 +276,7 @@ namespace BelveTor.Model.Values
 
 			StringBuilder roiStr = new StringBuilder();
 
-			roiStr.AppendFormat("({0}:{1}:{2}:{3}:{4})",
+			roiStr.AppendFormat(CultureInfo.InvariantCulture, "({0}:{1}:{2}:{3}:{4})",
 				(float)PendingValue.Width,
 				PendingValue.SampleRate.NumericValue,
 				PendingValue.SampleRate.AttributeBits,
@@ -291,14 +292,14 @@ namespace BelveTor.Model.Values
 				{
 					if (first)
 					{
-						roiStr.AppendFormat("{0:F}", (float)pt.X);
+						roiStr.AppendFormat(CultureInfo.InvariantCulture, "{0:F}", (float)pt.X);
 						first = false;
 					}
 					else
 					{
-						roiStr.AppendFormat(":{0:F}", (float)pt.X);
+						roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", (float)pt.X);
 					}
-					roiStr.AppendFormat(":{0:F}", (float)pt.Y);
+					roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", (float)pt.Y);
 				}
 
 				roiStr.Append(")");
