@@ -219,22 +219,21 @@ namespace BelveTor.Model.Values {
                     }
                 }
 
-                // An identical buffer returns here, before the limits block, so any rules that
-                // follow the payload in the stream are left unread.
+                // An identical buffer skips the copy but still reads any rules that follow the
+                // payload in the stream.
                 if (different == false) {
                     FirePropertyChanged("SameValue");
-                    return true;
-                }
+                } else {
+                    // The comparison loop advanced the stream, so rewind to the first payload byte
+                    // before copying.
+                    streamReader.BaseStream.Position = position;
+                    _ActualValue.Clear();
+                    for (int i = 0; i < bufferLength; ++i) {
+                        _ActualValue.Add(streamReader.ReadByte());
+                    }
 
-                // The comparison loop advanced the stream, so rewind to the first payload byte
-                // before copying.
-                streamReader.BaseStream.Position = position;
-                _ActualValue.Clear();
-                for (int i = 0; i < bufferLength; ++i) {
-                    _ActualValue.Add(streamReader.ReadByte());
+                    FirePropertyChanged("ActualValue");
                 }
-
-                FirePropertyChanged("ActualValue");
 
                 // Limits
                 if (HasLimits) {
@@ -387,7 +386,9 @@ namespace BelveTor.Model.Values {
             // Only one handler may be registered at a time; a second non-null one is refused,
             // while passing null always clears.
             if ((arg != null) && (_SpecialWriteFinishedHandler != null)) {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) {
+                    System.Diagnostics.Debugger.Break();
+                }
                 return false;
             }
 
