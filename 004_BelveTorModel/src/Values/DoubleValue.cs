@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 using BelveTor.Model.Dictionary;
@@ -79,16 +80,16 @@ namespace BelveTor.Model.Values {
           }
         }
 
-        ActualValue = Convert.ToDouble( streamString );
+        ActualValue = Convert.ToDouble( streamString, CultureInfo.InvariantCulture );
       }
 
       return true;
     }
 
     public override Boolean OnGetValueToStream( BinaryWriter streamWriter ) {
-      // ToString also uses the current culture, so the text sent depends on the machine's regional
+      // ToString uses the invariant culture, so the text sent does not depend on the machine's regional
       // settings.
-      string messageValue = _PendingValue.ToString();
+      string messageValue = _PendingValue.ToString( CultureInfo.InvariantCulture );
       for ( int i = 0; i < messageValue.Length; ++i ) {
         char messageChar = messageValue[i];
         streamWriter.Write( messageChar );
