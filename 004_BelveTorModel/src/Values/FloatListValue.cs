@@ -276,7 +276,7 @@ namespace BelveTor.Model.Values
 		{
 			get
 			{
-				return ActualValue.ToString();
+				return ToString();
             }
         }
 	}
