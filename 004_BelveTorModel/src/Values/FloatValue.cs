@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using log4net;
@@ -418,7 +419,7 @@ namespace BelveTor.Model.Values
                 }
             }
 
-            ActualValue = (float)Convert.ToDouble(strTemp);
+            ActualValue = (float)Convert.ToDouble(strTemp, CultureInfo.InvariantCulture);
             Log.DebugFormat("OnSetValueFromStream Stream: {0}", ActualValue);
             return true;
         }
