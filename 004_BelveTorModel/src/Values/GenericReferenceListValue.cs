@@ -276,19 +276,19 @@ namespace BelveTor.Model.Values
                 for (int an = 0; an < referenceListLength; an++)
                 {      
                     uint lBlockId = streamReader.ReadUInt32();
-                    // Only the two VCI block types are decoded. Any other id is logged and its
-                    // body is not read, so the reads after it start in the wrong place in the
-                    // stream.
+                    // Only the two VCI block types are decoded. Any other id is logged and the
+                    // reply is rejected, since the size of its body is not known.
                     if (lBlockId == GENERIC_REFERENCE_TYPE_VCI_OUTPUT_BLOCK || lBlockId == GENERIC_REFERENCE_TYPE_VCI_INPUT_BLOCK)
                     {
                         GenericReferenceListItem operand = new GenericReferenceListVciNode(lBlockId);
                         operand.Decode( streamReader,  streamLengthBytes,  isBinary);
                         lAtoms.Add(operand);
                     }
-                    else // wrong data coming in, log it and go on
+                    else // wrong data coming in, log it and stop
                     {
                         String error = String.Format("GenericReferenceListType {0} not supported", lBlockId);
                         Log.Error(error);
+                        return false;
                     }
                 }
                 // The list is published before the limits are read, so a failure while reading the
