@@ -282,6 +282,7 @@ namespace BelveTor.Model.Values
 
         // The list is emptied before the ActualValue setter compares, so any non-empty reply
         // always raises ActualValue changed.
+        bool hadActual = _ActualValue.Count > 0;
         _ActualValue.Clear();
 
         for (int i = 0; i < recordCount; i++)
@@ -313,6 +314,10 @@ namespace BelveTor.Model.Values
         }
 
         ActualValue = newActual;
+        if (hadActual && newActual.Count == 0)
+        {
+          FirePropertyChanged("ActualValue");
+        }
 
         // Limits follow the records in the same stream, so the records must be read in full first.
         if (HasLimits)
