@@ -243,10 +243,12 @@ namespace BelveTor.Model.Values
           throw new Exception(err);
         }
 
-        // The text path changes the current actual object in place with no change event, and
+        // The text path builds a new actual object and raises the change event, and
         // Convert throws on non-numeric fields.
-        this.ActualValue.ToolIndex = Convert.ToInt32(parameters[0]);
-        this.ActualValue.OperandNumericId = Convert.ToInt32(parameters[1]);
+        OperandObject parsed = new OperandObject();
+        parsed.ToolIndex = Convert.ToInt32(parameters[0]);
+        parsed.OperandNumericId = Convert.ToInt32(parameters[1]);
+        this.ActualValue = parsed;
         Log.DebugFormat("OnSetValueFromStream Stream: {0}", ActualValue);
         ret = true;
       }
