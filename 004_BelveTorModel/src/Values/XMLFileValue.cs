@@ -125,12 +125,12 @@ namespace BelveTor.Model.Values
 
 
         /// <summary>
-        /// After this both fields point to one list, so until a setter replaces one of them, edits
-        /// to pending also change actual.
+        /// After this pending holds its own copy of actual, so edits to pending do not change
+        /// actual.
         /// </summary>
         protected override void OnSynchPendingToActual()
         {
-            _PendingValue = ActualValue;
+            _PendingValue = new List<byte>( ActualValue );
             FirePropertyChanged( "PendingValue" );
         }
 
