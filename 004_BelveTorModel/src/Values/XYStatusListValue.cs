@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using log4net;
 using System.Reflection;
@@ -208,7 +209,7 @@ namespace BelveTor.Model.Values
 
         /// <summary>
         /// Sends a text form rather than binary, for example "(2)(1.5:2:0)(3:4:1)". The numbers use
-        /// the current culture's formatting.
+        /// the invariant culture's formatting.
         /// </summary>
         public override bool OnGetValueToStream( BinaryWriter streamWriter )
         {
@@ -218,7 +219,7 @@ namespace BelveTor.Model.Values
 
             foreach ( XYStatus_T xyStatus in _PendingValue )
             {
-                value.AppendFormat( "({0}:{1}:{2})", xyStatus.x, xyStatus.y, xyStatus.status );
+                value.AppendFormat( CultureInfo.InvariantCulture, "({0}:{1}:{2})", xyStatus.x, xyStatus.y, xyStatus.status );
             }
 
             // Writing a char array puts out the characters with no length prefix.
