@@ -32,6 +32,10 @@ namespace BelveTor.Model
 			{
 				return String.Format("{0}.{1} ({2})", version, releaseType, buildNumber);
 			}
+			else if (formattedVersion.Length == 0)
+			{
+				return version;
+			}
 			else
 			{
 				return String.Format("{0}.{1}", version, releaseType);
