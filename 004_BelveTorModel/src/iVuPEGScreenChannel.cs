@@ -48,6 +48,7 @@ namespace BelveTor.Model
         private ushort _CursorX;
         private ushort _CursorY;
         private bool _KickoffDetected;
+        private bool _CursorUpPending;
         private readonly MemoryCore.StandardExportHeader _StandardExportHeader = new MemoryCore.StandardExportHeader();
         private readonly MemoryCore.StandardImportHeader _StandardImportHeader = new MemoryCore.StandardImportHeader();
         private readonly ScopeServer.PublishChannelScopeEntries _PublishChannelScopeEntries;
@@ -125,6 +126,7 @@ namespace BelveTor.Model
             _RXState = ReceiveStateType.IDLE;
 
             _TXState = TransmitStateType.IDLE;
+            _CursorUpPending = false;
             _KickoffDetected = false;
             _KickoffReason = Convert.ToUInt32(BelveTor.Model.Common.DeviceStatus.KickoffReasonType.KICK_OFF_REQUEST_DISABLED);
         }
@@ -161,7 +163,10 @@ namespace BelveTor.Model
             _CursorY = cursorY;
             if (_CursorEventType == CursorEventType.DOWN || _CursorEventType == CursorEventType.UP)
             {
-                SendCursorEvent(_CursorEventType, _CursorX, _CursorY);
+                if (!SendCursorEvent(_CursorEventType, _CursorX, _CursorY) && _CursorEventType == CursorEventType.UP)
+                {
+                    _CursorUpPending = true;
+                }
             }
 
             if (_CursorEventType == CursorEventType.DOWN)
@@ -171,8 +176,8 @@ namespace BelveTor.Model
         }
 
         /// <summary>
-        /// Always returns true, even when Send drops the frame because the link is down or a send
-        /// is still in flight.
+        /// Returns false when Send drops the frame because the link is down or a send is still
+        /// in flight.
         /// </summary>
         private bool SendCursorEvent(CursorEventType cursorEventType, ushort cursorX, ushort cursorY)
         {
@@ -180,9 +185,7 @@ namespace BelveTor.Model
             _StandardImportHeader.PayloadInfoSizeBytes = 0;
             _StandardImportHeader.WriteRemoteSessionCursorEventToUnion(Convert.ToUInt16(cursorEventType), cursorX, cursorY);
 
-            Send();
-
-            return true;
+            return Send();
         }
 
         public bool SendKeyboardKey(object sender, ushort key)
@@ -232,6 +235,11 @@ namespace BelveTor.Model
         protected override void OnSendCompleted(int totalBytesSent)
         {
             _TXState = TransmitStateType.IDLE;
+            if (_CursorUpPending)
+            {
+                _CursorUpPending = false;
+                SendCursorEvent(CursorEventType.UP, _CursorX, _CursorY);
+            }
         }
 
         /// <summary>
