@@ -873,7 +873,8 @@ namespace BelveTor.Model.Dictionary
         #endregion
 
         /// <summary>
-        /// Reads a 32-bit status, then a 32-bit byte length, then that many bytes decoded as UTF-8.
+        /// Reads a 32-bit status, then a 32-bit byte length, then the bytes read of that length
+        /// (fewer if the stream ends), decoded as UTF-8.
         /// The result is "status text", for example status 0 with "ABC" gives "0 ABC". A length
         /// above Int32.MaxValue becomes negative when cast and makes ReadBytes throw.
         /// </summary>
@@ -886,7 +887,7 @@ namespace BelveTor.Model.Dictionary
            
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("{0} ", status);
-            String str = Encoding.UTF8.GetString(value, 0, (int)length);
+            String str = Encoding.UTF8.GetString(value);
             sb.Append(str);
 
             return sb.ToString();

@@ -58,7 +58,7 @@ namespace BelveTor.Model.Dictionary
         /// </summary>
         public NodeReferenceObject Clone(int indexId, int memberId)
         {
-            return new NodeReferenceObject(AccessType, TextID, NumericID, ResourceID, ToolId, indexId, memberId);
+            return new NodeReferenceObject(AccessType, TextID, NumericID, ResourceID, ToolId, indexId, memberId) { NodeReferenceNumericId = NodeReferenceNumericId };
         }
         public int ToolId { get; set; }
 

@@ -8,8 +8,8 @@ using BelveTor.Model.Values;
 namespace BelveTor.Model.Dictionary
 {
 	/// <summary>
-	/// Operand counterpart of NodeReferenceSet, with the same keying. Every entry carries the set's
-	/// text and numeric ID and has AccessType.CONSTANT.
+	/// Operand counterpart of NodeReferenceSet, with the same keying. Every entry carries the text
+	/// and numeric ID of its own keys and has AccessType.CONSTANT.
 	/// </summary>
 	public class OperandSet : ILanguageResource, IEnumerable<OperandObject>, IEnumerable
 	{
@@ -39,7 +39,7 @@ namespace BelveTor.Model.Dictionary
 			foreach (var key in dictionary.Keys)
 			{
 				var value = dictionary[key];
-				_entries.Add(key, value, new OperandObject(AccessType.CONSTANT, textID, numericID, 0));
+				_entries.Add(key, value, new OperandObject(AccessType.CONSTANT, value, key, 0));
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace BelveTor.Model.Dictionary
 
 		#region Methods
 		/// <summary>
-		/// Returns the entry's TextID, which equals the set's TextID for every key.
+		/// Returns the entry's TextID, which is the text key for numericID.
 		/// </summary>
 		public string GetValue(int numericID)
 		{
@@ -132,7 +132,7 @@ namespace BelveTor.Model.Dictionary
 		}
 
 		/// <summary>
-		/// Returns the entry's NumericID, which equals the set's NumericID for every key.
+		/// Returns the entry's NumericID, which is the numeric key for textID.
 		/// </summary>
 		public int GetValue(string textID)
 		{
