@@ -1,6 +1,7 @@
 namespace BelveTor.Model.Values
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -238,12 +239,12 @@ namespace BelveTor.Model.Values
             if (SupportsRWC)
             {
                 // With x=1.5, y=2 and theta=90 (no RWC), this writes "(1.5:2:90)". Numbers use the
-                // current culture, so the decimal separator can vary.
-                asByteString = String.Format("({0}:{1}:{2}:{3}:{4}:{5})",
+                // invariant culture, so the decimal separator is always a dot.
+                asByteString = String.Format(CultureInfo.InvariantCulture, "({0}:{1}:{2}:{3}:{4}:{5})",
                     _PendingValue.x, _PendingValue.y, _PendingValue.theta,
                     _PendingValue.RWC_x, _PendingValue.RWC_y, _PendingValue.RWC_theta);
             } else {
-                asByteString = String.Format("({0}:{1}:{2})",
+                asByteString = String.Format(CultureInfo.InvariantCulture, "({0}:{1}:{2})",
                     _PendingValue.x, _PendingValue.y, _PendingValue.theta);
             }
             // Write(char[]) sends the characters in the writer's encoding with no length prefix,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -117,8 +118,8 @@ namespace BelveTor.Model.Values
             foreach (Edge_T edge in _PendingValue)
             {
                 builder.AppendFormat("({0}:{1})",
-                    edge.locationInImageCoordsX.ToStringForDisplay(GroupSeparator.OMIT, Precision),
-                    edge.locationInImageCoordsY.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                    edge.locationInImageCoordsX.ToString("F" + Precision, CultureInfo.InvariantCulture),
+                    edge.locationInImageCoordsY.ToString("F" + Precision, CultureInfo.InvariantCulture));
             }
             streamWriter.Write(builder.ToString().ToCharArray());
             return true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -237,7 +238,7 @@ namespace BelveTor.Model.Values
 			sb.AppendFormat("({0}", _PendingValue.Count);
 			foreach (var value in _PendingValue)
 			{
-				sb.AppendFormat(":{0}", value);
+				sb.AppendFormat(CultureInfo.InvariantCulture, ":{0}", value);
 			}
 			sb.Append(")");
 			streamWriter.Write(sb.ToString().ToArray());

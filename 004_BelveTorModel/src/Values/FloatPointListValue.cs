@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -309,7 +310,7 @@ namespace BelveTor.Model.Values
             sb.AppendFormat("({0})", _PendingValue.Count);
 			foreach (var floatPointValue in _PendingValue)
 			{
-                sb.AppendFormat("({0}:{1})", floatPointValue.X, floatPointValue.Y);
+                sb.AppendFormat(CultureInfo.InvariantCulture, "({0}:{1})", floatPointValue.X, floatPointValue.Y);
 			}
 			streamWriter.Write(sb.ToString().ToArray());
 			return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using BelveTor.Common;
 using BelveTor.Common.Extensions;
@@ -308,14 +309,14 @@ namespace BelveTor.Model.Values
 				Log.Error(s);
 				throw new Exception(s);
 			}
-            ActualValue = new Common.FloatRange(Convert.ToSingle(parameters[0]), Convert.ToSingle(parameters[1]));
+            ActualValue = new Common.FloatRange(Convert.ToSingle(parameters[0], CultureInfo.InvariantCulture), Convert.ToSingle(parameters[1], CultureInfo.InvariantCulture));
 
 			return true;
 		}
 
 		public override bool OnGetValueToStream(System.IO.BinaryWriter streamWriter)
 		{
-		    string sb = $"({_PendingValue.Lower.ToStringForDisplay(0, Precision)}:{_PendingValue.Upper.ToStringForDisplay(0, Precision)})";
+		    string sb = $"({_PendingValue.Lower.ToString("F" + Precision, CultureInfo.InvariantCulture)}:{_PendingValue.Upper.ToString("F" + Precision, CultureInfo.InvariantCulture)})";
 		    streamWriter.Write(sb.ToCharArray());
 			return true;
         }

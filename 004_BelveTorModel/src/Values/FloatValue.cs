@@ -433,7 +433,7 @@ namespace BelveTor.Model.Values
         {
             // The pending value is written here, not the actual value. It is formatted with
             // Precision and without group separators.
-            string strTemp = _PendingValue.ToStringForDisplay(GroupSeparator.OMIT, Precision);
+            string strTemp = _PendingValue.ToString("F" + Precision, CultureInfo.InvariantCulture);
             // our assumption is that we are going to ascii mode
             for (int byteID = 0; byteID < strTemp.Length; byteID++)
             {

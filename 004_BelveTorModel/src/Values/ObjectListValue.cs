@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -239,7 +240,7 @@ public class ObjectListValue : AggregateDataValue
         {
             foreach (Object_T obj in _PendingValue)
             {
-                sb.AppendFormat("({0}:{1}:{2}:{3}:{4}:{5}:{6}:{7}:{8}:{9}:{10})",
+                sb.AppendFormat(CultureInfo.InvariantCulture, "({0}:{1}:{2}:{3}:{4}:{5}:{6}:{7}:{8}:{9}:{10})",
                              obj.locationXInImageCoordinate,
                              obj.locationYInImageCoordinate,
                              obj.widthInImageCoordinate,
@@ -257,7 +258,7 @@ public class ObjectListValue : AggregateDataValue
         {
             foreach (Object_T obj in _PendingValue)
             {
-                sb.AppendFormat("({0}:{1}:{2}:{3}:{4}:{5}:{6})",
+                sb.AppendFormat(CultureInfo.InvariantCulture, "({0}:{1}:{2}:{3}:{4}:{5}:{6})",
                              obj.locationXInImageCoordinate,
                              obj.locationYInImageCoordinate,
                              obj.widthInImageCoordinate,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using log4net;
@@ -475,31 +476,31 @@ namespace BelveTor.Model.Values
             if (_PendingROIType == ROIShapeType.LinePath)
             {
                 value += "LineWithWidth:";
-                value += string.Format("{0:s}", _PendingLine.Start.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingLine.Start.X.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.Start.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingLine.Start.Y.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.End.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingLine.End.X.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
-                value += string.Format("{0:s}", _PendingLine.End.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingLine.End.Y.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
                 value += string.Format("{0}", _PendingLine.Width);
             }
             else if (_PendingROIType == ROIShapeType.ArcPath)
             {
                 value += "ArcWithWidth:";
-                value += string.Format("{0:s}", _PendingArc.Center.X.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingArc.Center.X.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
-                value += string.Format("{0:s}", _PendingArc.Center.Y.ToStringForDisplay(GroupSeparator.OMIT, Precision));
-                value += ":";
-                value += string.Format("{0:s}",
-                    _PendingArc.Radius.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                value += string.Format("{0:s}", _PendingArc.Center.Y.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
                 value += string.Format("{0:s}",
-                    _PendingArc.StartAngleDegrees.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                    _PendingArc.Radius.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
                 value += string.Format("{0:s}",
-                    _PendingArc.EndAngleDegrees.ToStringForDisplay(GroupSeparator.OMIT, Precision));
+                    _PendingArc.StartAngleDegrees.ToString("F" + Precision, CultureInfo.InvariantCulture));
+                value += ":";
+                value += string.Format("{0:s}",
+                    _PendingArc.EndAngleDegrees.ToString("F" + Precision, CultureInfo.InvariantCulture));
                 value += ":";
                 value += string.Format("{0}",
                     _PendingArc.Width);

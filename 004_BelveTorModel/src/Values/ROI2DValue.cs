@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using BelveTor.Common.Extensions;
@@ -205,10 +206,10 @@ namespace BelveTor.Model.Values
         {
             shapeType = (ROIShapeType)Convert.ToUInt16(parameters[offset]);
             ROIRectangle shape = new ROIRectangle();
-            shape.Corner = new XYPoint(Convert.ToDouble(parameters[offset + 1]), Convert.ToDouble(parameters[offset + 2]));
-            shape.Width = Convert.ToDouble(parameters[offset + 3]);
-            shape.Height = Convert.ToDouble(parameters[offset + 4]);
-            shape.RotationAngle = Convert.ToDouble(parameters[offset + 5]);
+            shape.Corner = new XYPoint(Convert.ToDouble(parameters[offset + 1], CultureInfo.InvariantCulture), Convert.ToDouble(parameters[offset + 2], CultureInfo.InvariantCulture));
+            shape.Width = Convert.ToDouble(parameters[offset + 3], CultureInfo.InvariantCulture);
+            shape.Height = Convert.ToDouble(parameters[offset + 4], CultureInfo.InvariantCulture);
+            shape.RotationAngle = Convert.ToDouble(parameters[offset + 5], CultureInfo.InvariantCulture);
             return shape;
         }
 
@@ -216,11 +217,11 @@ namespace BelveTor.Model.Values
         {
             return string.Format("({0}:{1}:{2}:{3}:{4}:{5})",
                 (ushort)shapeType,
-                shape.Corner.X.ToStringForDisplay(GroupSeparator.OMIT, precision),
-                shape.Corner.Y.ToStringForDisplay(GroupSeparator.OMIT, precision),
-                shape.Width.ToStringForDisplay(GroupSeparator.OMIT, precision),
-                shape.Height.ToStringForDisplay(GroupSeparator.OMIT, precision),
-                shape.RotationAngle.ToStringForDisplay(GroupSeparator.OMIT, precision));
+                shape.Corner.X.ToString("F" + precision, CultureInfo.InvariantCulture),
+                shape.Corner.Y.ToString("F" + precision, CultureInfo.InvariantCulture),
+                shape.Width.ToString("F" + precision, CultureInfo.InvariantCulture),
+                shape.Height.ToString("F" + precision, CultureInfo.InvariantCulture),
+                shape.RotationAngle.ToString("F" + precision, CultureInfo.InvariantCulture));
         }
 
         #endregion
