@@ -257,7 +257,7 @@ namespace BelveTor.Model.Dictionary
         {
             get
             {
-                return String.Format("VCI_{0}_{1}", ParentTextID, TextID).ToUpper().Replace(".", "_");
+                return String.Format("VCI_{0}_{1}", ParentTextID, TextID).ToUpperInvariant().Replace(".", "_");
             }
         }
 
@@ -341,7 +341,7 @@ namespace BelveTor.Model.Dictionary
         {
             get
             {
-                return String.Format("VCI_{0}", _TextID.ToUpper().Replace(".", "_"));
+                return String.Format("VCI_{0}", _TextID.ToUpperInvariant().Replace(".", "_"));
             }
         }
 

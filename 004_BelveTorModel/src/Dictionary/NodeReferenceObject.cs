@@ -132,7 +132,7 @@ namespace BelveTor.Model.Dictionary
         public string TextKeyName
         {
             // Example: "Sensor.Foo" gives the key "VCI_SENSOR_FOO".
-            get { return $"VCI_{TextID.ToUpper().Replace(".", "_")}"; }
+            get { return $"VCI_{TextID.ToUpperInvariant().Replace(".", "_")}"; }
         }
 
         public string TextFallbackValue { get { return TextID.Split(new char[]{'.'}).LastOrDefault(); } }

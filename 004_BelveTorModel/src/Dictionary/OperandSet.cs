@@ -20,7 +20,7 @@ namespace BelveTor.Model.Dictionary
 
 		public string TextKeyName
 		{
-			get { return $"VCI_{_TextID.ToUpper().Replace(".", "_")}"; }
+			get { return $"VCI_{_TextID.ToUpperInvariant().Replace(".", "_")}"; }
 		}
 
 		public string TextFallbackValue{get{ return _TextID;}}

@@ -276,7 +276,7 @@ namespace BelveTor.Model.SystemDebugLog
 			TextKey textKey;
 			// The dictionary TextID is upper-cased and dots become underscores. For example,
 			// "Foo.Bar" becomes VCI_FOO_BAR, parsed case-insensitively.
-			return Enum.TryParse(string.Format("VCI_{0}", dictObject.TextID.ToUpper().Replace(".", "_")),
+			return Enum.TryParse(string.Format("VCI_{0}", dictObject.TextID.ToUpperInvariant().Replace(".", "_")),
 				true, out textKey) ? textKey : TextKey.SYSLOG_CATEGORIES_INFO;
 		}
 
@@ -306,7 +306,7 @@ namespace BelveTor.Model.SystemDebugLog
 			TextKey textKey;
 			// Key format: VCI_<SET>_<value>, for example VCI_DIO_MEANING_Active. The enumerator
 			// name is used as returned, and the parse ignores case.
-			return Enum.TryParse(string.Format("VCI_{0}_{1}", enumSet.TextID.ToUpper().Replace(".", "_"), enumSetValue), true, out textKey) ?
+			return Enum.TryParse(string.Format("VCI_{0}_{1}", enumSet.TextID.ToUpperInvariant().Replace(".", "_"), enumSetValue), true, out textKey) ?
 				textKey : TextKey.SYSLOG_CATEGORIES_INFO;
 		}
 
@@ -389,7 +389,7 @@ namespace BelveTor.Model.SystemDebugLog
 				return TextKey.SYSLOG_CATEGORIES_INFO;
 			TextKey textKey;
 
-			return Enum.TryParse(string.Format("VCI_{0}", resourceObject.TextID.ToUpper().Replace(".", "_")),
+			return Enum.TryParse(string.Format("VCI_{0}", resourceObject.TextID.ToUpperInvariant().Replace(".", "_")),
 				true, out textKey) ? textKey : TextKey.SYSLOG_CATEGORIES_INFO;
 		}
 
