@@ -102,6 +102,20 @@ namespace BelveTor.Tests
         }
 
         [Fact]
+        public void UnionFollowsASourceMovedEarlier()
+        {
+            var a = new BulkObservableCollection<int>(new[] { 1, 2 });
+            var b = new BulkObservableCollection<int>(new[] { 3 });
+            var c = new BulkObservableCollection<int>(new[] { 4, 5 });
+            var sources = new BulkObservableCollection<IBulkObservableCollection<int>>(new IBulkObservableCollection<int>[] { a, b, c });
+            var union = new UnionBulkObservableCollection<int>(sources);
+
+            sources.Move(2, 0);
+
+            Assert.Equal(new[] { 4, 5, 1, 2, 3 }, union);
+        }
+
+        [Fact]
         public void UnionCopiesOutItsItems()
         {
             var union = new UnionBulkObservableCollection<int>(new BulkObservableCollection<int>(new[] { 1, 2 }));

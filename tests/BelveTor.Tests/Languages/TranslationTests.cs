@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Threading;
 using BelveTor.Languages;
 using Xunit;
 
@@ -25,6 +26,18 @@ namespace BelveTor.Tests
             Assert.Equal("The port conflicts with another port in use.",
                 LocalizationConverter.ConvertTextKey(TextKey.IDS_SystemSettingsError_ConflictAnotherVS));
             Assert.Equal("{0} ({1})", LocalizationConverter.ConvertTextKey(TextKey.NODE_NAMEOPid));
+
+            // The same names on a machine whose culture upper-cases i to a dotted capital.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Assert.Equal("IDS_SYSTEMSETTINGSERROR_CONFLICTANOTHERVS", Translation.XmlId2TextKeyName("IDS_SystemSettingsError_ConflictAnotherVS"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -115,6 +115,8 @@ namespace BelveTor.Tests
             Assert.False(map.IsToolNameFoundInMap("Edge1"));
             Assert.True(map.IsInspectionFoundInMap(2));
             Assert.False(map.IsInspectionFoundInMap(3));
+            Assert.True(map.RoundTripTest());
+            Assert.Equal(2, map.ChannelEntrylist.Count);
 
             // A local edit holds a connection close with a warning that lets the user continue.
             map.IsMapChanged = true;
@@ -151,6 +153,8 @@ namespace BelveTor.Tests
         public void MoreEntriesThanTheValueAllowsAreRefused()
         {
             ByteArrayValue value = MapValue();
+            // The same bytes published again come with new limits, which are still read.
+            Publish(new DataExportMap(value, FilterValue("Enabled")), value, TwoEntries, new ByteArrayValue.Rules(20, 1, 0, 64, 0, uint.MaxValue));
             var map = new DataExportMap(value, FilterValue("Enabled"));
 
             Assert.False(Publish(map, value, TwoEntries, new ByteArrayValue.Rules(20, 1, 0, 1, 0, uint.MaxValue)));

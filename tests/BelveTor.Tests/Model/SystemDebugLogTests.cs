@@ -21,6 +21,7 @@ namespace BelveTor.Tests
             "<Enumeration TypeID=\"DataTypes\">" +
             "<Enumerator ID=\"1\" TextID=\"DATATYPE_INT32\" /><Enumerator ID=\"3\" TextID=\"DATATYPE_STRING\" />" +
             "<Enumerator ID=\"4\" TextID=\"DATATYPE_BOOL\" /><Enumerator ID=\"14\" TextID=\"DATATYPE_UINT32_PAIR\" />" +
+            "<Enumerator ID=\"16\" TextID=\"DATATYPE_NODE_REFERENCE\" />" +
             "</Enumeration>" +
             "</Enumerations>" +
             "<Events><Event NumericID=\"100\" TextID=\"SYSLOG_SYSTEMEVENTS_02_02_02\" Category=\"ERROR\" /></Events>" +
@@ -67,6 +68,7 @@ namespace BelveTor.Tests
                 factory.CreateLogEvent(Read(Entry(3, 100, 4, new byte[] { 1, 0, 0 })), 1000000),
                 factory.CreateLogEvent(Read(Entry(4, 100, 14, BitConverter.GetBytes(4000000000u).Concat(BitConverter.GetBytes(1u)).ToArray())), 1000000),
                 factory.CreateLogEvent(Read(Entry(5, 1, 0, Encoding.ASCII.GetBytes("dbg\0"))), 1000000),
+                factory.CreateLogEvent(Read(Entry(6, 100, 16, new uint[] { 5, 1, 9 }.SelectMany(BitConverter.GetBytes).ToArray())), 1000000),
             };
         }
 
@@ -75,7 +77,9 @@ namespace BelveTor.Tests
         {
             List<LogEvent> events = Events(Factory());
 
-            Assert.Equal(new[] { "-5", "Hello", "On", "[4000000000, 1]", "dbg" }, events.Select(e => e.Data));
+            Assert.Equal(new[] { "-5", "Hello", "On", "[4000000000, 1]", "dbg" }, events.Take(5).Select(e => e.Data));
+            // A node reference shows its node id, not its type number.
+            Assert.StartsWith("Node 5: ", events[5].Data);
             LogEvent first = events[0];
             Assert.Equal(TextKey.SYSLOG_SYSTEMEVENTS_02_02_02, first.CaptionTextKey);
             Assert.Equal(TextKey.SYSLOG_CATEGORIES_ERROR, first.CategoryTextKey);
@@ -115,6 +119,11 @@ namespace BelveTor.Tests
                 };
                 List<LogEvent> events = Events(Factory());
                 LogEventSerialization.Export(path, header, Encoding.UTF8.GetBytes(EventTable), events, "dictionary-1");
+                byte[] exported = File.ReadAllBytes(path);
+                // Exported again over a longer file, the file holds the same bytes and no more.
+                File.WriteAllBytes(path, new byte[exported.Length + 1000]);
+                LogEventSerialization.Export(path, header, Encoding.UTF8.GetBytes(EventTable), events, "dictionary-1");
+                Assert.Equal(exported, File.ReadAllBytes(path));
 
                 string dictionaryID = null;
                 LogEventSerialization.Import(path, id => { dictionaryID = id; return null; }, out List<LogEvent> imported, out LogEventSerialization.Header importedHeader);

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
@@ -174,6 +176,27 @@ namespace BelveTor.Tests
             Assert.Equal(7, count.ActualValue);
             Assert.Equal(7, count.PendingValue);
             Assert.Equal(new[] { DataValueState.WRITE_FINISHED, DataValueState.WRITE_REJECTED_BY_SERVER }, completions.ToArray());
+        }
+
+        // The device's text has a decimal point on a machine whose culture writes a comma.
+        [Fact]
+        public void FloatTextKeepsTheDecimalPointInACommaCulture()
+        {
+            DataValueSet set = MakeSet(new FloatObject(AccessType.READ_WRITE, "Sensor.Test.Gain", 102, 0, new FloatRange(float.MinValue, float.MaxValue), 0f, 2));
+            FloatValue gain = (FloatValue)set.ValueSet.Item(102);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Publish(gain, Bytes(w => w.Write(2.5f)));
+                Assert.Equal("2.50", Encoding.ASCII.GetString(Written(gain)));
+                ReadReply(gain, Encoding.ASCII.GetBytes("1.25"));
+                Assert.Equal(1.25f, gain.ActualValue);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         /// <summary>

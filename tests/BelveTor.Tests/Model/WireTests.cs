@@ -99,6 +99,7 @@ namespace BelveTor.Tests
         [InlineData("2.1.1", "ENG", "53", "2.1.1.ENG (53)")]
         [InlineData("2.1.1", "alpha", "53", "2.1.1.alpha (53)")]
         [InlineData("2.1.1", "BETA", "53", "2.1.1.BETA")]
+        [InlineData("2.1.1", "", "53", "2.1.1")]
         public void Versions_FormatByReleaseType(string version, string releaseType, string buildNumber, string formatted)
         {
             Assert.Equal(formatted, Versions.Format(version, releaseType, buildNumber));

@@ -170,6 +170,9 @@ namespace BelveTor.Tests
                     service.ReceiveData = true;
                     StandIn.WaitUntil(() => service.ServiceState == ServiceStateType.SERVICE_RUNNING);
                     StandIn.WaitUntil(() => StandIn.Clients(stub, ServicePortAssignments.ChangeSetSynchChannel) > 0);
+                    // Turned off and on again while a receive is still pending.
+                    service.ReceiveData = false;
+                    service.ReceiveData = true;
 
                     stub.ChangeValue("Sensor.Components.Imager.Exposure", "250.5");
                     Assert.True(received.Wait(10000));

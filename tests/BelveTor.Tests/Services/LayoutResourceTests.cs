@@ -22,8 +22,9 @@ namespace BelveTor.Tests
             var channel = new CommandChannel("Layout test", Scope.CommandChannel);
             var connected = new ManualResetEventSlim();
             var answered = new ManualResetEventSlim();
+            var lost = new ManualResetEventSlim();
             LayoutDictionaryServiceEventArgs result = null;
-            channel.PortStateEvent += (s, e) => { if (e.EventType == ChannelStateType.CONNECTED) connected.Set(); };
+            channel.PortStateEvent += (s, e) => { if (e.EventType == ChannelStateType.CONNECTED) connected.Set(); if (e.EventType == ChannelStateType.CONNECTION_LOST) lost.Set(); };
             channel.StartThread();
             try
             {
@@ -47,6 +48,10 @@ namespace BelveTor.Tests
                     Assert.Contains("<LayoutManager>", result.LayoutDictionary.SourceXml);
                     Assert.Null(result.LayoutDictionary.LookupLayoutSet("Sensor"));
                     service.StopService();
+
+                    // A reply that does not come in time ends the receive and the connection.
+                    channel.StartReceivingData(new byte[64], 64, 0, -1, 200, 200);
+                    Assert.True(lost.Wait(5000));
                 }
             }
             finally
