@@ -711,33 +711,7 @@ namespace BelveTor.Model
 
             // If there is nothing to receive, check the receive timeouts and then just cycle
             if (bytesAvailable <= 0)
-            {
-                if (_ChannelRXReceivedBytes > 0)
-                {
-                    if (_ChannelRXFinalTimeoutMsec > 0 &&
-                        _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXFinalTimeoutMsec))
-                    {
-                        RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
-                              ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_PARTIAL_DATA,
-                              "Receive timeout detected (partial data received)");
-                        _ChannelScopeGroup.RXTimeout.PulseHigh(1);
-                        ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
-                        return false;
-                    }
-                }
-                else if (_ChannelRXInitialTimeoutMsec > 0 &&
-                    _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXInitialTimeoutMsec))
-                {
-                    RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
-                          ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_NO_DATA,
-                          "Receive timeout detected (no data received)");
-                    _ChannelScopeGroup.RXTimeout.PulseHigh(2);
-                    ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
-                    return false;
-                }
-
-                return true;
-            }
+                return CheckReceiveTimeouts();
 
             // Actually do work here...
             _ChannelScopeGroup.RXActive.State = true;
@@ -787,36 +761,8 @@ namespace BelveTor.Model
                 if (_ChannelRXPreviousReceivedBytes > 0)
                     _ChannelRXStopwatch.Restart();
 
-                // If data was already received, then process the final timeout
-                if (_ChannelRXReceivedBytes > 0)
-                {
-                    // NOTE: Crude detection - if no new bytes received
-                    // Check cumulative stopwatch to see if timeout reached 
-                    if (_ChannelRXFinalTimeoutMsec > 0 &&
-                        _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXFinalTimeoutMsec))
-                    {
-                        RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
-                              ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_PARTIAL_DATA,
-                              "Receive timeout detected (partial data received)");
-                        _ChannelScopeGroup.RXTimeout.PulseHigh(1);
-                        ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
-                        return false;
-                    }
-                }
-                else
-                {
-                    // Crude detection - if no receiption has started in expected time, the abort
-                    if (_ChannelRXInitialTimeoutMsec > 0 &&
-                        _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXInitialTimeoutMsec))
-                    {
-                        RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
-                              ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_NO_DATA,
-                              "Receive timeout detected (no data received)");
-                        _ChannelScopeGroup.RXTimeout.PulseHigh(2);
-                        ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
-                        return false;
-                    }
-                }
+                if (!CheckReceiveTimeouts())
+                    return false;
             }
 
             _ChannelRXPreviousReceivedBytes = bytesReceived;
@@ -894,6 +840,46 @@ namespace BelveTor.Model
             // Ends the RXActive section raised once data was seen. It is reached only on paths
             // that did not shut down the connection.
             _ChannelScopeGroup.RXActive.State = false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Shuts the connection down as lost once a receive timeout has passed: the final timeout
+        /// after some data has arrived, else the initial one. Returns false when it did.
+        /// </summary>
+        private bool CheckReceiveTimeouts()
+        {
+            // If data was already received, then process the final timeout
+            if (_ChannelRXReceivedBytes > 0)
+            {
+                // NOTE: Crude detection - if no new bytes received
+                // Check cumulative stopwatch to see if timeout reached 
+                if (_ChannelRXFinalTimeoutMsec > 0 &&
+                    _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXFinalTimeoutMsec))
+                {
+                    RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
+                          ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_PARTIAL_DATA,
+                          "Receive timeout detected (partial data received)");
+                    _ChannelScopeGroup.RXTimeout.PulseHigh(1);
+                    ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
+                    return false;
+                }
+            }
+            else
+            {
+                // Crude detection - if no receiption has started in expected time, the abort
+                if (_ChannelRXInitialTimeoutMsec > 0 &&
+                    _ChannelRXStopwatch.ElapsedMilliseconds > (_ChannelRXInitialTimeoutMsec))
+                {
+                    RuntimeError errorInstance = RuntimeError.Create(_ErrorLocation,
+                          ErrorCodeType.E_CONNECTION_RECEIVE_TIMED_OUT_NO_DATA,
+                          "Receive timeout detected (no data received)");
+                    _ChannelScopeGroup.RXTimeout.PulseHigh(2);
+                    ShutdownConnection(ChannelStateType.CONNECTION_LOST, errorInstance);
+                    return false;
+                }
+            }
 
             return true;
         }
