@@ -236,7 +236,7 @@ namespace BelveTor.Services
 			{
 				_SensorPingerState = PingerStateType.DEVICE_NOT_FOUND;
 				RuntimeError.Latch(ErrorLocationType.SENSOR_PINGER, ErrorCodeType.E_SENSOR_PING_FAILED, "PING failed to detect the sensor at the specified IP address");
-				((ServiceChannels)ScopeChannels).SetPingingFailed();
+				ScopeChannels.SetPingingFailed();
 				statusStr = "(Ping: Did Not Function)";
 			}
 			else
@@ -248,7 +248,7 @@ namespace BelveTor.Services
 				{
 					_SensorPingerState = PingerStateType.DEVICE_NOT_FOUND;
 					RuntimeError.Latch(ErrorLocationType.SENSOR_PINGER, ErrorCodeType.E_SENSOR_PING_FAILED, "PING failed to detect the sensor at the specified IP address");
-					((ServiceChannels)ScopeChannels).SetPingingFailed();
+					ScopeChannels.SetPingingFailed();
 					statusStr = "(Ping: " + e.Reply.Status.ToString() + ")";
 				}
 
@@ -369,13 +369,13 @@ namespace BelveTor.Services
 				// The series reported by the sensor overrides the discovered one. Any series other
 				// than iVu is flagged as VE.
 				descriptor.SeriesID = si.Series;
-				SensorDescriptor ls = descriptor as SensorDescriptor;
-				if (ls != null)
+				SensorDescriptor sensorDescriptor = descriptor as SensorDescriptor;
+				if (sensorDescriptor != null)
 				{
 					if (descriptor.SeriesID == ProductFamily.BANNER_SENSOR_SERIES_IVU)
-						ls.IsiVuSensor = true;
+						sensorDescriptor.IsiVuSensor = true;
 					else
-						ls.IsVESensor = true;
+						sensorDescriptor.IsVESensor = true;
 				}
 
 				descriptor.IsIncompatible = false;

@@ -291,8 +291,7 @@ namespace BelveTor.Services
                 _RootNode = makeNode(objectModelElement);
 
                 // Create the rest of the tree
-                IEnumerable<XElement> elements = objectModelElement.Elements("Node");
-                enumerateNodes(elements, _RootNode);
+                enumerateNodes(objectModelElement.Elements("Node"), _RootNode);
             }
 
             // The parser keeps these same table instances across calls and clears them at the
@@ -348,23 +347,22 @@ namespace BelveTor.Services
             {
                 return null;
             }
-            int tempID = Convert.ToInt32(numericIDAttribute.Value);
+            int numericID = Convert.ToInt32(numericIDAttribute.Value);
 
-            string or = element.Name.ToString();
             // The indexer throws KeyNotFoundException for element names not in KnownXmlTypes.
             // makeNode has no catch, so this ends the parse.
-            NodeType nodeType = KnownXmlTypes[or];
+            NodeType nodeType = KnownXmlTypes[element.Name.ToString()];
 
             XAttribute attribute = element.Attribute("ReferenceNode");
             // Only the exact, case-sensitive text "True" marks a reference node. HexFormat, by
             // contrast, goes through Convert.ToBoolean, which ignores case.
             if (null != attribute && "True" == attribute.Value)
             {
-                node = makeNode(nodeType, fullyQualifiedName, tempID, true);
+                node = makeNode(nodeType, fullyQualifiedName, numericID, true);
             }
             else
             {
-                node = makeNode(nodeType, fullyQualifiedName, tempID);
+                node = makeNode(nodeType, fullyQualifiedName, numericID);
             }
 
             DataLog.DebugFormat("{0}\r\n{1}\r\n{2}\r\n", node.TextID, node.NumericID, node.NodeType);
@@ -379,7 +377,7 @@ namespace BelveTor.Services
         private DictionaryObject makeObject(XElement element)
         {
             // Number of decimal places given to every float-based object created below.
-            int PrecisonTemp = 2;
+            int floatPrecision = 2;
 
             DictionaryObject obj = null;
             try
@@ -636,16 +634,16 @@ namespace BelveTor.Services
                         obj = new StringListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Integer32Range(0, 30), new Integer32Range(0, 30));
                         break;
                     case ObjectType.FLOAT:
-                        obj = new FloatObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), 0.0F, PrecisonTemp);
+                        obj = new FloatObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), 0.0F, floatPrecision);
                         break;
                     case ObjectType.FLOAT_RANGE:
                         // Aggregate and range objects take their field layout from the Types
                         // section by name. That layout must be loaded before the object model is
                         // walked, which is why Definitions are parsed first.
-                        obj = new FloatRangeObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), PrecisonTemp, TypeDefsDictionary["FloatRange"]);
+                        obj = new FloatRangeObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), floatPrecision, TypeDefsDictionary["FloatRange"]);
                         break;
                     case ObjectType.FLOAT_LIST:
-                        obj = new FloatListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), PrecisonTemp);
+                        obj = new FloatListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), floatPrecision);
                         break;
                     case ObjectType.INTEGER16:
                         obj = new Integer16Object(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Integer16Range(Int16.MinValue, Int16.MaxValue), 0);
@@ -660,7 +658,7 @@ namespace BelveTor.Services
                         obj = new Integer32ListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Integer32Range(Int32.MinValue, Int32.MaxValue));
                         break;
                     case ObjectType.FLOAT_POINT_LIST:
-                        obj = new FloatPointListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), PrecisonTemp);
+                        obj = new FloatPointListObject(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new FloatRange(Single.MinValue, Single.MaxValue), floatPrecision);
                         break;
                     case ObjectType.UINT16:
                         obj = new Uint16Object(accessType, fullyQualifiedName, numericID, RESOURCE_ID, new Uint16Range(0, ushort.MaxValue), 0);

@@ -240,15 +240,15 @@ namespace BelveTor.Services
             }
             else if ( this._ReceiveState == ReceiveState.RECEIVING_MAXFOVWIDTH )
             {
-               var versionString = string.Empty;
+               var widthString = string.Empty;
 
                for ( var i = 0; i < e.ResponsePayloadLength; ++i )
                {
-                  versionString += Convert.ToChar ( e.ResponsePayloadReader.ReadByte () ).ToString ();
+                  widthString += Convert.ToChar ( e.ResponsePayloadReader.ReadByte () ).ToString ();
                }
 
                // Width is parsed the same way as the protocol version text.
-               this._MaxFOVWidth = Convert.ToInt32 ( versionString );
+               this._MaxFOVWidth = Convert.ToInt32 ( widthString );
 
                // Reject implausible field of view width
                if ( this._MaxFOVWidth <= 50 )
@@ -269,14 +269,14 @@ namespace BelveTor.Services
             }
             else if ( this._ReceiveState == ReceiveState.RECEIVING_MAXFOVHEIGHT )
             {
-               var versionString = string.Empty;
+               var heightString = string.Empty;
 
                for ( var i = 0; i < e.ResponsePayloadLength; ++i )
                {
-                  versionString += Convert.ToChar ( e.ResponsePayloadReader.ReadByte () ).ToString ();
+                  heightString += Convert.ToChar ( e.ResponsePayloadReader.ReadByte () ).ToString ();
                }
 
-               this._MaxFOVHeight = Convert.ToInt32 ( versionString );
+               this._MaxFOVHeight = Convert.ToInt32 ( heightString );
 
                // Reject implausible field of view height
                if ( this._MaxFOVHeight <= 50 )

@@ -24,7 +24,7 @@ namespace BelveTor.Services
         private static readonly int MAX_REFRESH_BUFFER_SIZE_BYTES = 1000;
         private const int LIVE_DEVICE_STATUS_REFRESH_MSEC = 250;
         private const double ETHERNET_RTX_PACKETS_WARNING_LIMIT_PERCENT = 0.30;
-        private const uint ETHERNET_RTC_PACKETS_WARNING_COUNT_THRESHOLD = 2;
+        private const uint ETHERNET_RTX_PACKETS_WARNING_COUNT_THRESHOLD = 2;
         private readonly ServiceChannels _ScopeChannels = Scope.DeviceStatusService;
         #endregion
 
@@ -57,7 +57,7 @@ namespace BelveTor.Services
         private uint _RTXPacketsWarningCount = 0;
         private bool _RTXPacketsWarning = false;
 
-        private string _FTPIECustomString;
+        private string _IndustrialProtocolCustomString;
         private DeviceStatus.FTPConnectionStatusType _FTPConnectionStatus;
 
         private DeviceStatus.SensorCalibrationState _CalibrationState;
@@ -830,13 +830,13 @@ namespace BelveTor.Services
         {
             get
             {
-                return _FTPIECustomString;
+                return _IndustrialProtocolCustomString;
             }
             private set
             {
-                if (_FTPIECustomString != value)
+                if (_IndustrialProtocolCustomString != value)
                 {
-                    _FTPIECustomString = value;
+                    _IndustrialProtocolCustomString = value;
                     FirePropertyChanged("IndustrialProtocolCustomString");
                 }
             }
@@ -1028,9 +1028,9 @@ namespace BelveTor.Services
                 // Example: 3000 packets counted over 1500 ms gives 3000 / 1.5 = 2000 per second.
                 // The counter difference is unsigned, so if the device counter restarts below the
                 // saved value it wraps to a very large number instead of going negative.
-                RXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsReceived - _PreviousRXPackets) / Convert.ToDouble(elapsedMilliseconds / 1000.0));
-                TXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsSent - _PreviousTXPackets) / Convert.ToDouble(elapsedMilliseconds / 1000.0));
-                RTXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsReTransmitted - _PreviousRTXPackets) / Convert.ToDouble(elapsedMilliseconds / 1000.0));
+                RXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsReceived - _PreviousRXPackets) / (elapsedMilliseconds / 1000.0));
+                TXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsSent - _PreviousTXPackets) / (elapsedMilliseconds / 1000.0));
+                RTXPacketsPerSecond = Convert.ToUInt32(Convert.ToDouble(_DeviceStatus.EthernetTotalPacketsReTransmitted - _PreviousRTXPackets) / (elapsedMilliseconds / 1000.0));
                 if (TXPacketsPerSecond > 0)
                 {
                     // The percent is retransmits per hundred sent packets. Example: 3 retransmits
@@ -1059,7 +1059,7 @@ namespace BelveTor.Services
                     // The warning only comes on after this many intervals in a row over the limit,
                     // so a single bad second does not raise it. One interval at or under the limit
                     // resets the count and clears the warning at once.
-                    if (_RTXPacketsWarningCount >= ETHERNET_RTC_PACKETS_WARNING_COUNT_THRESHOLD)
+                    if (_RTXPacketsWarningCount >= ETHERNET_RTX_PACKETS_WARNING_COUNT_THRESHOLD)
                     {
                         RTXPacketsWarning = true;
                     }

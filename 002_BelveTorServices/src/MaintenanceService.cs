@@ -1156,7 +1156,7 @@ namespace BelveTor.Services
                     binReader.Read(buffer, 0, (int)payloadLength);
                     inspection.Reset();  // remove entire payload archiveData, animation, temporaries, inspection, etc
                     inspection.StandardExportHeader.CopyFrom(header);
-                    inspection.RXBuffer.Prepare((int)buffer.Length);
+                    inspection.RXBuffer.Prepare(buffer.Length);
                     System.Array.Copy(buffer, inspection.RXBuffer.Buffer, buffer.Length);
                     inspection.RXBuffer.BytesReceived = buffer.Length;
                     inspection.Parse();

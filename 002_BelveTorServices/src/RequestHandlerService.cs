@@ -298,9 +298,7 @@ namespace BelveTor.Services
          // Instance values add "<index> " after the ID, for example "<3> ".
          if ( requestEvent.DataValue.IsInstanceValue )
          {
-            var newMessage = string.Format ( "<{0}> ", requestEvent.DataValue.InstanceIndex );
-
-            this._TXWriter.Write ( newMessage.ToArray () );
+            this._TXWriter.Write ( string.Format ( "<{0}> ", requestEvent.DataValue.InstanceIndex ).ToArray () );
          }
 
          // Write Value Bytes

@@ -200,18 +200,18 @@ namespace BelveTor.Services
                   Log.WarnFormat("Socket Binding Exception: {0}", ex.Message);
 
                   // find interface with matching local name
-                  var tempIa = _SelectedNetworkInterfaces.FirstOrDefault(ni => ni.IPAddress != null && ni.IPAddress.Text == ipaddr.ToString());
-                  if(tempIa != null)
+                  var failedInterface = _SelectedNetworkInterfaces.FirstOrDefault(ni => ni.IPAddress != null && ni.IPAddress.Text == ipaddr.ToString());
+                  if(failedInterface != null)
                   {
                      Task.Delay(500).ContinueWith(t =>
                      {
-                        _Error10049List.Add(tempIa);
+                        _Error10049List.Add(failedInterface);
                         _OperationalNetworkInterfaces.ReapplyFilter();
                      });
 
                      Task.Delay(5000).ContinueWith(t =>
                      {
-                        _Error10049List.Remove(tempIa);
+                        _Error10049List.Remove(failedInterface);
                         _OperationalNetworkInterfaces.ReapplyFilter();
                      });
                   }
@@ -531,8 +531,8 @@ namespace BelveTor.Services
       void SendBroadcastPackets()
       {
          // SendBroadcastPackets:
-         byte[] buffer = new byte[12];
-         BinaryWriter writer = new BinaryWriter(new MemoryStream(buffer, 0, 12));
+         byte[] buffer = new byte[DiscoveryPacket.HEADER_LENGTH];
+         BinaryWriter writer = new BinaryWriter(new MemoryStream(buffer, 0, DiscoveryPacket.HEADER_LENGTH));
 
          if(_TransmitSockets.Count <= 0)
          {

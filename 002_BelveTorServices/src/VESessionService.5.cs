@@ -763,7 +763,7 @@ namespace BelveTor.Services
                     {
                         // A log file that cannot be parsed is recorded as a runtime error and
                         // skipped. The remaining files are still sent.
-                        RuntimeError.Register(ErrorLocationType.SERVICE_SENSOR_SESSION, (ErrorCodeType)20001, ie.Message);
+                        RuntimeError.Register(ErrorLocationType.SERVICE_SENSOR_SESSION, ErrorCodeType.E_DISPLAY_REFRESH_INVALID_CAPTURED_INSPECTION, ie.Message);
                     }
                     if (ilgFile != null)
                     {

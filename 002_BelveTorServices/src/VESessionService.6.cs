@@ -399,7 +399,7 @@ namespace BelveTor.Services
 
             Uint32Value p3 = (Uint32Value)_EditCalibrationCommandValue.GetParam("Sensor.Calibration.EditCalibration.Arguments.PointListSlotID");
             if (p3 == null) throw new Exception("Attempt to access method argument failed");
-            p3.PendingValue = (uint)PointListSlotID;
+            p3.PendingValue = PointListSlotID;
 
             // Runs against the current frame so the edit applies to the image being shown.
             _EditCalibrationCommandValue.ExecuteCommandOnServer(FrameLockType.BACKGROUND_PREVIEW);

@@ -327,7 +327,6 @@ namespace BelveTor.Services
         public static readonly uint CAPTURED_IMAGE_OBJECT_ID = 1026;
 
 
-        // T2366
         public bool IsPortNumberOkToUse(uint portNum, out TextKey msgKey)
         {
             // http://en.wikipedia.org/wiki/Port_%28computer_networking%29
@@ -390,39 +389,39 @@ namespace BelveTor.Services
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
-            if (portNum == 38527)
+            if (portNum == ServicePortAssignments.MemoryMonitorChannel)
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
 
-            if (portNum == 38526)
+            if (portNum == ServicePortAssignments.IEDiagnosticsChannel)
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
 
-            if (portNum == 38525)
+            if (portNum == ServicePortAssignments.SoftwareScopeChannel)
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
 
-            if ((portNum >= 38519 && portNum <= 38523) || (portNum == 38524))
+            if ((portNum >= 38519 && portNum <= 38523) || (portNum == ServicePortAssignments.DiscoveryRedirectChannel))
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
 
 
-            if (portNum >= 38510 && portNum <= 38518)
+            if (portNum >= ServicePortAssignments.AdminCommandChannel && portNum <= ServicePortAssignments.LiveInspectionChannel)
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;
             }
 
             // 19995 is outside that block but gets the same conflict message.
-            if (portNum == 19995)
+            if (portNum == ServicePortAssignments.SensorDiscoveryDefaultPortNum)
             {
                 msgKey = TextKey.IDS_SystemSettingsError_ConflictAnotherVS;
                 return false;

@@ -654,7 +654,7 @@ namespace BelveTor.Services
                 {
                     //(RUN MODE / Background Event Capture Starter)
                     ServiceState = ServiceStateType.SERVICE_RUNNING;
-                    ((ServiceChannels)this.ScopeChannels).Running.State = true;
+                    this.ScopeChannels.Running.State = true;
                     // Live status refresh is turned on only after every capture service is up.
                     this._LiveDeviceStatusService.RefreshEnabled = true;
                 }

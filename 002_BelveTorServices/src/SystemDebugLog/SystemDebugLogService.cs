@@ -214,7 +214,7 @@ namespace BelveTor.Services.SystemDebugLog
 		public SystemDebugLogService()
 		{
 			// This channel is always prepared to make a connection.
-			_CapturePort.ChannelStatus.SetPreClosed((int)ServicePortAssignments.SystemLogChannel);
+			_CapturePort.ChannelStatus.SetPreClosed(ServicePortAssignments.SystemLogChannel);
 
 			_CapturePort.PortStateEvent += OnPortStateEvent;
 			_CapturePort.CaptureEvent += OnCaptureEvent;
@@ -404,27 +404,27 @@ namespace BelveTor.Services.SystemDebugLog
 
 			//  Debug Log Export Header
 
-			if (e.StandardExportHeader.PayloadType == 200)
+			if (e.StandardExportHeader.PayloadType == StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_HEADER)
 			{
-				DebugLogExportHeader wakeHeader = new DebugLogExportHeader();
-				wakeHeader.FromStream(e.ReceiveBuffer.Reader);
+				DebugLogExportHeader logHeader = new DebugLogExportHeader();
+				logHeader.FromStream(e.ReceiveBuffer.Reader);
 
 				// The header's tick rate and entry size are used by every later entry payload and
 				// idle conversion, so it must arrive before entries are processed.
-				ClockTicksPerSecond = wakeHeader.ClockTicsPerSecond;
-				LogEntrySize = wakeHeader.LogEntrySize;
+				ClockTicksPerSecond = logHeader.ClockTicsPerSecond;
+				LogEntrySize = logHeader.LogEntrySize;
 			}
 
 			//  Debug Log Entries
 
-			else if (e.StandardExportHeader.PayloadType == 210)
+			else if (e.StandardExportHeader.PayloadType == StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_ENTRIES)
 			{
 				ProcessDebugLogEntries(e);
 			}
 
 			//  Debug Log Idle
 
-			else if (e.StandardExportHeader.PayloadType == 220)
+			else if (e.StandardExportHeader.PayloadType == StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_EMPTY_ENTRY)
 			{
 				DebugLogIdleEvent idleEvent = new DebugLogIdleEvent();
 				idleEvent.FromStream(e.ReceiveBuffer.Reader);
@@ -438,7 +438,7 @@ namespace BelveTor.Services.SystemDebugLog
 
 			//  Debug Log Clear
 
-			else if (e.StandardExportHeader.PayloadType == 230)
+			else if (e.StandardExportHeader.PayloadType == StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_RESET)
 			{
 				ClearLog();
 			}
@@ -474,11 +474,11 @@ namespace BelveTor.Services.SystemDebugLog
 			// Since we can't reset the log entry size, we must have data for at least one LogEntry (340-bytes) before we
 			// continue processing.
 
-			if (LogEntrySize < 340)
+			if (LogEntrySize < LogEntry.SIZE_BYTES)
 			{
 				// With no valid entry size from a header, the whole buffer is dropped rather than
 				// misread.
-				Log.Error("Log entry size (" + LogEntrySize + ") was smaller than minimum size (" + 340 + ")");
+				Log.Error("Log entry size (" + LogEntrySize + ") was smaller than minimum size (" + LogEntry.SIZE_BYTES + ")");
 				return;
 			}
 
@@ -488,7 +488,7 @@ namespace BelveTor.Services.SystemDebugLog
 
 			// Check for remaining buffer
 
-			while (reader.BaseStream.Position + 340 <= reader.BaseStream.Length)
+			while (reader.BaseStream.Position + LogEntry.SIZE_BYTES <= reader.BaseStream.Length)
 			{
 				// Get the log entry
 				LogEntry logEntry = new LogEntry();
@@ -498,7 +498,7 @@ namespace BelveTor.Services.SystemDebugLog
 
 				// Skip any unused portions of the record. Possible bloat is being built into individual
 				// logs to allow for future expansion without needing to change the log entry size.
-				reader.ReadBytes((int) LogEntrySize - 340);
+				reader.ReadBytes((int) LogEntrySize - LogEntry.SIZE_BYTES);
 
 				// Debug logs are normally ignored unless the user has explicitly asked them to
 				// be collected. This is a usability feature that was requested becasue it's expected
