@@ -59,10 +59,10 @@ namespace BelveTor.Languages
             }
 
             // Check if we can convert a Type into a translatable value
-            TextKey type;
+            TextKey typeKey;
             // A Type is mapped by its full name, so nested type A.B+C looks up key A_B_C.
-            if (value is Type && Enum.TryParse(Translation.XmlId2TextKeyName((value as Type).FullName), out type))
-                value = type;
+            if (value is Type && Enum.TryParse(Translation.XmlId2TextKeyName((value as Type).FullName), out typeKey))
+                value = typeKey;
 
             // Check if we have to convert enumerations into real texts
             Type valueType = value.GetType();

@@ -217,7 +217,7 @@ namespace BelveTor.Languages
         /// <returns></returns>
         private static Dictionary<TextKey, string> XmlToTranslations(XmlDocument doc)
         {
-            Dictionary<TextKey, string> _dicCompiled = new Dictionary<TextKey, string>();
+            Dictionary<TextKey, string> compiled = new Dictionary<TextKey, string>();
 
             // Loop thru all "text texts"
             foreach (XmlElement e in doc.SelectNodes("translations/text").OfType<XmlElement>())
@@ -229,14 +229,14 @@ namespace BelveTor.Languages
                 if (Enum.TryParse(XmlId2TextKeyName(e.Attributes["id"].Value), true, out key))
                 {
                     // Add to dictionary
-                    if (!_dicCompiled.ContainsKey(key))
+                    if (!compiled.ContainsKey(key))
                     {
-                        _dicCompiled.Add(key, e.InnerText);
+                        compiled.Add(key, e.InnerText);
                     }
                 }
             }
 
-            return _dicCompiled;
+            return compiled;
         }
 
         /// <summary>

@@ -43,17 +43,17 @@ namespace BelveTor.Common.Collections
         {
             // The copy is always a subsequence of the source in source order, so one walk through
             // the source with a position into the copy finds every item to add or remove.
-            var o = 0;
+            var copyIndex = 0;
             foreach (var item in _source.ToArray())
             {
-                var inCopy = o < _items.Count && Equals(_items[o], item);
+                var inCopy = copyIndex < _items.Count && Equals(_items[copyIndex], item);
                 var pass = _filter(item);
                 if (pass && !inCopy)
-                    _items.Insert(o++, item);
+                    _items.Insert(copyIndex++, item);
                 else if (!pass && inCopy)
-                    _items.RemoveAt(o);
+                    _items.RemoveAt(copyIndex);
                 else if (pass)
-                    o++;
+                    copyIndex++;
             }
         }
 

@@ -132,18 +132,18 @@ namespace BelveTor.Common.Collections
             // updates every matching output slot.
             for (var i = 0; i < _inputCollection.Count; i++)
             {
-                var o = _inputCollection[i];
-                if (sender.Equals(o))
+                var itemInput = _inputCollection[i];
+                if (sender.Equals(itemInput))
                 {
-                    TOutput n = _outputCollection[i];
-                    var newNew = HandleInputPropertyChanged(o, n);
+                    TOutput itemExisting = _outputCollection[i];
+                    var itemNew = HandleInputPropertyChanged(itemInput, itemExisting);
                     // A null result always counts as changed. An equal result is left in place,
                     // and no event is raised for it.
-                    if (newNew == null || !newNew.Equals(n))
+                    if (itemNew == null || !itemNew.Equals(itemExisting))
                     {
                         // this should cause subscribers to re-read the element in place.
                         _outputCollection.RemoveAt(i);
-                        _outputCollection.Insert(i, newNew);
+                        _outputCollection.Insert(i, itemNew);
                     }
                 }
             }
@@ -178,9 +178,9 @@ namespace BelveTor.Common.Collections
             if (e.OldItems != null)
             {
                 // Ensure to cleanup removed view models
-                foreach (var disposables in e.OldItems.OfType<IDisposable>())
+                foreach (var disposable in e.OldItems.OfType<IDisposable>())
                 {
-                    disposables.Dispose();
+                    disposable.Dispose();
                 }
             }
         }

@@ -130,8 +130,8 @@ namespace BelveTor.Common.Collections
                     {
                         // Example: source at position 1 after a source of 3 items, removal at
                         // source index 2, so master index 5.
-                        var newIndex = collectionOffset + e.OldStartingIndex;
-                        _masterList.RemoveRange(newIndex, e.OldItems.Count);
+                        var masterIndex = collectionOffset + e.OldStartingIndex;
+                        _masterList.RemoveRange(masterIndex, e.OldItems.Count);
                     }
                     else
                     {
@@ -142,16 +142,16 @@ namespace BelveTor.Common.Collections
                             // index of this individual item to delete (starting from the collection offset within master list)
                             var itemIndex = _masterList.Skip(collectionOffset).Take(peekCount).ToList().IndexOf(oldItem);
                             // as offset into master list
-                            var newIndex = collectionOffset + itemIndex;
+                            var masterIndex = collectionOffset + itemIndex;
 
-                            // IndexOf gives -1 when the item is missing, which leaves newIndex one
+                            // IndexOf gives -1 when the item is missing, which leaves masterIndex one
                             // before the slice. This check throws rather than remove the wrong
                             // item.
-                            if (!_masterList[newIndex].Equals(oldItem))
+                            if (!_masterList[masterIndex].Equals(oldItem))
                             {
                                 throw new Exception("master collection out of sync.");
                             }
-                            _masterList.RemoveRange(newIndex, 1);
+                            _masterList.RemoveRange(masterIndex, 1);
                         }
                     }
                 }

@@ -44,8 +44,7 @@ namespace BelveTor.Common.WPF
 
         private void Item_ProgressChanged(object sender, double e)
         {
-            var progress = CalculateCompositeProgress();
-            Report(progress);
+            Report(CalculateCompositeProgress());
         }
 
         private double CalculateCompositeProgress()

@@ -17,14 +17,14 @@ namespace BelveTor.Common.WeakEvents
         /// We don't just assume casting is OK. Casting has to be explicit because in some cases, it's not.
         /// 
         /// More specifically, Delegate.CreateDelegate closes over both Target and Method.
-        /// When a delegate is combined source, and then cast, two problems occur:
+        /// When a delegate is multicast, and then cast, two problems occur:
         /// 1) We end up only casting the final delegate in the chain, because we only
         ///    look at the top-level Target & Method.  In effect, all other delegates
         ///    are lost and don't fire.
         /// 2) We later call Combine() on the target delegates, which forces a clone of one of the delegates.
         ///    The clones have two methods bound:
-        ///     * The ManyCast method itself on the new cloned delegate
-        ///     * The method to use in the body of the ManyCast
+        ///     * The multicast method itself on the new cloned delegate
+        ///     * The method to use in the body of the multicast
         ///    This leads eventually to an ArgumentException, because the clone's method doesn't
         ///    match the the type to cast to.
         /// Therefore each delegate of the invocation list is cast on its own.
