@@ -44,7 +44,6 @@ namespace BelveTor.Stubs
             "</EventTable>";
 
         private const ushort BLOCK_ID = 7;
-        private const int LOG_ENTRY_SIZE_BYTES = 340;
         private const ulong CLOCK_TICKS_PER_SECOND = 1000000;
         private const int STATUS_INTERVAL_MSEC = 200;
 
@@ -353,7 +352,7 @@ namespace BelveTor.Stubs
         /// <summary>The 36-byte standard block header: prefix, version, size, unique ID, reserved.</summary>
         private static void BlockHeader(BinaryWriter w, string prefix, ushort uniqueID)
         {
-            w.Write(FixedText(prefix, 24));
+            w.Write(FixedText(prefix, (int)StandardBlockHeader.STANDARD_BLOCK_HEADER_MAX_PREFIX_LENGTH));
             w.Write((ushort)1);
             w.Write((ushort)36);
             w.Write(uniqueID);
@@ -365,7 +364,7 @@ namespace BelveTor.Stubs
             return ExportFrame((ushort)StandardExportHeader.PAYLOAD_TYPE_DEBUG_LOG_HEADER, 0, Build(w =>
             {
                 w.Write(CLOCK_TICKS_PER_SECOND);
-                w.Write((uint)LOG_ENTRY_SIZE_BYTES);
+                w.Write((uint)BelveTor.Model.MemoryCore.LogEntry.SIZE_BYTES);
             }));
         }
 
@@ -396,7 +395,7 @@ namespace BelveTor.Stubs
                 w.Write(ActiveSlot);
                 w.Write(FrameNumber);
                 w.Write((ushort)0);                               // instance index
-                w.Write((ushort)LogEntry_ToolTypeSensor);
+                w.Write(LogEntry_ToolTypeSensor);
                 w.Write((ushort)3);                               // string data
                 w.Write((ushort)0);                               // VCI ID
                 w.Write(new byte[8 + 12]);                        // units, reserved

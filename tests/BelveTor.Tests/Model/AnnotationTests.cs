@@ -10,7 +10,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J18: vector annotation data read into its typed entries, and pixel annotation data into
+    /// Vector annotation data read into its typed entries, and pixel annotation data into
     /// its pixel lists. Drawing them is WPF and is not run here.
     /// </summary>
     public class AnnotationTests

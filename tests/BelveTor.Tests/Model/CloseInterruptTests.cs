@@ -5,7 +5,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J22: while a preventer is registered, a close request is held by the warnings it adds; once it
+    /// While a preventer is registered, a close request is held by the warnings it adds; once it
     /// is disposed the request goes through.
     /// </summary>
     [Collection("CloseInterrupt")]

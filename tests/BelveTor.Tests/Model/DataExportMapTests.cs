@@ -14,7 +14,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J16: the data-export channel map is read from its ByteArrayValue, tools and inspections are
+    /// The data-export channel map is read from its ByteArrayValue, tools and inspections are
     /// found in it, unsaved changes hold a connection close, and the map is written back and pushed
     /// to its value.
     /// </summary>

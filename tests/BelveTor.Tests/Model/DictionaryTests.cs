@@ -8,7 +8,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J6: a device dictionary XML parsed into nodes, typed objects, enumerations and type
+    /// A device dictionary XML parsed into nodes, typed objects, enumerations and type
     /// definitions, found by numeric ID and by dotted name.
     /// </summary>
     public class DictionaryTests

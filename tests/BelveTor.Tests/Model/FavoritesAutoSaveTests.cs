@@ -9,7 +9,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J17: a change to the favourites is written to the file after the debounce delay; Dispose
+    /// A change to the favourites is written to the file after the debounce delay; Dispose
     /// writes a change that is still waiting at once.
     /// </summary>
     public class FavoritesAutoSaveTests

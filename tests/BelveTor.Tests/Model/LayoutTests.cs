@@ -9,7 +9,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J15: layout XML parsed into layout sets, pages and items; the LayoutData tree built from the
+    /// Layout XML parsed into layout sets, pages and items; the LayoutData tree built from the
     /// items binds each node to the data value of its AccessId.
     /// </summary>
     public class LayoutTests

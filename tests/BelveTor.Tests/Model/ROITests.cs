@@ -6,7 +6,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J19: ROI shapes against their rules, bead and path rules, the perspective transform, lines
+    /// ROI shapes against their rules, bead and path rules, the perspective transform, lines
     /// and angles.
     /// </summary>
     public class ROITests

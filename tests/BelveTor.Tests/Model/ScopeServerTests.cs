@@ -11,7 +11,7 @@ namespace BelveTor.Tests
 {
     public class ScopeServerTests
     {
-        // J13: a scope viewer on loopback gets the table of contents, then event packets that show
+        // A scope viewer on loopback gets the table of contents, then event packets that show
         // a pulse made in this process; the viewers after it get theirs in turn.
         [Fact]
         public void Client_ReceivesTableOfContentsAndPulse()
@@ -78,7 +78,8 @@ namespace BelveTor.Tests
             }
         }
 
-        // Slip: the event map reference sat at offset 12, which a 64-bit process refuses to load.
+        // The captured event type loads in a 64-bit process, which refuses a reference at offset
+        // 12, and copies its map.
         [Fact]
         public void CapturedEvent_LoadsAndCopiesTheMap()
         {

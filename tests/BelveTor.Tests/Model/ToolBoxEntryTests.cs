@@ -6,7 +6,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J20: a tool box entry's add rule decides its availability text and licence state, and a rule
+    /// A tool box entry's add rule decides its availability text and licence state, and a rule
     /// change is announced once.
     /// </summary>
     public class ToolBoxEntryTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J14: passwords are kept as salted MD5 hex, checked and changed through the user; the master
+    /// Passwords are kept as salted MD5 hex, checked and changed through the user; the master
     /// login has its own name and hash; the profile blob written back carries a CRC over the whole
     /// block that a changed byte no longer matches. UserProfile.FromStream itself goes through
     /// Application.Current.Dispatcher (WPF) before its CRC check, so it is not run here; the CRC

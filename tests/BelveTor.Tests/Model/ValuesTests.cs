@@ -14,7 +14,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J7: values made by DataValueSet from their dictionary objects read the device's binary form
+    /// Values made by DataValueSet from their dictionary objects read the device's binary form
     /// and the command reply's text form, write their pending value, and keep pending apart from
     /// actual through accepted and rejected writes.
     /// </summary>

@@ -14,7 +14,7 @@ namespace BelveTor.Tests
 {
     public class WireTests
     {
-        // J21 through a capture channel on loopback: the sensor side sends an export header with
+        // Through a capture channel on loopback: the sensor side sends an export header with
         // its payload, the channel releases the frame with an import header, and a header with an
         // unknown payload type ends the connection.
         [Fact]

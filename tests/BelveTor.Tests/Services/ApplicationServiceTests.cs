@@ -11,10 +11,7 @@ namespace BelveTor.Tests
     [Collection("ApplicationService")]
     public class ApplicationServiceTests
     {
-        private const ushort SENSOR_INFO_REQUEST = 40;
-        private const ushort LOGIN_REQUIRED_REQUEST = 70;
-
-        // J26: StartService pings, opens the maintenance channel, checks the protocol version the
+        // StartService pings, opens the maintenance channel, checks the protocol version the
         // sensor reports and asks whether a login is needed; the answer picks the event.
         [Theory]
         [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_REQUIRED, true)]
@@ -30,8 +27,8 @@ namespace BelveTor.Tests
             app.LoginRequired += onRequired;
             app.LoginSuccess += onSuccess;
             using (new FakeMaintenanceSensor(type =>
-                type == SENSOR_INFO_REQUEST ? FakeMaintenanceSensor.SensorInfo(ProductFamily.BANNER_SENSOR_SERIES_VE, 110) :
-                type == LOGIN_REQUIRED_REQUEST ? FakeMaintenanceSensor.Reply((ushort)loginReply, 0) : null))
+                type == StandardImportHeader.IMPORT_HEADER_DOWNLOAD_SENSOR_INFO ? FakeMaintenanceSensor.SensorInfo(ProductFamily.BANNER_SENSOR_SERIES_VE, 110) :
+                type == StandardImportHeader.IMPORT_HEADER_USER_LOGIN_REQUIRED ? FakeMaintenanceSensor.Reply((ushort)loginReply, 0) : null))
             {
                 try
                 {
@@ -51,8 +48,7 @@ namespace BelveTor.Tests
         }
 
         // The version check keeps to each series' inclusive range; any other series has none.
-        // Before the mend a failing check, called without a connection sequence running, threw
-        // NullReferenceException instead of returning false.
+        // A failing check, called without a connection sequence running, returns false.
         [Theory]
         [InlineData("VE Series", 100, true)]
         [InlineData("VE Series", 99, false)]
@@ -64,7 +60,7 @@ namespace BelveTor.Tests
         {
             var app = App();
             var descriptor = NewDescriptor();
-            using (new FakeMaintenanceSensor(type => type == SENSOR_INFO_REQUEST ? FakeMaintenanceSensor.SensorInfo(series, version) : null))
+            using (new FakeMaintenanceSensor(type => type == StandardImportHeader.IMPORT_HEADER_DOWNLOAD_SENSOR_INFO ? FakeMaintenanceSensor.SensorInfo(series, version) : null))
             {
                 try
                 {

@@ -19,14 +19,14 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// The capture channels of a VE session (J29-J35) against the stand-in sensor, started by each
+    /// The capture channels of a VE session against the stand-in sensor, started by each
     /// test on a loopback address of its own. Each service is started with the Sensor the session
     /// would hand it (built from the dictionary the stand-in serves).
     /// </summary>
     [Collection("StandIn")]
     public class CaptureTests
     {
-        // J29: the first inspection comes at connect, a trigger makes the next; both are decoded
+        // The first inspection comes at connect, a trigger makes the next; both are decoded
         // into the pool, the older one is released with a release-frame request, and the newest
         // is taken with its pass/fail and results.
         [Fact]
@@ -69,7 +69,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J32: once its event table is read, the debug log service connects, decodes the entries
+        // Once its event table is read, the debug log service connects, decodes the entries
         // with their text, and empties its list when the sensor clears the log; a Sensor built
         // locked (a user who may modify inspections) takes the read all the same.
         [Fact]
@@ -95,7 +95,7 @@ namespace BelveTor.Tests
 
                     StandIn.WaitUntil(() => StandIn.Events(service).Length == 2);
                     Assert.Equal(new[] { "Sensor started", "Session opened" }, StandIn.Events(service).Select(e => e.Data));
-                    Assert.Equal((uint)StandIn.LOG_ENTRY_SIZE, service.LogEntrySize);
+                    Assert.Equal((uint)LogEntry.SIZE_BYTES, service.LogEntrySize);
 
                     stub.AddDebugLogEntry("Tool added");
                     StandIn.WaitUntil(() => StandIn.Events(service).Length == 3);
@@ -111,7 +111,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J33: the status blocks are decoded on the refresh timer of the thread that runs the
+        // The status blocks are decoded on the refresh timer of the thread that runs the
         // dispatcher (the start program's main thread); a kick-off request in them is reported.
         [Fact]
         public void LiveDeviceStatus_DecodesStatusAndReportsKickoff()
@@ -151,7 +151,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J34: a value changed on the stand-in reaches the program as a device settings change
+        // A value changed on the stand-in reaches the program as a device settings change
         // set, which applied to the Sensor's values sets that value.
         [Fact]
         public void ChangeSet_FromStandInIsAppliedToValues()
@@ -228,7 +228,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J31: a publish of the inspection log brings each logged inspection, the count taken
+        // A publish of the inspection log brings each logged inspection, the count taken
         // from the first; an abort notice ends a publish.
         [Fact]
         public void InspectionLogs_PublishBringsEachLogThenAbortIsSeen()
@@ -264,7 +264,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J30: a background teach or preview brings the frame inspected again; abort notices
+        // A background teach or preview brings the frame inspected again; abort notices
         // are reported as teach, preview or both.
         [Fact]
         public void BackgroundInspection_ArrivesAndAbortNoticesAreReported()
@@ -301,7 +301,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J35: the remote screen session receives the screen, sends a cursor and a key event
+        // The remote screen session receives the screen, sends a cursor and a key event
         // (each answered with the screen again), and a kick-off ends its updates.
         [Fact]
         public void RemoteScreen_ReceivesScreenSendsEventsAndIsKickedOff()
@@ -356,8 +356,6 @@ namespace BelveTor.Tests
     /// </summary>
     internal static class StandIn
     {
-        public const int LOG_ENTRY_SIZE = 340;
-
         private static int _NextAddress = 20;
 
         public static string DictionaryPath

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using BelveTor.Model.MemoryCore;
+using BelveTor.Services;
 
 namespace BelveTor.Tests
 {
@@ -24,7 +25,7 @@ namespace BelveTor.Tests
         public FakeMaintenanceSensor(Func<ushort, byte[]> answer)
         {
             _Answer = answer;
-            _Listener = new TcpListener(IPAddress.Parse(Address), 38512);
+            _Listener = new TcpListener(IPAddress.Parse(Address), ServicePortAssignments.MaintenanceChannel);
             _Listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _Listener.Start();
             _Thread = new Thread(Serve) { IsBackground = true };

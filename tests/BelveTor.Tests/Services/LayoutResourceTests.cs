@@ -12,7 +12,7 @@ namespace BelveTor.Tests
 {
     public class LayoutResourceTests
     {
-        // J27 layout download: the object-model read over the command channel is answered from the
+        // Layout download: the object-model read over the command channel is answered from the
         // embedded LayoutManager.xml, which parses into an available layout dictionary.
         [Fact]
         public void ObjectModelRead_AnswersWithTheEmbeddedLayoutDictionary()

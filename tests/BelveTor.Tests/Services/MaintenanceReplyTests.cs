@@ -7,9 +7,7 @@ namespace BelveTor.Tests
     [Collection("ApplicationService")]
     public class MaintenanceReplyTests
     {
-        private const ushort LOGIN_REQUIRED_REQUEST = 70;
-
-        // J36 login over the maintenance channel: the sensor's reply type is the answer, a granted
+        // Login over the maintenance channel: the sensor's reply type is the answer, a granted
         // login hands back the token from the reply's instance field and keeps the user name.
         [Theory]
         [InlineData(StandardExportHeader.EXPORT_HEADER_USER_LOGIN_SUCCESS, 42u, (uint)UserLoginResponseCode.USER_PROFILE_LOGIN_SUCCESSFULLY, 42u, "admin")]
@@ -44,7 +42,7 @@ namespace BelveTor.Tests
         {
             var app = ApplicationServiceTests.App();
             var descriptor = ApplicationServiceTests.NewDescriptor();
-            using (new FakeMaintenanceSensor(type => type == LOGIN_REQUIRED_REQUEST ? FakeMaintenanceSensor.Reply((ushort)replyType, 0) : null))
+            using (new FakeMaintenanceSensor(type => type == StandardImportHeader.IMPORT_HEADER_USER_LOGIN_REQUIRED ? FakeMaintenanceSensor.Reply((ushort)replyType, 0) : null))
             {
                 try
                 {

@@ -45,7 +45,7 @@ namespace BelveTor.Tests
             Directory.Delete(_Folder, true);
         }
 
-        // J26: after a login, disconnect (the UI's disconnect: ApplicationService.StopService)
+        // After a login, disconnect (the UI's disconnect: ApplicationService.StopService)
         // lets connect start afresh: it reaches the login question again.
         [Fact]
         public void DisconnectThenConnect_ReachesLoginRequiredAgain()
@@ -57,7 +57,7 @@ namespace BelveTor.Tests
             _Fixture.Connect();
         }
 
-        // J36: a restore followed by a backup gives the same bytes, for an inspection slot and
+        // A restore followed by a backup gives the same bytes, for an inspection slot and
         // for the device settings; the slot list then holds the restored slot.
         [Fact]
         public void RestoreThenBackup_GivesTheSameBytes()
@@ -79,7 +79,7 @@ namespace BelveTor.Tests
             Assert.Contains("in slot(s): 1, 3", Run("slots"));
         }
 
-        // J36 mistakes: a slot out of range, an empty slot, slot 0, a missing file or no open
+        // Mistakes: a slot out of range, an empty slot, slot 0, a missing file or no open
         // channel print an error, and the channel answers the next command.
         [Theory]
         [InlineData("backup 11 out.bin", "slot 11: the sensor sent no inspection")]
@@ -105,7 +105,7 @@ namespace BelveTor.Tests
             Assert.Contains("the maintenance channel is not open", Run("slots"));
         }
 
-        // J36: sensor info, platform list, restore mode, reboot and image upload, each answered
+        // Sensor info, platform list, restore mode, reboot and image upload, each answered
         // from the stand-in's state.
         [Fact]
         public void Info_Platforms_RestoreMode_Reboot_Image()
@@ -134,7 +134,7 @@ namespace BelveTor.Tests
             Assert.Equal(StandardImportHeader.IMPORT_HEADER_IMAGE_GRAYSCALE_BMP, sensor.LastImageType);
         }
 
-        // J36 firmware: the manifest is previewed, then the whole file goes up and the status
+        // Firmware: the manifest is previewed, then the whole file goes up and the status
         // replies come in to the last one (rebooting); a manifest the sensor finds invalid stops
         // the update.
         [Fact]
@@ -178,7 +178,7 @@ namespace BelveTor.Tests
             Assert.StartsWith("error: the sensor refused the manifest of " + FilePath("bad.bin") + " (reply 130)", Run("firmware " + FilePath("bad.bin")));
         }
 
-        // J24: a UDP login with a wrong password is refused, and settings sent without a granted
+        // A UDP login with a wrong password is refused, and settings sent without a granted
         // login's token are not applied; with the token they show in the next discovery reply.
         [Fact]
         public void UdpLoginAndSettings_WrongPasswordRefused_SettingsShowInDiscovery()
@@ -219,10 +219,8 @@ namespace BelveTor.Tests
             }
         }
 
-        // J25: one descriptor per emulatable family, on loopback, with whether its file is there,
-        // the VE ones first. Before the mends, a process without an entry assembly (this test
-        // runner) got a NullReferenceException here, and so did every creation of the
-        // ApplicationService; and the VE emulators came last.
+        // One descriptor per emulatable family, on loopback, with whether its file is there,
+        // the VE ones first, also in a process without an entry assembly (this test runner).
         [Fact]
         public void Emulators_ListedForTheFamilies_WithWhetherTheFileIsPresent()
         {
@@ -243,7 +241,7 @@ namespace BelveTor.Tests
             Assert.Contains("VE2_Emulator.exe  missing", output);
         }
 
-        // J38: an inspection log file, written in TOCDataSet's layout, is read back to the
+        // An inspection log file, written in TOCDataSet's layout, is read back to the
         // captured inspection its inspection-data entry holds (export header, then payload); a
         // file without that entry prints an error.
         [Fact]
@@ -262,7 +260,7 @@ namespace BelveTor.Tests
             Assert.StartsWith("error: ", Run("ilg " + FilePath("other.ilg")));
         }
 
-        // J39: ports the sensor's own services, well-known ports and industrial protocols use are
+        // Ports the sensor's own services, well-known ports and industrial protocols use are
         // refused with the reason; others up to 65535 are fine.
         [Theory]
         [InlineData(80u, false, TextKey.IDS_SystemSettingsError_IpAddressPort_WellKnown)]

@@ -13,7 +13,7 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// J28: the session's sensor commands, each a CommandValue of the Sensor with its arguments
+    /// The session's sensor commands, each a CommandValue of the Sensor with its arguments
     /// set as VESessionService sets them, executed through the request handler on the command
     /// channel: the command text reaches the stand-in, which acts on its state. The handler
     /// completes a request on the UI thread through WPF's Application
@@ -107,7 +107,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // Teach (J28, J30): the frame on screen is frozen and the command goes out as a background
+        // Teach: the frame on screen is frozen and the command goes out as a background
         // command carrying it; the stand-in inspects that frame again and the background capture
         // brings it.
         [Fact]

@@ -32,7 +32,7 @@ namespace BelveTor.Tests
             Sensor = new SensorStub(SensorStub.DEFAULT_ADDRESS, Path.Combine(folder, "Data", "stub-dictionary.xml"));
             Sensor.Start();
 
-            // Discovery starts switched off: J23 switches it on; App.config points it at the
+            // Discovery starts switched off: Discovery_FindsTheStandIn switches it on; App.config points it at the
             // stand-in.
             App = Call(() => ApplicationServiceTests.App());
         }
@@ -125,7 +125,7 @@ namespace BelveTor.Tests
             _Fixture = fixture;
         }
 
-        // J23: discovery, sending only to the stand-in's address, lists it from its reply.
+        // Discovery, sending only to the stand-in's address, lists it from its reply.
         [Fact]
         public void Discovery_FindsTheStandIn()
         {
@@ -165,7 +165,7 @@ namespace BelveTor.Tests
             }
         }
 
-        // J26: connect runs ping, maintenance channel, version check and login query against the
+        // Connect runs ping, maintenance channel, version check and login query against the
         // stand-in; its user table refuses a wrong password and grants the right one.
         [Fact]
         public void Connect_ReachesLogin_WrongPasswordRefused()
@@ -184,7 +184,7 @@ namespace BelveTor.Tests
             Assert.Equal(115, descriptor.SensorFirmwareProtocolVersion);
         }
 
-        // J27: the VE session reads release type, protocol version and field of view over the
+        // The VE session reads release type, protocol version and field of view over the
         // command channel, downloads the stand-in's dictionary, parses it and builds the Sensor
         // from it, binds its well-known values (each of the type it casts to) and pulls them:
         // the first pull reaches the stand-in. (That read completes through WPF's Application,
