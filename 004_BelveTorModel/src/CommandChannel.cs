@@ -411,8 +411,7 @@ namespace BelveTor.Model
 				{
 					_RXLogEntry.Info = "RX <== " + Encoding.UTF8.GetString(_RXBuffer, 0, 60) + "...";
 				}
-				string separator = "\r\n";
-				_RXLogEntry.Info = _RXLogEntry.Info.Replace(separator, "<CR+LF>");
+				_RXLogEntry.Info = _RXLogEntry.Info.Replace("\r\n", "<CR+LF>");
 			}
 
 			// Return true only if the received bytes have the sufficient data to resolve the response

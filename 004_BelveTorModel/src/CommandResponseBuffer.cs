@@ -110,7 +110,7 @@ namespace BelveTor.Model
             {
                 // Space left from the current total to the end of the array, for example 10000000
                 // - 800 = 9999200.
-                return Convert.ToInt32(COMMAND_RESPONSE_BUFFER_SIZE - _TotalBytes);
+                return COMMAND_RESPONSE_BUFFER_SIZE - _TotalBytes;
             }
         }
 

@@ -155,7 +155,7 @@ namespace BelveTor.Model
                 if (!serializeTimerAlreadyRunning)
                 {
                     // start collection timer+task
-                    var writeTask = Task.Run(async () =>
+                    Task.Run(async () =>
                     {
                         // start timer
                         await Task.Delay(TimeSpan.FromMilliseconds(200));
@@ -163,7 +163,7 @@ namespace BelveTor.Model
                         // the timer started.
                         this.WriteFile();
                     });
-                    // writeTask not needed, result is ignored since there is nothing else to do
+                    // the task's result is ignored since there is nothing else to do
                 }
             }
         }

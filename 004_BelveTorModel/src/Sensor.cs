@@ -64,11 +64,8 @@ namespace BelveTor.Model
             // Determine if the event has subscribes
             if (PropertyChanged != null)
             {
-                // Create a event argument with the changes value specified
-                PropertyChangedEventArgs objEventArgs = new PropertyChangedEventArgs(propertyID);
-
                 // Wade through the invacation list and attempt to call each delegate
-                PropertyChanged(this, objEventArgs);
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyID));
             }
         }
 

@@ -115,8 +115,8 @@ namespace BelveTor.Model
                 _RemoteEndPoint = new IPEndPoint(IPAddress.Parse(ipAddress.Text), port);
                 _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 keepAliveBinaryWriter.Write(Convert.ToUInt32(true));                                // Turn keep alive on
-                keepAliveBinaryWriter.Write(Convert.ToUInt32(ChannelConstants.KEEP_ALIVE_ACTIVITY_TIMEOUT_MSEC));       // Specify the amount of idle time before sending the keepalives
-                keepAliveBinaryWriter.Write(Convert.ToUInt32(ChannelConstants.KEEP_ALIVE_INTERVAL_MSEC));          // Specify the retry interval.
+                keepAliveBinaryWriter.Write(ChannelConstants.KEEP_ALIVE_ACTIVITY_TIMEOUT_MSEC);       // Specify the amount of idle time before sending the keepalives
+                keepAliveBinaryWriter.Write(ChannelConstants.KEEP_ALIVE_INTERVAL_MSEC);          // Specify the retry interval.
 
                 // With a debugger attached, keep-alive is turned off, likely so that stopping at
                 // breakpoints does not let probes fail and drop the link.

@@ -26,7 +26,7 @@ namespace BelveTor.Model
     public class SensorDescriptor : BaseSensorDescriptor
     {
         #region [ private variable(s) ]
-        private readonly ILog _log;                     // MODE_2503
+        private readonly ILog _log;
         private int _PacketVersion;
         private MACAddress _MACAddress;
         private IPv4Address _SubNetMask = new IPv4Address();
@@ -111,15 +111,15 @@ namespace BelveTor.Model
             // completion handler.
             if (IPAddress != null && IPAddress.AddressInt != 0)
             {
-                var quickCheck = new IPAddress(IPAddress.AddressBytes);
-                if (quickCheck != null)
+                var pingAddress = new IPAddress(IPAddress.AddressBytes);
+                if (pingAddress != null)
                 {
                     var pingSender = new Ping();
                     try
                     {
                         // Any exception from starting the ping is swallowed so that building a
                         // descriptor never fails because of the network.
-                        pingSender.SendAsync(quickCheck, ChannelConstants._SENSOR_DETECTION_PING_FIRST_DISCOVERED_TIMEOUT_MSEC, IPAddress);
+                        pingSender.SendAsync(pingAddress, ChannelConstants._SENSOR_DETECTION_PING_FIRST_DISCOVERED_TIMEOUT_MSEC, IPAddress);
                     }
                     catch (Exception ex)
                     {
@@ -160,7 +160,7 @@ namespace BelveTor.Model
             _LastDiscoveryPacketTickCount = Environment.TickCount;
             MACAddress = replyPacket.MACAddress;
             IPAddress = replyPacket.IPAddress;
-            LatestDiscoveryID = (UInt32)replyPacket.PacketUniqueID;
+            LatestDiscoveryID = replyPacket.PacketUniqueID;
 
             // Comprehensive firmware versions sometimes mis-populate the ConnectionState flag.  Prevent this.
             var replyConnectionState = replyPacket.ConnectionState;
@@ -179,7 +179,7 @@ namespace BelveTor.Model
 
             // While rebooting, only ONLINE ends the state. Other replies keep REBOOT so the sensor
             // is not shown as lost mid-reboot.
-            if (ConnectionState == ConnectionStateType.REBOOT) // SNSR-137: lost connection to device when rebooting
+            if (ConnectionState == ConnectionStateType.REBOOT) // lost connection to device when rebooting
             {
                 if (replyConnectionState != ConnectionStateType.ONLINE)
                 {
@@ -486,7 +486,7 @@ namespace BelveTor.Model
                 if (_SerialNumber.ToUpper() != value.ToUpper())
                 {
                     _SerialNumber = value;
-                    NotifyPropertyChanged("SerialNumber");       // put this back in SNSR-162
+                    NotifyPropertyChanged("SerialNumber");
                     NotifyPropertyChanged("AdditionalPropertyInfo");
                 }
             }
@@ -845,7 +845,7 @@ namespace BelveTor.Model
         /// Maps the device type from the last reply to a folder name by substring match, tested in
         /// the order shown. When no reply has arrived yet or nothing matches, the result is empty.
         /// </summary>
-        public string GetDeviceTypeDir() //MODE_2523
+        public string GetDeviceTypeDir()
         {
             string deviceDir = string.Empty;
 

@@ -814,26 +814,26 @@ namespace BelveTor.Model
                                         // slightly different for FW update messages
                                         MaintenanceOperationEventType rxMessage = MaintenanceOperationEventType.FW_UPDATE_ERROR;
                                         MaintenanceOperationEventArgs eventArgument;
-                                        bool isPreview;
+                                        bool isRebooting;
 
                                         switch (_StandardExportHeader.PayloadType)
                                         {
-                                        // These hex values are 101 to 105 and 110. They report
+                                        // These values are 101 to 105 and 110. They report
                                         // update status; any other value from 120 to 149 counts as
                                         // a preview OK, and every remaining value in the range
                                         // counts as an error.
-                                        case (0x00000065):
-                                        case (0x00000066):
-                                        case (0x00000067):
-                                        case (0x00000068):
-                                        case (0x00000069):
-                                        case (0x0000006E):
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_SYSTEM_SHUTDOWN:
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_UPLOADING:
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_VERIFYING:
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_STORING:
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_REBOOTING:
+                                        case StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_SET_TIMEOUT:
                                             rxMessage = MaintenanceOperationEventType.FW_UPDATE_STATUS;
                                             break;
 
                                         default:
-                                            if (_StandardExportHeader.PayloadType >= 120 &&
-                                                _StandardExportHeader.PayloadType <= 149)
+                                            if (_StandardExportHeader.PayloadType >= StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_VALUE_MINIMUM &&
+                                                _StandardExportHeader.PayloadType <= StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_VALUE_MAXIMUM)
                                             {
                                                 rxMessage = MaintenanceOperationEventType.FW_UPDATE_PREVIEW_OK;
                                             }
@@ -853,7 +853,7 @@ namespace BelveTor.Model
                                         eventArgument = new MaintenanceOperationEventArgs(rxMessage, _StandardExportHeader.PayloadType, _StandardExportHeader.PayloadInstance);
                                         // Type 105 ends the status stream; other status codes keep
                                         // listening for the next header.
-                                        isPreview = (_StandardExportHeader.PayloadType == 105);
+                                        isRebooting = (_StandardExportHeader.PayloadType == StandardExportHeader.PAYLOAD_TYPE_FW_UPDATE_REBOOTING);
 
                                         // The wait handle is set before the event fires and before
                                         // the next receive re-arms. Because BeginReceiveData
@@ -861,7 +861,7 @@ namespace BelveTor.Model
                                         // can miss this signal.
                                         HandleRxComplete(MaintenanceOperationEventType.SUCCESS);
                                         FireEvent_StateUpdated(eventArgument);
-                                        if ( (rxMessage == MaintenanceOperationEventType.FW_UPDATE_STATUS) && (!isPreview) )
+                                        if ( (rxMessage == MaintenanceOperationEventType.FW_UPDATE_STATUS) && (!isRebooting) )
                                         {
                                             BeginReceiveData();
                                         }

@@ -73,8 +73,7 @@ namespace BelveTor.Model
                 return false;
             }
 
-            MemoryStream ms = new MemoryStream(platformListBytes);
-            return FromStream(ms);
+            return FromStream(new MemoryStream(platformListBytes));
         }
 
         /// <summary>
@@ -102,8 +101,7 @@ namespace BelveTor.Model
                 uint platformID = reader.ReadUInt32();
                 uint platformVerStart = reader.ReadUInt32();
                 uint platformVerEnd = reader.ReadUInt32();
-                SupportedPlatformNode node = new SupportedPlatformNode(platformID, platformVerStart, platformVerEnd);
-                this.validPlatformList.Add(node);
+                this.validPlatformList.Add(new SupportedPlatformNode(platformID, platformVerStart, platformVerEnd));
             }
             IsReady = true;
             return true;

@@ -225,7 +225,7 @@ namespace BelveTor.Model
             // away.
             _TXState = TransmitStateType.TRANSMITTING_RELEASE_FRAME;
 
-            StartSendingData(_TXBuffer, 0, (int)_StandardImportHeader.HeaderSizeBytes, ChannelConstants.TRANSMIT_TIMED_OUT_MSEC, true);
+            StartSendingData(_TXBuffer, 0, _StandardImportHeader.HeaderSizeBytes, ChannelConstants.TRANSMIT_TIMED_OUT_MSEC, true);
             return true;
         }
 

@@ -53,7 +53,7 @@ namespace BelveTor.Model.Annotations
                 endAngle += 2 * Math.PI;
             }
 
-            double aa = endAngle - startAngle;
+            double sweepAngle = endAngle - startAngle;
 
             SweepDirection sweepDirection;
             bool isLargeArc;
@@ -61,13 +61,13 @@ namespace BelveTor.Model.Annotations
             // pi is instead drawn counterclockwise, along the short way round.
             if (this.Directional)
             {
-                sweepDirection = aa > Math.PI && !path_figure.IsClosed ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
+                sweepDirection = sweepAngle > Math.PI && !path_figure.IsClosed ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
                 isLargeArc = path_figure.IsClosed;
             }
             else
             {
                 sweepDirection = SweepDirection.Clockwise;
-                isLargeArc = aa > Math.PI;
+                isLargeArc = sweepAngle > Math.PI;
             }
 
             Point startPoint = this.Center + new Vector(Math.Cos(startAngle), Math.Sin(startAngle)) * this.Radius;

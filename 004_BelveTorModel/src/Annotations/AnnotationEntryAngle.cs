@@ -32,7 +32,7 @@ namespace BelveTor.Model.Annotations
         #endregion Private Methods
 
         #region Public Methods
-        public AnnotationEntryAngle(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 70)
+        public AnnotationEntryAngle(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_ANGLE)
 		{
 		}
 

@@ -18,7 +18,7 @@ namespace BelveTor.Model.Annotations
 			get { return _AnnotationCircleDetect; }
 		}
 		
-		public AnnotationEntryCircleDetect(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 78)
+		public AnnotationEntryCircleDetect(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_CIRCLE_DETECT)
 		{
 		}
 		

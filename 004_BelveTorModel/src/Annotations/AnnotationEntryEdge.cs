@@ -18,7 +18,7 @@ namespace BelveTor.Model.Annotations
 			get { return _AnnotationEdge; }
 		}
 		
-		public AnnotationEntryEdge(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 75)
+		public AnnotationEntryEdge(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_TRANSITION_POINTS)
 		{
 		}
 		

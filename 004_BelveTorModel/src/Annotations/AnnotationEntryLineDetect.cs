@@ -18,7 +18,7 @@ namespace BelveTor.Model.Annotations
 			get { return _AnnotationLineDetect; }
 		}
 		
-		public AnnotationEntryLineDetect(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 77)
+		public AnnotationEntryLineDetect(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_LINE_DETECT)
 		{
 		}
 		

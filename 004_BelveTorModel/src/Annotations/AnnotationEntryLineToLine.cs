@@ -58,7 +58,7 @@ namespace BelveTor.Model.Annotations
         #endregion Private Methods
 
         #region Public Methods
-        public AnnotationEntryLineToLine(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 72)
+        public AnnotationEntryLineToLine(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_LINE_TO_LINE)
 		{
 		}
 

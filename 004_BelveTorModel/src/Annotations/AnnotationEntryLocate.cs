@@ -18,7 +18,7 @@ namespace BelveTor.Model.Annotations
 			get { return _AnnotationLocate; }
 		}
 		
-		public AnnotationEntryLocate(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 74)
+		public AnnotationEntryLocate(AnnotationEntry entry) : base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_FITTED_LINE)
 		{
 		}
 		

@@ -19,7 +19,7 @@ namespace BelveTor.Model.Annotations
 		}
 		
 		public AnnotationEntryObjectWidth(AnnotationEntry entry)
-			: base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, 76)
+			: base(entry.ShapeIndex, entry.ShapeState, entry.ShapeRotationDegrees, VectorAnnotationList.SHAPE_TYPE_RECTANGLE_OBJECTS)
 		{
 		}
 		

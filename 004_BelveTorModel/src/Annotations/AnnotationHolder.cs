@@ -61,7 +61,7 @@ namespace BelveTor.Model.Annotations
                     // Dispatch is on the runtime class name, not the type. Renaming an entry
                     // class, or adding a new one without a case, makes its entries disappear
                     // without error.
-                    switch (entry.GetType().Name.ToString())
+                    switch (entry.GetType().Name)
                     {
                         case "AnnotationEntryPolygon":
                             newAnnotationElement = new AnnotationElementPolygon(entry as AnnotationEntryPolygon);

@@ -65,12 +65,12 @@ namespace BelveTor.Model.Annotations
             _StartAngleProjectionLine.BoundingRectangle = BoundingRectangle;
             // A shape state of 1 counts as pass; every other value, including 0, draws the fail
             // brush.
-            _StartAngleProjectionLine.Stroke = ann.startLineShapeState == 1 ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
+            _StartAngleProjectionLine.Stroke = ann.startLineShapeState == VectorAnnotationList.SHAPE_STATE_PASS ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
 
             _EndAngleProjectionLine.Point = new Point(ann.point.x, ann.point.y);
             _EndAngleProjectionLine.Angle = endAngle;
             _EndAngleProjectionLine.BoundingRectangle = BoundingRectangle;
-            _EndAngleProjectionLine.Stroke = ann.endLineShapeState == 1 ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
+            _EndAngleProjectionLine.Stroke = ann.endLineShapeState == VectorAnnotationList.SHAPE_STATE_PASS ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
 
             _MidAngleProjectionLine.Point = new Point(ann.point.x, ann.point.y);
             _MidAngleProjectionLine.Angle = midAngle;
@@ -89,7 +89,7 @@ namespace BelveTor.Model.Annotations
 
             // Shape state is encoded as 1 for pass and 2 for fail, matching the value tested in
             // Regenerate.
-            ushort shapeState = ToolPassFailState ? (ushort)1 : (ushort)2;
+            ushort shapeState = ToolPassFailState ? VectorAnnotationList.SHAPE_STATE_PASS : VectorAnnotationList.SHAPE_STATE_FAIL;
 
             // The label angle is the mid angle plus 90 degrees, so it sits square to the bisector,
             // e.g. mid 30 gives 120.

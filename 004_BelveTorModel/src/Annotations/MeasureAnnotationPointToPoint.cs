@@ -98,7 +98,7 @@ namespace BelveTor.Model.Annotations
                 _InputProjectionLine.Point = new Point(_InputLine.line.point.x, _InputLine.line.point.y);
                 _InputProjectionLine.Angle = _InputLine.line.theta;
                 _InputProjectionLine.BoundingRectangle = BoundingRectangle;
-                _InputProjectionLine.Stroke = _InputLineShapeState == 1 ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
+                _InputProjectionLine.Stroke = _InputLineShapeState == VectorAnnotationList.SHAPE_STATE_PASS ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
             }
 
             UpdatePresentationColors();
@@ -109,7 +109,7 @@ namespace BelveTor.Model.Annotations
         /// </summary>
         protected override void UpdateName()
         {
-            ushort shapeState = ToolPassFailState ? (ushort)1 : (ushort)2;
+            ushort shapeState = ToolPassFailState ? VectorAnnotationList.SHAPE_STATE_PASS : VectorAnnotationList.SHAPE_STATE_FAIL;
 
             double deltaX = _Point2Point.majorLine.endPoint.x - _Point2Point.majorLine.startPoint.x;
             double deltaY = _Point2Point.majorLine.endPoint.y - _Point2Point.majorLine.startPoint.y;

@@ -176,7 +176,7 @@ namespace BelveTor.Model.Annotations
 
             // Convert.ToInt16 rounds half to even and throws OverflowException for values outside
             // the short range.
-            UpdatePixelRanges((short)Convert.ToInt16(x), (short)Convert.ToInt16(y));
+            UpdatePixelRanges(Convert.ToInt16(x), Convert.ToInt16(y));
             _Entries[_TotalEntries].Set(x, y, angle, quality);
             _TotalEntries++;
         }
@@ -259,10 +259,10 @@ namespace BelveTor.Model.Annotations
 
             // Both ends of the run update the bounds, with the column as x and the row as y.
             // Convert.ToInt16 throws for indices above 32767.
-            UpdatePixelRanges((short)Convert.ToInt16(columnStartIndex), (short)Convert.ToInt16(rowIndex));
+            UpdatePixelRanges(Convert.ToInt16(columnStartIndex), Convert.ToInt16(rowIndex));
             _Entries[_TotalEntries].Set(rowIndex, columnStartIndex, columnEndIndex);
             _TotalEntries++;
-            UpdatePixelRanges((short)Convert.ToInt16(columnEndIndex), (short)Convert.ToInt16(rowIndex));
+            UpdatePixelRanges(Convert.ToInt16(columnEndIndex), Convert.ToInt16(rowIndex));
         }
 
         public StreakAnnotationList() : base() { }

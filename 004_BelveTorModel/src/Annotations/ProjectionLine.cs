@@ -34,79 +34,79 @@ namespace BelveTor.Model.Annotations
             // and the second becomes B, and edges after the second hit are skipped.
             if(Bound)
             {
-                Point bT;
-                Point bL;
+                Point edgeEnd;
+                Point edgeStart;
 
                 Point A;
                 Point B;
                 Point R;
 
-                bL = BoundingRectangle.TopLeft;
-                bT = BoundingRectangle.TopRight;
+                edgeStart = BoundingRectangle.TopLeft;
+                edgeEnd = BoundingRectangle.TopRight;
 
-                bool BLintersected = false;
-                bool BTintersected = false;
+                bool firstIntersected = false;
+                bool secondIntersected = false;
 
                 A = new Point();
                 B = new Point();
 
-                R = get_line_intersection(P, N, bL, bT);
+                R = get_line_intersection(P, N, edgeStart, edgeEnd);
 
                 if(!Double.IsNaN(R.X))
                 {
                     A = R;
-                    BLintersected = true;
+                    firstIntersected = true;
                 }
 
-                bL = BoundingRectangle.BottomRight;
-                R = get_line_intersection(P, N, bL, bT);
+                edgeStart = BoundingRectangle.BottomRight;
+                R = get_line_intersection(P, N, edgeStart, edgeEnd);
                 if(!Double.IsNaN(R.X))
                 {
-                    if(!BLintersected)
+                    if(!firstIntersected)
                     {
                         A = R;
-                        BLintersected = true;
+                        firstIntersected = true;
                     }
                     else
                     {
                         B = R;
-                        BTintersected = true;
+                        secondIntersected = true;
                     }
                 }
 
-                if(!BTintersected)
+                if(!secondIntersected)
                 {
-                    bT = BoundingRectangle.BottomLeft;
-                    R = get_line_intersection(P, N, bL, bT);
+                    edgeEnd = BoundingRectangle.BottomLeft;
+                    R = get_line_intersection(P, N, edgeStart, edgeEnd);
                     if(!Double.IsNaN(R.X))
                     {
-                        if(!BLintersected)
+                        if(!firstIntersected)
                         {
                             A = R;
-                            BLintersected = true;
+                            firstIntersected = true;
                         }
                         else
                         {
                             B = R;
-                            BTintersected = true;
+                            secondIntersected = true;
                         }
                     }
                 }
 
-                if(!BTintersected)
+                if(!secondIntersected)
                 {
-                    bL = BoundingRectangle.TopLeft;
-                    R = get_line_intersection(P, N, bL, bT);
+                    edgeStart = BoundingRectangle.TopLeft;
+                    R = get_line_intersection(P, N, edgeStart, edgeEnd);
                     if(!Double.IsNaN(R.X))
                     {
                         B = R;
-                        BTintersected = true;
+                        secondIntersected = true;
                     }
                 }
 
                 // If the line misses the rectangle or touches it only once, this throws. That
                 // includes the default empty rectangle, so Bound needs a real rectangle.
-                if(!BLintersected || !BTintersected)
+                if(!firstIntersected || !secondIntersected)
                 {
                     throw new Exception("ProjectionLine: no intersection with bounding recangle");
                 }

@@ -1330,7 +1330,7 @@ namespace BelveTor.Model.Common
       {
         // The elements are written into the existing array, so no DiscreteIOStates change
         // notification is raised for them. Sixteen ushorts make up 32 bytes.
-        DiscreteIOStates[iCount] = (ushort)(binaryReader.ReadUInt16());
+        DiscreteIOStates[iCount] = binaryReader.ReadUInt16();
       }
 
       SerialPortStatus = binaryReader.ReadUInt32();
@@ -1339,7 +1339,7 @@ namespace BelveTor.Model.Common
       {
         // The bytes are copied into the existing 30-byte buffer, so no TXLatestBytes notification
         // is raised.
-        TXLatestBytes[iCount] = (byte)(binaryReader.ReadByte());
+        TXLatestBytes[iCount] = binaryReader.ReadByte();
       }
 
       RXBufferByteCount = binaryReader.ReadUInt16();
@@ -1347,7 +1347,7 @@ namespace BelveTor.Model.Common
       {
         // The bytes are copied into the existing 30-byte buffer, so no RXLatestBytes notification
         // is raised.
-        RXLatestBytes[iCount] = (byte)(binaryReader.ReadByte());
+        RXLatestBytes[iCount] = binaryReader.ReadByte();
       }
 
       EthernetLinkState = binaryReader.ReadUInt16();

@@ -140,8 +140,7 @@ namespace BelveTor.Model.Common
             float tmpYout = theXin * myA[1] + theYin * myA[4] + myA[7];
             float tmpWout = theXin * myA[2] + theYin * myA[5] + myA[8];
 
-            FloatCartesianPoint ret = new FloatCartesianPoint(tmpXout / tmpWout, tmpYout / tmpWout);
-            return ret;
+            return new FloatCartesianPoint(tmpXout / tmpWout, tmpYout / tmpWout);
         }
 
         /// <summary>
@@ -156,8 +155,7 @@ namespace BelveTor.Model.Common
             float tmpYout = theXin * myA[1] + theYin * myA[4] + myA[7];
             float tmpWout = theXin * myA[2] + theYin * myA[5] + myA[8];
 
-            XYPoint ret = new XYPoint(tmpXout / tmpWout, tmpYout / tmpWout);
-            return ret;
+            return new XYPoint(tmpXout / tmpWout, tmpYout / tmpWout);
         }
 
         /// <summary>
@@ -173,8 +171,7 @@ namespace BelveTor.Model.Common
             float tmpYout = theXin * myB[1] + theYin * myB[4] + myB[7];
             float tmpWout = theXin * myB[2] + theYin * myB[5] + myB[8];
 
-            FloatCartesianPoint ret = new FloatCartesianPoint(tmpXout / tmpWout, tmpYout / tmpWout);
-            return ret;
+            return new FloatCartesianPoint(tmpXout / tmpWout, tmpYout / tmpWout);
         }
     }
 }

@@ -89,13 +89,13 @@ namespace BelveTor.Model.Common
         {
             // This is the shorter angular gap. For example, 350 and 10 degrees give 20 degrees,
             // not 340.
-            double angleDEG_DIFF = Math.Abs(EndAngle.Radians - StartAngle.Radians);
-            if (angleDEG_DIFF > Math.PI)
+            double angleDifferenceRadians = Math.Abs(EndAngle.Radians - StartAngle.Radians);
+            if (angleDifferenceRadians > Math.PI)
             {
-                angleDEG_DIFF = (2.0 * Math.PI) - angleDEG_DIFF;
+                angleDifferenceRadians = (2.0 * Math.PI) - angleDifferenceRadians;
             }
             //Apply the "lock" to the Angle if the difference between the angles is really small
-            if (angleDEG_DIFF < _LockAngle.Radians)
+            if (angleDifferenceRadians < _LockAngle.Radians)
             {
                 //The arrow End has to remain on top of the Arrow Start
                 EndAngle.Radians = StartAngle.Radians - 0.0001;

@@ -1035,7 +1035,7 @@ namespace BelveTor.Model.Inspections
                 // Returns 0 when there is no Id value. While the data is invalid it uses the
                 // value's own InstanceLifeTimeID; otherwise it uses the actual value converted to
                 // ushort.
-                return _InstanceLifeTimeIDValue == null ? (ushort)0 : (!_InstanceLifeTimeIDValue.IsDataValid ? (ushort)_InstanceLifeTimeIDValue.InstanceLifeTimeID : Convert.ToUInt16(_InstanceLifeTimeIDValue.ActualValue)); 
+                return _InstanceLifeTimeIDValue == null ? (ushort)0 : (!_InstanceLifeTimeIDValue.IsDataValid ? _InstanceLifeTimeIDValue.InstanceLifeTimeID : Convert.ToUInt16(_InstanceLifeTimeIDValue.ActualValue)); 
             }
         }
 

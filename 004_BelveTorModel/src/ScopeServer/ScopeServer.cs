@@ -287,8 +287,8 @@ namespace BelveTor.Model.ScopeServer
                 _TXWriter.Write(Convert.ToUInt32(_CapturedEvents.Count * (12 + Scope.MAXIMUM_CHANNEL_BYTES)));
                 for (int i = 0; i < _CapturedEvents.Count; ++i)
                 {
-                    _TXWriter.Write(Convert.ToUInt32(_CapturedEvents[i].EventIndex));
-                    _TXWriter.Write(Convert.ToUInt64(_CapturedEvents[i].TimeStampTicks));
+                    _TXWriter.Write(_CapturedEvents[i].EventIndex);
+                    _TXWriter.Write(_CapturedEvents[i].TimeStampTicks);
                     _TXWriter.Write(_CapturedEvents[i].EventMap,0,Scope.MAXIMUM_CHANNEL_BYTES);
                 }
                 // Sent events are discarded; they are not resent if the send fails.

@@ -802,7 +802,7 @@ namespace BelveTor.Model.SystemDebugLog
 			// The entry size is forced to 340 on export because each entry is written by
 			// EntryToStream, and import uses this value to skip padding between entries. If it did
 			// not match the written layout, import would drift off record boundaries.
-			header.EntrySize = 340;
+			header.EntrySize = LogEntry.SIZE_BYTES;
 
 			// Create truncates an existing file, so no old trailing bytes remain after the new
 			// content.
@@ -1051,13 +1051,13 @@ namespace BelveTor.Model.SystemDebugLog
 					// partial entry is ignored. After each entry, header.EntrySize - 340 bytes are
 					// skipped, so a file saved with a larger entry size, such as 360, still parses
 					// by discarding 20 bytes per record.
-					while (reader.BaseStream.Position + 340 <= reader.BaseStream.Length)
+					while (reader.BaseStream.Position + LogEntry.SIZE_BYTES <= reader.BaseStream.Length)
 					{
 						LogEntry entry = new LogEntry();
 						entry.FromStream(reader);
 						LogEvent logEvent = factory.CreateLogEvent(entry, header.ClockTicksPerSecond);
 						events.Add(logEvent);
-						reader.ReadBytes(header.EntrySize - 340);
+						reader.ReadBytes(header.EntrySize - LogEntry.SIZE_BYTES);
 					}
 				}
 			}

@@ -22,15 +22,15 @@ namespace BelveTor.Model.SystemDebugLog
                 return null;
 
             // bool
-            bool index = BitConverter.ToBoolean(entry.Data, 0);
+            bool flag = BitConverter.ToBoolean(entry.Data, 0);
             // false case
             char falseCase = BitConverter.ToChar(entry.Data, 1);
 
             // Starts empty, but every branch below assigns a localized word, so the result is
             // never empty unless localization returns empty.
             string value = "";
-            // index: false
-            if (!index)
+            // flag: false
+            if (!flag)
             {
                 //falseCase: off/manual
                 if (falseCase == 0)
@@ -39,7 +39,7 @@ namespace BelveTor.Model.SystemDebugLog
                 else
                     value = LocalizationConverter.ConvertTextKey((TextKey)HostTextKeys.CLOSE);
             }
-            // index: true
+            // flag: true
             else
             {
                 // falseCase: on/auto

@@ -240,7 +240,7 @@ namespace BelveTor.Model.UserProfiles
                 {
 
                     long startPos = binaryWriter.BaseStream.Position;
-                    int checkSumOffset = 0;
+                    int checkSumPlaceholder = 0;
 
                     #region Profile Info Section
                     binaryWriter.Write((int)HeaderType.Profile);
@@ -249,7 +249,7 @@ namespace BelveTor.Model.UserProfiles
                     binaryWriter.Write(_UserProfileInfoVersion);
 
                     // Checksum is written as zero here and filled in once the whole block has been written
-                    binaryWriter.Write(checkSumOffset);
+                    binaryWriter.Write(checkSumPlaceholder);
 
                     // Offsets for other sections
                     binaryWriter.Write(_UserClassNameOffset);
@@ -282,10 +282,10 @@ namespace BelveTor.Model.UserProfiles
                     #region Function
                     // Header
                     binaryWriter.Write((int)HeaderType.Function);
-                    binaryWriter.Write((int)_FunctionHeaderVersion);
+                    binaryWriter.Write(_FunctionHeaderVersion);
                     binaryWriter.Write(_profiles.Count);
-                    binaryWriter.Write((int)_FunctionHeaderSize);
-                    binaryWriter.Write((int)_FunctionHeaderEntrySize);
+                    binaryWriter.Write(_FunctionHeaderSize);
+                    binaryWriter.Write(_FunctionHeaderEntrySize);
                     reservedBytes = new byte[RESERVEDBYTES_8];
                     binaryWriter.Write(reservedBytes);
                     
@@ -307,10 +307,10 @@ namespace BelveTor.Model.UserProfiles
                     #region User
                     // Header
                     binaryWriter.Write((int)HeaderType.User);
-                    binaryWriter.Write((int)_UserHeaderVersion);
+                    binaryWriter.Write(_UserHeaderVersion);
                     binaryWriter.Write(_users.Count);
-                    binaryWriter.Write((int)_UserHeaderSize);
-                    binaryWriter.Write((int)_UserHeaderEntrySize);
+                    binaryWriter.Write(_UserHeaderSize);
+                    binaryWriter.Write(_UserHeaderEntrySize);
                     reservedBytes = new byte[RESERVEDBYTES_8];
                     binaryWriter.Write(reservedBytes);
 
@@ -559,9 +559,7 @@ namespace BelveTor.Model.UserProfiles
 
         public bool IsEnabled(String feature)
         {
-            var state = ProfileOption.ActiveOption[feature];
-            var enabled = Profile.IsChecked(state);
-            return enabled;
+            return Profile.IsChecked(ProfileOption.ActiveOption[feature]);
         }
 
         public void ClearValuePending()
@@ -701,8 +699,7 @@ namespace BelveTor.Model.UserProfiles
                 _Functions.Add(item);
             }
 
-            var more = _dictionary.GetEnumerationSet("UserProfileFunctionId").TextValues;
-            _ProfileOption = new ProfileOption(more);
+            _ProfileOption = new ProfileOption(_dictionary.GetEnumerationSet("UserProfileFunctionId").TextValues);
 
 
             foreach (Profile profile in _profiles)

@@ -30,7 +30,7 @@ namespace BelveTor.Model.Annotations.UserControls
 
             // Only ShapeState 1 gets the pass brush. Every other value, including 0, gets the fail
             // brush.
-            _DataBackgroundRectangle.Fill = annotationEntryString.ShapeState == 1 ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
+            _DataBackgroundRectangle.Fill = annotationEntryString.ShapeState == VectorAnnotationList.SHAPE_STATE_PASS ? AnnotationElement.SHAPE_STATE_BRUSH_PASS : AnnotationElement.SHAPE_STATE_BRUSH_FAIL;
             // The polygon reuses the rectangle's brush instance so the two parts always match.
             _DataBackgroundPolygon.Fill = _DataBackgroundRectangle.Fill;
             // The top-left corner is placed at the centre point. Rotation uses the default origin,
