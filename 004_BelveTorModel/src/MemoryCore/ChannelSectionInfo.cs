@@ -102,10 +102,10 @@ namespace BelveTor.Model.MemoryCore
             // discarded.
             for (int index = 0; index < MAXIMUM_CHANNEL_SECTIONS; index++)
             {
-                ChannelSectionGuideline chk = new ChannelSectionGuideline();
-                chk.FromStream(binaryReader);
+                ChannelSectionGuideline guideline = new ChannelSectionGuideline();
+                guideline.FromStream(binaryReader);
                 if (index < _SectionsTotal)
-                    _Sections[index] = chk;
+                    _Sections[index] = guideline;
             }
 
             _PayloadInfo.FromStream(binaryReader);
@@ -138,19 +138,19 @@ namespace BelveTor.Model.MemoryCore
 
             for (int index = 0; index < MAXIMUM_CHANNEL_SECTIONS; index++)
             {
-                ChannelSectionGuideline chk;
+                ChannelSectionGuideline guideline;
                 // Unused slots are written as default guidelines, giving zero-filled entries.
                 if (index < _SectionsTotal)
                 {
                     // Requires _Sections to hold at least SectionsTotal entries, up to 24.
-                    chk = _Sections[index];
+                    guideline = _Sections[index];
                 }
                 else
                 {
-                    chk = new ChannelSectionGuideline();
+                    guideline = new ChannelSectionGuideline();
                 }
 
-                chk.ToStream(binaryWriter);
+                guideline.ToStream(binaryWriter);
             }
 
             // Payload length is entries times entry size, e.g. 10 entries of 8 bytes gives 80

@@ -78,11 +78,11 @@ namespace BelveTor.Model.MemoryCore
             String instanceName = name;
             DictionaryObject dictionaryObject = sensor.Dictionary.GetObject((Int32)_ObjectID);
             DataValueSet dataValueSet = new DataValueSet();
-            UInt16 instanceLength = 0;
+            UInt16 instanceLifeTimeID = 0;
             TransformSettings transformSettings = new TransformSettings();
-            // Length 0 and default transform settings are passed, so the value shown is
+            // Life time ID 0 and default transform settings are passed, so the value shown is
             // untransformed.
-            DataValue dataValue = dataValueSet.MakeValue(false, dictionaryObject, System.Convert.ToUInt32(instanceIndex), instanceLength, transformSettings);
+            DataValue dataValue = dataValueSet.MakeValue(false, dictionaryObject, System.Convert.ToUInt32(instanceIndex), instanceLifeTimeID, transformSettings);
             if (dataValue != null)
                 instanceName += " object=\"" + dataValue.TextID + "\"";
             else

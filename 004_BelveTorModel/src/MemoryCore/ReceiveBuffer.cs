@@ -36,7 +36,7 @@ namespace BelveTor.Model.MemoryCore
             // earlier still points at the old array.
             private set
             {
-                MemoryStream = new MemoryStream(value, 0, Convert.ToInt32(value.Length));
+                MemoryStream = new MemoryStream(value, 0, value.Length);
                 Reader = new BinaryReader(MemoryStream);
                 _Buffer = value;
             }

@@ -100,20 +100,20 @@ namespace BelveTor.Model.MemoryCore
                 {
                     // Each prefix character becomes one byte, so a character outside 0-255 makes
                     // Convert.ToByte throw.
-                    writer.Write(System.Convert.ToByte(System.Convert.ToChar(HeaderPrefixes.HEADER_PREFIX_STANDARD_IMPORT[index])));
+                    writer.Write(System.Convert.ToByte(HeaderPrefixes.HEADER_PREFIX_STANDARD_IMPORT[index]));
                 }
                 else
                 {
                     writer.Write(System.Convert.ToByte(0));
                 }
             }
-            writer.Write(System.Convert.ToUInt16(HEADER_VERSION));
-            writer.Write(System.Convert.ToUInt16(HEADER_SIZE_BYTES));
-            writer.Write(System.Convert.ToUInt16(HEADER_PROTOCOL_VERSION));
-            writer.Write(System.Convert.ToUInt16(_PayloadType));
+            writer.Write(HEADER_VERSION);
+            writer.Write(HEADER_SIZE_BYTES);
+            writer.Write(HEADER_PROTOCOL_VERSION);
+            writer.Write(_PayloadType);
             // The header size goes out twice, once as UInt16 and once as UInt32.
             writer.Write(System.Convert.ToUInt32(HEADER_SIZE_BYTES));
-            writer.Write(System.Convert.ToUInt32(_PayloadInfoSizeBytes));
+            writer.Write(_PayloadInfoSizeBytes);
             writer.Write(_PayloadUnionBuffer, 0, UNION_MAXIMUM_SIZE_BYTES);
 
         }

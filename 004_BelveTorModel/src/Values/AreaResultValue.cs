@@ -553,23 +553,23 @@ namespace BelveTor.Model.Values
                 case 5://AREA_CENTROID_Y
                     return AggregateValue.FromFloat((float)element.Centroid.Y, memberId, memberName, index);
                 case 6://AREA_PIXEL
-                    return AggregateValue.FromFloat((float)element.PixelArea, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.PixelArea, memberId, memberName, index);
                 case 7: //AREA_STATISTICS_PERIMETER
-                    return AggregateValue.FromFloat((float)element.Perimeter, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.Perimeter, memberId, memberName, index);
                 case 8://AREA_STATISTICS_ECCENTRICITY
-                    return AggregateValue.FromFloat((float)element.Eccentricity, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.Eccentricity, memberId, memberName, index);
                 case 9://AREA_STATISTICS_COMPACTNESS
-                    return AggregateValue.FromFloat((float)element.Compactness, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.Compactness, memberId, memberName, index);
                 case 10://AREA_STATISTICS_MINOR_AXIS_LENGTH
-                    return AggregateValue.FromFloat((float)element.MinorAxisLength, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.MinorAxisLength, memberId, memberName, index);
                 case 11://AREA_STATISTICS_MAJOR_AXIS_LENGTH
-                    return AggregateValue.FromFloat((float)element.MajorAxisLength, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.MajorAxisLength, memberId, memberName, index);
                 case 12://AREA_STATISTICS_MAJOR_AXIS_ANGLE
-                    return AggregateValue.FromFloat((float)element.MajorAxisAngle, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.MajorAxisAngle, memberId, memberName, index);
                 case 13://AREA_STATISTICS_RADIUS_RANGE_LOWER
-                    return AggregateValue.FromFloat((float)element.RadiusRangeLower, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.RadiusRangeLower, memberId, memberName, index);
                 case 14://AREA_STATISTICS_RADIUS_RANGE_UPPER
-                    return AggregateValue.FromFloat((float)element.RadiusRangeUpper, memberId, memberName, index);
+                    return AggregateValue.FromFloat(element.RadiusRangeUpper, memberId, memberName, index);
                 case 15://AREA_STATISTICS_RADIUS_RANGE_CENTROID_X
                     return AggregateValue.FromFloat(Convert.ToSingle(element.MinimumRadiusCenter.X), memberId, memberName, index);
                 case 16://AREA_STATISTICS_RADIUS_RANGE_CENTROID_Y

@@ -290,8 +290,8 @@ namespace BelveTor.Model.Values
 
 						AnnotationEntryPolygon annotationEntryPolygon = annotationEntry as AnnotationEntryPolygon;
 
-                        if ( (annotationEntryPolygon.ShapeState != 2) &&
-                             (annotationEntryPolygon.ShapeState != 1))
+                        if ( (annotationEntryPolygon.ShapeState != VectorAnnotationList.SHAPE_STATE_FAIL) &&
+                             (annotationEntryPolygon.ShapeState != VectorAnnotationList.SHAPE_STATE_PASS))
                         {
                             return;
                         }

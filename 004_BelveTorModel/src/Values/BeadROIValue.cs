@@ -292,14 +292,14 @@ namespace BelveTor.Model.Values
 				{
 					if (first)
 					{
-						roiStr.AppendFormat(CultureInfo.InvariantCulture, "{0:F}", (float)pt.X);
+						roiStr.AppendFormat(CultureInfo.InvariantCulture, "{0:F}", pt.X);
 						first = false;
 					}
 					else
 					{
-						roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", (float)pt.X);
+						roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", pt.X);
 					}
-					roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", (float)pt.Y);
+					roiStr.AppendFormat(CultureInfo.InvariantCulture, ":{0:F}", pt.Y);
 				}
 
 				roiStr.Append(")");

@@ -240,13 +240,13 @@ namespace BelveTor.Model.Values {
                     // Defaults give the expected Size of 20, the byte count of this struct's
                     // fields: 2+2+4+4+4+4.
                     Rules rules = new Rules(true);
-                    ushort fastSize = rules.Size;
+                    ushort myCurrentSize = rules.Size;
                     // Rules follow the payload as two 16-bit fields and four 32-bit fields; a Size
                     // other than the local one means the layout differs, so reading stops with an
                     // exception.
                     rules.Size = (ushort)streamReader.ReadInt16();
-                    if (fastSize != rules.Size) {
-                        throw new Exception(string.Format("Rules size mismatch, mine:{0}, theirs:{1}", fastSize, rules.Size));
+                    if (myCurrentSize != rules.Size) {
+                        throw new Exception(string.Format("Rules size mismatch, mine:{0}, theirs:{1}", myCurrentSize, rules.Size));
                     }
 
                     rules.Version = (ushort)streamReader.ReadInt16();

@@ -15,7 +15,7 @@ namespace BelveTor.Model.Values
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly FeatureFindTargetObject _VectorAnnotationObject;
+        private readonly FeatureFindTargetObject _FeatureFindTargetObject;
 
         public struct FeatureFindHeader
         {
@@ -45,7 +45,7 @@ namespace BelveTor.Model.Values
 
         public const int
             Version = 1,
-            ShapeState = 37;
+            ShapeState = VectorAnnotationList.SHATE_STATE_BRUSH_MATCH;
 
         public const int FEATUREFINDHEADER_FEATURESEGMENTPOINTS_REVISION = 2;
         public const int FEATUREFINDHEADER_CURRENT_VERSION = 2;
@@ -63,7 +63,7 @@ namespace BelveTor.Model.Values
             {
                 throw new ArgumentNullException("vectorAnnotationObject");
             }
-            _VectorAnnotationObject = featureFindTargetObject;
+            _FeatureFindTargetObject = featureFindTargetObject;
         }
 
         private GradientPointAnnotationList _Edges = new GradientPointAnnotationList();
@@ -98,7 +98,7 @@ namespace BelveTor.Model.Values
 
             //trim the List to contain only edges to be displayed 
             uint segmentPointCount = 0;
-            if (_FeatureFindHeader.version >= 2)
+            if (_FeatureFindHeader.version >= FEATUREFINDHEADER_FEATURESEGMENTPOINTS_REVISION)
             {
                 segmentPointCount = (_FeatureFindHeader.totalDisplayEdges > 0) ? _FeatureFindHeader.totalDisplayEdges : _FeatureFindHeader.totalEdges;
             }
@@ -107,7 +107,7 @@ namespace BelveTor.Model.Values
                 segmentPointCount = _FeatureFindHeader.totalEdges;
             }
             
-            _DeRotatedEdges.Open(1, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, 4, segmentPointCount);
+            _DeRotatedEdges.Open(Version, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, VectorAnnotationList.SHAPE_TYPE_POINTS_GRADIENT, segmentPointCount);
 
             for (int i = 0; i < _Edges.TotalEntries; ++i)
             {
@@ -151,7 +151,7 @@ namespace BelveTor.Model.Values
                 // Check structure alignment if we have symmetries in the pattern
                 int VisionProHeaderSize = 0;
 
-                if (_FeatureFindHeader.version >=2)
+                if (_FeatureFindHeader.version >= FEATUREFINDHEADER_FEATURESEGMENTPOINTS_REVISION)
                 {
                     _FeatureFindHeader.totalFeatureSegmentPoints = streamReader.ReadUInt32();
                     _FeatureFindHeader.offsetOfFeatureSegmentPoints = streamReader.ReadUInt32();
@@ -214,7 +214,7 @@ namespace BelveTor.Model.Values
                 }
                 if (_FeatureFindHeader.version<2)
                 {
-                    _Edges.Open(1, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, 4, _FeatureFindHeader.totalEdges);
+                    _Edges.Open(Version, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, VectorAnnotationList.SHAPE_TYPE_POINTS_GRADIENT, _FeatureFindHeader.totalEdges);
                     if (_FeatureFindHeader.totalEdges > 0)
                     {
                         for (int i = 0; i < _FeatureFindHeader.totalEdges; ++i)
@@ -231,7 +231,7 @@ namespace BelveTor.Model.Values
                 else
                 {
                     //read all the data to advance the stream
-                    _Edges.Open(1, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, 4, _FeatureFindHeader.totalDisplayEdges);
+                    _Edges.Open(Version, BelveTor.Model.Dictionary.ToolType.MATCH_TOOL, ShapeState, VectorAnnotationList.SHAPE_TYPE_POINTS_GRADIENT, _FeatureFindHeader.totalDisplayEdges);
                     if (_FeatureFindHeader.totalDisplayEdges > 0)
                     {
                         streamReader.ReadBytes((int)_FeatureFindHeader.totalEdges * GradientPointStructSize);

@@ -224,9 +224,9 @@ namespace BelveTor.Model.Values
 				if (HasLimits)
 				{
 					Rules newLimits = new Rules(true);
-					newLimits.Size = (UInt16)streamReader.ReadUInt16();
+					newLimits.Size = streamReader.ReadUInt16();
 					UInt16 streamLength = newLimits.Size;
-					newLimits.Version = (UInt16)streamReader.ReadUInt16();
+					newLimits.Version = streamReader.ReadUInt16();
 
 					streamLength -= 4;
 					
@@ -361,13 +361,13 @@ namespace BelveTor.Model.Values
 
 		protected override System.Nullable<AggregateValue> MemberMapFunction(int memberId, int index)
 		{
-			string memberPrimaryKey = DictionaryObject.TypeDefs.SecondaryKey(memberId);
+			string memberName = DictionaryObject.TypeDefs.SecondaryKey(memberId);
 			switch (memberId)
 			{
 				case 1:
-					return AggregateValue.FromFloat(ActualValue.Lower, memberId, memberPrimaryKey, 0);
+					return AggregateValue.FromFloat(ActualValue.Lower, memberId, memberName, 0);
 				case 2:
-					return AggregateValue.FromFloat(ActualValue.Upper, memberId, memberPrimaryKey, 0);
+					return AggregateValue.FromFloat(ActualValue.Upper, memberId, memberName, 0);
 			}
 			Log.ErrorFormat("Unknown member type: {0}", memberId);
 			return null;

@@ -304,9 +304,9 @@ namespace BelveTor.Model.Values
                     // arrives as 65535.
                     lRules.Size = (System.UInt16)streamReader.ReadInt16();
                     lRules.Version = (UInt16)streamReader.ReadInt16();
-                    lRules.MinListCount = (uint)streamReader.ReadUInt32();                       // Minimum list count
-                    lRules.MaxListCount = (uint)streamReader.ReadUInt32();                       // Maximum list count
-                    lRules.MaxEntrySize = (uint)streamReader.ReadUInt32();                      // Maximum entry size
+                    lRules.MinListCount = streamReader.ReadUInt32();                       // Minimum list count
+                    lRules.MaxListCount = streamReader.ReadUInt32();                       // Maximum list count
+                    lRules.MaxEntrySize = streamReader.ReadUInt32();                      // Maximum entry size
                     Limits = lRules;
 
 

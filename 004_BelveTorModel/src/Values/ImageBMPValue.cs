@@ -253,7 +253,7 @@ namespace BelveTor.Model.Values
             {
                 if (ActualBuffer != null)
                 {
-                    dataStr = Encoding.UTF8.GetString(ActualBuffer, (int)0, (int)ActualLength);
+                    dataStr = Encoding.UTF8.GetString(ActualBuffer, 0, (int)ActualLength);
                 }
             }
             else

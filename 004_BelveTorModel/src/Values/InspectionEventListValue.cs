@@ -94,22 +94,22 @@ namespace BelveTor.Model.Values
                 // we can get back many events at once, so when fewer come back than we currently have,
                 // we need to clear the cache
 
-                UInt32 faultStateCount = streamReader.ReadUInt32();
+                UInt32 eventCount = streamReader.ReadUInt32();
 
                 // each event holds a timestamp, a type, an instance id and a source id
                 const int eventSizeBytes = sizeof(UInt64) + 3 * sizeof(Int32);
                 // Each event is 8 + 3 * 4 = 20 bytes. With 44 bytes available, at most (44 - 4) /
                 // 20 = 2 events are accepted.
-                if ((long)faultStateCount * eventSizeBytes > (long)streamLengthBytes - sizeof(UInt32))
+                if ((long)eventCount * eventSizeBytes > (long)streamLengthBytes - sizeof(UInt32))
                 {
-                    Log.ErrorFormat("InspectionEventList count {0} exceeds the available data", faultStateCount);
+                    Log.ErrorFormat("InspectionEventList count {0} exceeds the available data", eventCount);
                     return false;
                 }
 
                 // The collection is cleared only when it shrinks. When the count is the same or
                 // larger, the existing items are updated in place and their own change events
                 // fire.
-                if (faultStateCount < this._ActualValue.Count)
+                if (eventCount < this._ActualValue.Count)
                 {
                     this._ActualValue.Clear();
                 }
@@ -117,7 +117,7 @@ namespace BelveTor.Model.Values
                 // existing entries are updated in place and new ones are added to the observable collection
 
                 // decode each of the events that we received into real data
-                for (uint i = 0; i < faultStateCount; i++)
+                for (uint i = 0; i < eventCount; i++)
                 {
                     UInt64 eventTimeStamp = streamReader.ReadUInt64();
                     Int32 eventType = streamReader.ReadInt32();

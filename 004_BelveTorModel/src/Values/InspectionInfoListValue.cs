@@ -83,27 +83,27 @@ namespace BelveTor.Model.Values {
           return false;
         // Splitting on every comma means a quoted name that contains a comma yields more than 14
         // fields, and the record is rejected.
-        var banana = data.Split(delim1);
-        if (banana.Length != 14)
+        var fields = data.Split(delim1);
+        if (fields.Length != 14)
           return false;
 
         // Convert.ToInt32 throws on non-numeric text, so one malformed number aborts the whole
         // directory read.
-        _SlotNumber = Convert.ToInt32(banana[0]);
-        _Name = banana[1].Trim(delim2);
-        _SizeBytes = Convert.ToInt32(banana[2]);
-        _CRC = Convert.ToInt32( banana[3]);
-        _LifeTimeEditCount = Convert.ToInt32(banana[4]);
-        _LifeTimeSaveCount = Convert.ToInt32(banana[5]);
-        _LastChangeSourceID = banana[6].Trim(delim2);
-        _LastChangeTimeStamp = banana[7].Trim(delim2);
+        _SlotNumber = Convert.ToInt32(fields[0]);
+        _Name = fields[1].Trim(delim2);
+        _SizeBytes = Convert.ToInt32(fields[2]);
+        _CRC = Convert.ToInt32( fields[3]);
+        _LifeTimeEditCount = Convert.ToInt32(fields[4]);
+        _LifeTimeSaveCount = Convert.ToInt32(fields[5]);
+        _LastChangeSourceID = fields[6].Trim(delim2);
+        _LastChangeTimeStamp = fields[7].Trim(delim2);
         // Comparison ignores case, and any text other than TRUE counts as false.
-        _InCache = (banana[8].Trim(delim2).ToUpper() == "TRUE") ? true : false;
-        _CachePriority = Convert.ToInt32(banana[9]);
-        _TotalActivations = Convert.ToInt32(banana[10]);
-        _PendingChanges = Convert.ToInt32(banana[11]);
-        _TransformMode = (TransformModeType) Convert.ToUInt32(banana[12]);
-        _UnitsSpatial = (UnitsType) Convert.ToUInt32(banana[13]);
+        _InCache = (fields[8].Trim(delim2).ToUpper() == "TRUE") ? true : false;
+        _CachePriority = Convert.ToInt32(fields[9]);
+        _TotalActivations = Convert.ToInt32(fields[10]);
+        _PendingChanges = Convert.ToInt32(fields[11]);
+        _TransformMode = (TransformModeType) Convert.ToUInt32(fields[12]);
+        _UnitsSpatial = (UnitsType) Convert.ToUInt32(fields[13]);
         return true;
       }
 

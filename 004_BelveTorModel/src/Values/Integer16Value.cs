@@ -175,10 +175,10 @@ namespace BelveTor.Model.Values {
 
     public override bool OnGetValueToStream(BinaryWriter streamWriter) {
       // Written as single characters; with BinaryWriter's default encoding each digit is one byte.
-      string me = _PendingValue.ToString();
+      string messageValue = _PendingValue.ToString();
 
-      for (int i = 0; i < me.Length; i++) {
-        char c = me[i];
+      for (int i = 0; i < messageValue.Length; i++) {
+        char c = messageValue[i];
         streamWriter.Write(c);
       }
       return true;

@@ -218,11 +218,11 @@ namespace BelveTor.Model.Values {
     public override string ToString() {
       StringBuilder sb = new StringBuilder();
       sb.AppendFormat("{0} Values\r\n", this.ActualValue.Count);
-      uint pengCount = 0;
+      uint printedCount = 0;
       foreach (int i in this.ActualValue) {
         sb.AppendFormat("{0}\r\n", i);
         // Lists longer than 10 show the first 10 values and then how many more remain.
-        if (++pengCount >= 10 && this.ActualValue.Count > 10) {
+        if (++printedCount >= 10 && this.ActualValue.Count > 10) {
           sb.AppendFormat("... {0} more values...", this.ActualValue.Count - 10);
           break;
         }

@@ -131,7 +131,7 @@ namespace BelveTor.Model.Values
                     RWC_YCoord
                     );
 
-                    // Two separate MatchPoint objects are built on purpose, because Transfrom
+                    // Two separate MatchPoint objects are built on purpose, because Transform
                     // changes Center on the stored copy. If both lists shared one object, the
                     // pixel cloud would be transformed twice.
                     _StoredValues.Add(matchPoint);
@@ -160,13 +160,13 @@ namespace BelveTor.Model.Values
                     //  appears we need to apply Results.Geometry.Transform here as Match does not transform them
                     foreach (var p in _StoredValues)
                     {
-                        // The marker takes the center before Transfrom runs, so it shows the
+                        // The marker takes the center before Transform runs, so it shows the
                         // untransformed position.
                         _VectorAnnotationList.AddEntry(new AnnotationEntryPoint(0, new XYPoint(p.Center.X, p.Center.Y)));
 
                         // dont transform if already done
                         if (!IsTransformed)
-                            Transfrom(p);
+                            Transform(p);
                     }
 
                 }
@@ -189,7 +189,7 @@ namespace BelveTor.Model.Values
         /// With real-world correction on, the center is replaced by the device-supplied RWC_Center.
         /// Otherwise it is run through the forward transform of the transform settings.
         /// </summary>
-        private void Transfrom(MatchPoint matchPoint)
+        private void Transform(MatchPoint matchPoint)
         {
             if (SupportsRWC && IsRWCCorrectedValue)
             {
@@ -249,16 +249,16 @@ namespace BelveTor.Model.Values
                         var val = v as FeatureFindTargetValue;
                         short transformedPixelX = 0;
                         short transformedPixelY = 0;
-                        uint idCounter = 0;
-                        ushort toolId = parentPassFailFlag ? VectorAnnotationList.SHAPE_STATE_PASS : VectorAnnotationList.SHAPE_STATE_FAIL;
-                        ushort color = 2;
+                        uint expectedEntries = 0;
+                        ushort shapeState = parentPassFailFlag ? VectorAnnotationList.SHAPE_STATE_PASS : VectorAnnotationList.SHAPE_STATE_FAIL;
+                        ushort shapeType = VectorAnnotationList.SHAPE_TYPE_POINTS;
                         uint targetId = 0;
 
                         // total points to create the annotation pixel cloud
-                        idCounter = 9 * Convert.ToUInt32(val.ActualValue.TotalEntries * _MatchPointList.Count);
+                        expectedEntries = 9 * Convert.ToUInt32(val.ActualValue.TotalEntries * _MatchPointList.Count);
 
                         // open pixel cloud for the match tool
-                        _PointAnnotationList.Open(1, ToolType.MATCH_TOOL, toolId, color, idCounter);
+                        _PointAnnotationList.Open(1, ToolType.MATCH_TOOL, shapeState, shapeType, expectedEntries);
 
                         // This loop walks the raw centers from _MatchPointList. The stored centers
                         // would already be transformed.
@@ -319,11 +319,11 @@ namespace BelveTor.Model.Values
                             xyTransform.ApplyTransform(Convert.ToInt16(derotatedPixelAnnotations.MinimumXValue - val.Header.patternCenter_x - 2), Convert.ToInt16(derotatedPixelAnnotations.MaximumYValue - val.Header.patternCenter_y + 2), out transformedPixelX, out transformedPixelY);
                             segment[3] = new XYPoint(transformedPixelX, transformedPixelY);
 
-                            var segmentEntry = new AnnotationEntryPolygon(targetId, toolId);
+                            var segmentEntry = new AnnotationEntryPolygon(targetId, shapeState);
                             segmentEntry.SetFromPoints(segment, 4);
 
                             // add the target reference area to the annotation
-                            _VectorAnnotationList.AddEntry(new AnnotationEntryTarget(targetId, toolId, matchPoint.Center, finalRotationAngleDegrees, val.DeRotatedPixelAnnotations.Width, val.DeRotatedPixelAnnotations.Height, parentName));
+                            _VectorAnnotationList.AddEntry(new AnnotationEntryTarget(targetId, shapeState, matchPoint.Center, finalRotationAngleDegrees, val.DeRotatedPixelAnnotations.Width, val.DeRotatedPixelAnnotations.Height, parentName));
 
                             // Each match gets its own target id, starting at 0 in list order.
                             ++targetId;

@@ -121,7 +121,7 @@ public class NodeReferenceValue : DataValue
 
             // The index and member fields are read only when 16 or more bytes are sent. Shorter
             // streams leave both at 0.
-            if (streamLengthBytes >= 16) // bug fix: 8631
+            if (streamLengthBytes >= 16)
             {
                 // Added in the future: optional future for tool sync
                 nodeReferenceIndex = streamReader.ReadInt32();
@@ -180,7 +180,7 @@ public class NodeReferenceValue : DataValue
 
             // The index and member are used only when exactly four parameters are given; three or
             // five fall back to 0 and 0.
-            if (parameters.Length == 4)  // bug fix: 8631
+            if (parameters.Length == 4)
             {
                 nodeReferenceIndex = Convert.ToInt32(parameters[2]);
                 nodeReferenceMember = Convert.ToInt32(parameters[3]);

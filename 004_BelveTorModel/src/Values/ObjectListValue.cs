@@ -50,22 +50,21 @@ public class ObjectListValue : AggregateDataValue
     }
 
     /// <summary>
-    /// Values flow from the second argument into the first, despite the parameter names. Only the
-    /// image width is not copied.
+    /// Values flow from the second argument into the first. Only the image width is not copied.
     /// </summary>
-    private void CopyObject(Object_T objectSrc, Object_T objectDest)
+    private void CopyObject(Object_T objectDest, Object_T objectSrc)
     {
-        objectSrc.locationXInImageCoordinate = objectDest.locationXInImageCoordinate;
-        objectSrc.locationYInImageCoordinate = objectDest.locationYInImageCoordinate;
-        objectSrc.widthInImageCoordinate = objectDest.widthInImageCoordinate;
-        objectSrc.locationXInPathCoordinate = objectDest.locationXInPathCoordinate;
-        objectSrc.locationYInPathCoordinate = objectDest.locationYInPathCoordinate;
-        objectSrc.widthInPathCoordinate = objectDest.widthInPathCoordinate;
-        objectSrc.polarity = objectDest.polarity;
-        objectSrc.RWC_locationXInImageCoordinate = objectDest.RWC_locationXInImageCoordinate;
-        objectSrc.RWC_locationYInImageCoordinate = objectDest.RWC_locationYInImageCoordinate;
-        objectSrc.RWC_locationXInPathCoordinate = objectDest.RWC_locationXInPathCoordinate;
-        objectSrc.RWC_locationYInPathCoordinate = objectDest.RWC_locationYInPathCoordinate;
+        objectDest.locationXInImageCoordinate = objectSrc.locationXInImageCoordinate;
+        objectDest.locationYInImageCoordinate = objectSrc.locationYInImageCoordinate;
+        objectDest.widthInImageCoordinate = objectSrc.widthInImageCoordinate;
+        objectDest.locationXInPathCoordinate = objectSrc.locationXInPathCoordinate;
+        objectDest.locationYInPathCoordinate = objectSrc.locationYInPathCoordinate;
+        objectDest.widthInPathCoordinate = objectSrc.widthInPathCoordinate;
+        objectDest.polarity = objectSrc.polarity;
+        objectDest.RWC_locationXInImageCoordinate = objectSrc.RWC_locationXInImageCoordinate;
+        objectDest.RWC_locationYInImageCoordinate = objectSrc.RWC_locationYInImageCoordinate;
+        objectDest.RWC_locationXInPathCoordinate = objectSrc.RWC_locationXInPathCoordinate;
+        objectDest.RWC_locationYInPathCoordinate = objectSrc.RWC_locationYInPathCoordinate;
     }
 
     /// <summary>
@@ -196,7 +195,7 @@ public class ObjectListValue : AggregateDataValue
 
                 // Each object is converted before it is added, so the list only ever holds
                 // converted values.
-                Tranform(ref obj);
+                Transform(ref obj);
                 _ActualValue.Add(obj);
             }
             FirePropertyChanged("ActualValue");
@@ -206,7 +205,7 @@ public class ObjectListValue : AggregateDataValue
             throw new Exception("Unsupported ASCII channel get for TransrotValue");
     }
 
-    private void Tranform(ref Object_T objectValue)
+    private void Transform(ref Object_T objectValue)
     {
         // The corrected coordinates replace both the image and path positions. Otherwise only the
         // image position gets the forward transform.
@@ -395,7 +394,7 @@ public class ObjectListValue : AggregateDataValue
 
         sb.AppendFormat("Object List:{0} values\r\n", ActualValue.Count);
 
-        uint NUM_EDGES_TO_RETURN = 10;
+        uint NUM_OBJECTS_TO_RETURN = 10;
         uint currentIndex = 0;
 
         foreach (var item in ActualValue)
@@ -411,7 +410,7 @@ public class ObjectListValue : AggregateDataValue
 
             // The counter is checked after appending, so 11 objects are listed before the summary.
             // For example, with 15 objects the summary says 4 more.
-            if (++currentIndex > NUM_EDGES_TO_RETURN)
+            if (++currentIndex > NUM_OBJECTS_TO_RETURN)
             {
                 sb.AppendFormat("... {0} more objects...", ActualValue.Count - currentIndex);
                 break;

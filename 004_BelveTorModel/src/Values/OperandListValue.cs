@@ -276,7 +276,7 @@ namespace BelveTor.Model.Values
       {
         // Each record is tool id, numeric id and index as Int32, then a 20-byte UTF-8 regex field,
         // then member as Int32: 36 bytes.
-        int recordSize = 20;
+        int regexFieldBytes = 20;
         int recordCount = streamReader.ReadInt32();
         List<OperandListItem> newActual = new List<OperandListItem>();
 
@@ -293,7 +293,7 @@ namespace BelveTor.Model.Values
           int numericId = streamReader.ReadInt32();
           int optionalIndex = streamReader.ReadInt32();
 
-          byte[] buf = streamReader.ReadBytes(recordSize);
+          byte[] buf = streamReader.ReadBytes(regexFieldBytes);
           string optionalRegex = Encoding.UTF8.GetString(buf);
           // The fixed-width regex field is cut at the first NUL; an all-NUL field becomes null so
           // it matches items built without a regex.

@@ -57,7 +57,7 @@ namespace BelveTor.Model.Values
 
                 switch (shapeType)
                 {
-                    case (UInt16)VectorAnnotationList.SHAPE_TYPE_STREAKS:
+                    case VectorAnnotationList.SHAPE_TYPE_STREAKS:
                     {
                         StreakAnnotationList annotationList = null;
 
@@ -124,14 +124,14 @@ namespace BelveTor.Model.Values
 
                         break;
                     }
-                    case (UInt16)VectorAnnotationList.SHAPE_TYPE_POINTS_ANGLE_QUALITY:
+                    case VectorAnnotationList.SHAPE_TYPE_POINTS_ANGLE_QUALITY:
                     {
                         PointAngleAnnotationList annotationList = null;
                         int bytesPerEntry = 16; //(just what we expect)
                         Single x = 0;
                         Single y = 0;
-                        Single ua = 0;
-                        Int32 idx = 0;
+                        Single angle = 0;
+                        Int32 quality = 0;
 
                         if (streamLengthBytes < 12 + numEntries*bytesPerEntry)
                             throw new Exception("Invalid stream Length for PixelAnnotationValue (invalid entries)");
@@ -155,9 +155,9 @@ namespace BelveTor.Model.Values
                         {
                             x = streamReader.ReadSingle();
                             y = streamReader.ReadSingle();
-                            ua = streamReader.ReadSingle();
-                            idx = streamReader.ReadInt32();
-                            annotationList.AddEntry(x, y, ua, idx);
+                            angle = streamReader.ReadSingle();
+                            quality = streamReader.ReadInt32();
+                            annotationList.AddEntry(x, y, angle, quality);
                         }
                         annotationList.Close();
                         break;

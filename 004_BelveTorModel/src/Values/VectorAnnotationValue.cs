@@ -152,7 +152,7 @@ namespace BelveTor.Model.Values
             {
                 switch ( entry.ShapeType )
                 {
-                case (ushort)VectorAnnotationList.SHAPE_TYPE_POINT_TO_POINT:
+                case VectorAnnotationList.SHAPE_TYPE_POINT_TO_POINT:
                     AnnotationEntryPointToPoint entryPointToPoint = (AnnotationEntryPointToPoint)entry;
                     stringValue.AppendFormat( "  Point to Point\r\n  Angle:({0},{1})_/{2}-{3}\r\n",
                         entryPointToPoint.Point2PointAnnotation.angle.point.x, entryPointToPoint.Point2PointAnnotation.angle.point.y,
@@ -177,7 +177,7 @@ namespace BelveTor.Model.Values
 
                 // Point-to-line prints the embedded point-to-point block first, then the input
                 // line and its shape state.
-                case (ushort)VectorAnnotationList.SHAPE_TYPE_POINT_TO_LINE:
+                case VectorAnnotationList.SHAPE_TYPE_POINT_TO_LINE:
                     AnnotationEntryPointToLine entryPointToLine = (AnnotationEntryPointToLine)entry;
                     stringValue.AppendFormat( "  Point to Line\r\n  Angle:({0},{1})_/{2}-{3}\r\n",
                         entryPointToLine.Point2LineAnnotation.point2PointAnnotation.angle.point.x, entryPointToLine.Point2LineAnnotation.point2PointAnnotation.angle.point.y,
@@ -208,7 +208,7 @@ namespace BelveTor.Model.Values
                         entryPointToLine.Point2LineAnnotation.inputLineShapeState );
                     break;
 
-                case (ushort)VectorAnnotationList.SHAPE_TYPE_ANGLE:
+                case VectorAnnotationList.SHAPE_TYPE_ANGLE:
                     AnnotationEntryAngle entryAngle = (AnnotationEntryAngle)entry;
                     // Only the start angle is printed; the format has no slot for endAngle, so
                     // that argument is ignored.
@@ -219,7 +219,7 @@ namespace BelveTor.Model.Values
 
                 // The 5-point angle is stored as a line-to-line entry: two lines, each with a
                 // shape state, plus a vertex and angles.
-                case (ushort)VectorAnnotationList.SHAPE_TYPE_LINE_TO_LINE:
+                case VectorAnnotationList.SHAPE_TYPE_LINE_TO_LINE:
                     AnnotationEntryLineToLine entryAngle5Pt = (AnnotationEntryLineToLine)entry;
                     stringValue.AppendFormat( "  Line To Line\r\nStart Line - Line Segment:({0},{1})-({2},{3})\r\n",
                         entryAngle5Pt.Line2LineAnnotation.startLine.lineSegment.startPoint.x, entryAngle5Pt.Line2LineAnnotation.startLine.lineSegment.startPoint.y,

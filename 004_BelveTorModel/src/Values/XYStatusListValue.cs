@@ -88,11 +88,11 @@ namespace BelveTor.Model.Values
         /// <summary>
         /// Both structs are passed by value, so none of these assignments is visible to the caller.
         /// </summary>
-        private void CopyXYStatus( XYStatus_T xyStatusSrc, XYStatus_T xyStatusDest )
+        private void CopyXYStatus( XYStatus_T xyStatusDest, XYStatus_T xyStatusSrc )
         {
-            xyStatusSrc.x = xyStatusDest.x;
-            xyStatusSrc.y = xyStatusDest.y;
-            xyStatusSrc.status = xyStatusDest.status;
+            xyStatusDest.x = xyStatusSrc.x;
+            xyStatusDest.y = xyStatusSrc.y;
+            xyStatusDest.status = xyStatusSrc.status;
 
             return;
         }
