@@ -27,8 +27,6 @@ namespace BelveTor.Model.Annotations
                 _line2LineAnnotation.startLine.line.point.x = value.startLine.line.point.x;
                 _line2LineAnnotation.startLine.line.point.y = value.startLine.line.point.y;
                 _line2LineAnnotation.startLine.line.theta = value.startLine.line.theta;
-                _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
-                _line2LineAnnotation.startLine.lineSegment.startPoint.x = value.startLine.lineSegment.startPoint.x;
 
                 _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
                 _line2LineAnnotation.endLine.lineSegment.startPoint.y = value.endLine.lineSegment.startPoint.y;
@@ -38,8 +36,6 @@ namespace BelveTor.Model.Annotations
                 _line2LineAnnotation.endLine.line.point.x = value.endLine.line.point.x;
                 _line2LineAnnotation.endLine.line.point.y = value.endLine.line.point.y;
                 _line2LineAnnotation.endLine.line.theta = value.endLine.line.theta;
-                _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
-                _line2LineAnnotation.endLine.lineSegment.startPoint.x = value.endLine.lineSegment.startPoint.x;
 
                 _line2LineAnnotation.point.x = value.point.x;
                 _line2LineAnnotation.point.y = value.point.y; 
