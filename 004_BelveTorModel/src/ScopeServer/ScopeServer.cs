@@ -201,7 +201,15 @@ namespace BelveTor.Model.ScopeServer
 
         private static void OnAcceptSocketCallback(IAsyncResult ar)
         {
-            _TCPSocket = ((TcpListener)ar.AsyncState).EndAcceptSocket(ar);
+            try
+            {
+                _TCPSocket = ((TcpListener)ar.AsyncState).EndAcceptSocket(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                // StopServer closed the listener while this accept was pending.
+                return;
+            }
             // Rewinds the shared writer so the table of contents starts at byte 0 of the TX
             // buffer.
             _TXStream.Position = 0;
@@ -247,7 +255,8 @@ namespace BelveTor.Model.ScopeServer
 
         private static void OnSocketReceiveBufferCallback(IAsyncResult ar)
         {
-            // The receive ends with 0 bytes, or an error, when the viewer has closed.
+            // The receive ends with 0 bytes, or an error, when the viewer has closed. A viewer
+            // that StopServer let go is no longer the server's, so no accept follows it.
             int received = 0;
             try
             {
@@ -256,7 +265,7 @@ namespace BelveTor.Model.ScopeServer
             catch (Exception)
             {
             }
-            if (received == 0) 
+            if (received == 0 && (Socket)ar.AsyncState == _TCPSocket) 
             {
                 _TCPSocket = null;
                 _TXTimer.Enabled = false;
