@@ -792,6 +792,12 @@ namespace BelveTor.Model.ScopeServer
                  Scope.ColorType.SCOPE_COLOR_BLUE,
                  Scope.VisibilityType.SCOPE_ENTRY_COLLAPSED);
 
+            AnnotationPoolRelease = RegisterChannel(
+                 "Annot-Pool Release",
+                 Scope.AccessType.SCOPE_ACCESS_PUBLIC,
+                 Scope.ColorType.SCOPE_COLOR_BLUE,
+                 Scope.VisibilityType.SCOPE_ENTRY_COLLAPSED);
+
             VectorAnnotationCanvasCreate = RegisterChannel(
                  "Vect-Canvas Create",
                  Scope.AccessType.SCOPE_ACCESS_PUBLIC,

@@ -43,7 +43,7 @@ namespace BelveTor.Tests
                 Assert.True(payload.ReadUInt32() > 0);
                 Assert.Equal("RT Errors", System.Text.Encoding.ASCII.GetString(payload.ReadBytes(60)).TrimEnd('\0'));
 
-                ScopeChannel pin = Scope.DummyScreenVM.Exists;
+                ScopeChannel pin = Scope.DummyScreenVM.AnnotationPoolRelease;
                 pin.PulseHigh(1);
 
                 // Event packets: count, length, then index, ticks and the channel map per event.
