@@ -170,7 +170,7 @@ namespace BelveTor.Services
                 }
                 else if (_PoolInstances[poolIndex].InstanceState == InstanceStateType.FROZEN)
                 {
-                    if (_PoolInstances[poolIndex].CapturedInspection.ChangeSetIndex <= _LastChangeSetIndex)
+                    if (_PoolInstances[poolIndex].CapturedInspection.ChangeSetIndex < _LastChangeSetIndex)
                     {
                         _PoolInstances[poolIndex].InstanceState = InstanceStateType.LOCKED;
                         continue;
@@ -308,6 +308,9 @@ namespace BelveTor.Services
                 CapturedInspection.Result res = _PoolInstances[lockingEntryIndex].CapturedInspection.Parse();
                 if (res != CapturedInspection.Result.OK)
                 {
+                    // The entry that failed to parse goes back to be released; the returning
+                    // entry stays locked with the caller, who still holds it.
+                    _PoolInstances[lockingEntryIndex].InstanceState = InstanceStateType.UNLOCKED;
                     throw new Exception("CapturedInspectionPool - parse during take inspectionf failed.");
                 }
                 if (_PoolInstances[lockingEntryIndex].CapturedInspection.ChangeSetIndex > _LastChangeSetIndex)

@@ -60,6 +60,17 @@ namespace BelveTor.Tests
                     Assert.True(latest.UpdateInputs(new DataValue[] { exposure }, 0));
                     Assert.Equal(1, failCount.ActualValue);
                     Assert.Equal(500f, exposure.ActualValue);
+
+                    // Frozen for editing, the locked inspection stays with the editor while a
+                    // newer one arrives, and is handed over once unfrozen.
+                    uint frozenFrame = 0;
+                    Assert.True(service.FreezeLockedFrame(FrameLockType.BACKGROUND_PREVIEW, ref frozenFrame));
+                    Assert.Equal(2u, frozenFrame);
+                    stub.Trigger();
+                    Assert.True(received.Wait(10000));
+                    Assert.Null(service.GetNextPendingInspectionBuffer(latest, ref inputsChanged));
+                    Assert.True(service.UnFreezeLockedFrame());
+                    Assert.Equal(3u, service.GetNextPendingInspectionBuffer(latest, ref inputsChanged).FrameNumber);
                 }
                 finally
                 {
@@ -67,6 +78,23 @@ namespace BelveTor.Tests
                     service.StopThreads();
                 }
             }
+        }
+
+        // An inspection that fails to parse goes back to be released, so the pool of three
+        // buffers loses none.
+        [Fact]
+        public void Pool_InspectionThatFailsToParseIsReleased()
+        {
+            var pool = new CapturedInspectionPool();
+            CapturedInspection inspection = pool.TakeInspectionForReceive();
+            inspection.StandardExportHeader.CopyFrom(new StandardExportHeader(1, 44, 1, StandardExportHeader.PAYLOAD_TYPE_CAPTURED_INSPECTION, 7, 44, 0));
+            Assert.True(pool.SetInspectionReceived(inspection));
+
+            bool inputsChanged = false;
+            Assert.ThrowsAny<Exception>(() => pool.TakeReceivedInspection(null, ref inputsChanged));
+            uint frameNumber = 0;
+            Assert.True(pool.TakeInspectionForRelease(ref frameNumber));
+            Assert.Equal(7u, frameNumber);
         }
 
         // Once its event table is read, the debug log service connects, decodes the entries
