@@ -126,8 +126,7 @@ namespace BelveTor.Services
             // failure is logged and rethrown with its original stack.
             try
             {
-                byte[] buffer = new byte[bufferLength];
-                bufferReader.Read(buffer, 0, bufferLength);
+                byte[] buffer = bufferReader.ReadBytes(bufferLength);
                 string vciAutoText = Encoding.UTF8.GetString(buffer);
                 return ParseDictionary(vciAutoText);
             }
@@ -238,7 +237,7 @@ namespace BelveTor.Services
                 {
                     DataLog.DebugFormat("   {0}", typeElement.Name.ToString());
 
-                    foreach (var field in typeElements.Elements("Type"))
+                    foreach (var field in typeElement.Elements("Type"))
                     {
                         string numericIDStr = field.Attribute("ID").Value;
                         int numericID = Convert.ToInt32(numericIDStr);
@@ -918,12 +917,16 @@ namespace BelveTor.Services
                 {
                     // A Method yields both a Node, which gathers its Arguments, and a command
                     // object on the parent. The Node's objects then become the command's
-                    // SubObjects.
+                    // SubObjects. A Method whose node or object can't be made is left out, as
+                    // a bad Object is.
                     Node tempNode = makeNode(element);
                     DictionaryObject tempObj = makeObject(element);
-                    parentNode.AddObject(tempObj);
-                    enumerateNodes(element.Elements("Arguments"), tempNode);
-                    tempObj.SubObjects = tempNode.Objects;
+                    if (null != tempNode && null != tempObj)
+                    {
+                        parentNode.AddObject(tempObj);
+                        enumerateNodes(element.Elements("Arguments"), tempNode);
+                        tempObj.SubObjects = tempNode.Objects;
+                    }
                 }
                 else if (xmlType == "Arguments")
                 {

@@ -1048,11 +1048,11 @@ namespace BelveTor.Model.Dictionary
         }
 
         /// <summary>
-        /// Reads four bytes, not two, so the stream moves past a 32-bit value.
+        /// Reads two bytes, so the stream moves past a 16-bit value.
         /// </summary>
         public override string ToString(BinaryReader reader)
         {
-            return reader.ReadUInt32().ToString();
+            return reader.ReadUInt16().ToString();
         }
         #endregion
     }

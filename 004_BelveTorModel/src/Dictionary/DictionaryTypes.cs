@@ -153,7 +153,7 @@ namespace BelveTor.Model.Dictionary
         XYSTATUS_LIST = 27,
         MEASURE_RESULT = 28,
         MEASURE_OPERAND = 29,
-        MEASURE_OPERAND_2 = 30,
+        MEASURE_OPERAND_2 = 32,
         GENERIC_REFERENCE_LIST = 354,
         GENERIC_REFERENCE = 355,
         DOUBLE = 356,

@@ -15,11 +15,23 @@ namespace BelveTor.Tests
     {
         private static DeviceDictionary ParseShippedFile()
         {
-            // The session hands the parser the raw payload bytes and their length.
+            // The session hands the parser the raw payload bytes and their length; a stream may
+            // give them a piece at a time.
             byte[] payload = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(new Uri(typeof(DictionaryTests).Assembly.CodeBase).LocalPath), "Data", "dictionary.xml"));
-            using (var reader = new BinaryReader(new MemoryStream(payload)))
+            using (var reader = new BinaryReader(new ChunkedStream(payload)))
             {
                 return new DeviceDictionaryParser().ParseDictionary(reader, payload.Length);
+            }
+        }
+
+        /// <summary>A stream that gives at most 64 bytes a read, as a network stream may.</summary>
+        private class ChunkedStream : MemoryStream
+        {
+            public ChunkedStream(byte[] bytes) : base(bytes) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 64));
             }
         }
 
@@ -135,6 +147,27 @@ namespace BelveTor.Tests
             Assert.Null(dictionary.GetObject(11));
             Assert.Equal(AccessType.NONE, Assert.Single(dictionary.GetNode("Sensor.M").Objects).AccessType);
             Assert.Same(dictionary.GetObject("Sensor.M.Good"), dictionary.GetNode(10).Objects[0]);
+        }
+
+        [Fact]
+        public void BadMethodIsLeftOutAndTheRestParsed()
+        {
+            DeviceDictionary dictionary = Parse("",
+                "<Node TextID=\"M\" NumericID=\"10\"><Object TextID=\"Good\" NumericID=\"12\" TypeID=\"Integer16\" />" +
+                "<Method TextID=\"Bad\" TypeID=\"Method\" Mode=\"C\"><Arguments TextID=\"Arguments\" /></Method></Node>");
+
+            Assert.Same(dictionary.GetObject("Sensor.M.Good"), Assert.Single(dictionary.GetNode(10).Objects));
+        }
+
+        // A 16-bit unsigned field is formatted from its two bytes, leaving the next field in place.
+        [Fact]
+        public void Uint16FieldIsFormattedFromItsTwoBytes()
+        {
+            var port = new Uint16Object(AccessType.READ_ONLY, "Sensor.Test.Port", 50, 0, new BelveTor.Model.Common.Uint16Range(0, 65535), 0);
+            var reader = new BinaryReader(new MemoryStream(new byte[] { 0x34, 0x12, 0x07, 0x00 }));
+
+            Assert.Equal("4660", port.ToString(reader));
+            Assert.Equal("7", port.ToString(reader));
         }
 
         [Fact]
