@@ -50,8 +50,10 @@ namespace BelveTor.Model.Values
             get { return _PendingValue; }
             set
             {
+                // Copied first, so the list taken from the getter can be set back.
+                List<Edge_T> entries = value.ToList();
                 _PendingValue.Clear();
-                _PendingValue.AddRange(value);
+                _PendingValue.AddRange(entries);
                 FirePropertyChanged("PendingValue");
             }
         }

@@ -126,8 +126,10 @@ namespace BelveTor.Model.Values
             get { return _PendingRO; }
             set
             {
+                // Copied first, so the list taken from the getter can be set back.
+                List<EnumerationEntry> entries = value.ToList();
                 _Pending.Clear();
-                _Pending.AddRange(value);
+                _Pending.AddRange(entries);
                 FirePropertyChanged("PendingValue");
             }
         }

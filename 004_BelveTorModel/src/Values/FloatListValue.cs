@@ -56,8 +56,10 @@ namespace BelveTor.Model.Values
 			set
 			{
 				bool isLocked = IsLocked;
+				// Copied first, so the list taken from the getter can be set back.
+				List<float> items = value.ToList();
 				_PendingValue.Clear();
-				foreach (float item in value)
+				foreach (float item in items)
 				{
 					// make sure list won't get too big 
 					if (!WithinLimits((uint) (_PendingValue.Count + 1)) || !WithinLimits(item))

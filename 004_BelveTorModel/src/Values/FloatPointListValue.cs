@@ -70,8 +70,10 @@ namespace BelveTor.Model.Values
 			set
 			{
 				bool isLocked = IsLocked;
+				// Copied first, so the list taken from the getter can be set back.
+				List<FloatPoint> items = value.ToList();
 				_PendingValue.Clear();
-				foreach (FloatPoint item in value)
+				foreach (FloatPoint item in items)
 				{
 					// make sure list won't get too big 
 					if (!WithinLimits((uint) (_PendingValue.Count + 1)) || !WithinLimits(item.X, item.Y))

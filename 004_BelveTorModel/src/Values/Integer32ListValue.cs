@@ -101,20 +101,22 @@ namespace BelveTor.Model.Values {
     public List<int> PendingValue {
       get { return _PendingValue; }
       set {
-        _PendingValue.Clear();
+        List<int> entries = new List<int>();
 
 
         foreach (int entry in value) {
           // The count is checked for each entry as it is added, so a list with more than
-          // MaxListCount entries fails when the next entry arrives. The pending list is cleared
-          // first, so a rejected input leaves it partly filled.
-          if (WithinLimits((UInt32) (_PendingValue.Count + 1)) == false 
+          // MaxListCount entries fails when the next entry arrives. The entries are gathered
+          // apart first, so a rejected input leaves the pending list as it was.
+          if (WithinLimits((UInt32) (entries.Count + 1)) == false 
             || WithinLimits(entry) == false) {
             Log.ErrorFormat("Value out of range for {0}, trying to set: {1}", TextID, value);
             throw new ArgumentOutOfRangeException("PendingValue");
           }
-          _PendingValue.Add(entry);
+          entries.Add(entry);
         }
+        _PendingValue.Clear();
+        _PendingValue.AddRange(entries);
         FirePropertyChanged("PendingValue");
       }
     }

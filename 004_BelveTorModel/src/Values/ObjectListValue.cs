@@ -123,8 +123,8 @@ public class ObjectListValue : AggregateDataValue
             bool isLocked = IsLocked;
 
             // The lock state is read but not checked, so the copy goes ahead even on a locked
-            // value.
-            Copy(value, _PendingValue);
+            // value. The source is copied first, so the list taken from the getter can be set back.
+            Copy(value.ToList(), _PendingValue);
             FirePropertyChanged("PendingValue");
         }
     }

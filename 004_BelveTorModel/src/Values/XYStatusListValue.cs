@@ -134,7 +134,8 @@ namespace BelveTor.Model.Values
             get { return _PendingValue; }
             set
             {
-                Copy( value, _PendingValue );
+                // The source is copied first, so the list taken from the getter can be set back.
+                Copy( value.ToList(), _PendingValue );
                 FirePropertyChanged( "PendingValue" );
 
                 return;

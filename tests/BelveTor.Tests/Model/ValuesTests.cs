@@ -447,5 +447,39 @@ namespace BelveTor.Tests
             }));
             Assert.EndsWith("... and 1 more entries", references.ToString());
         }
+
+        /// <summary>
+        /// A list taken from a value's getter and set back, as an editor does after changing it,
+        /// keeps its entries; an integer list with an entry out of range is refused and leaves the
+        /// pending list as it was.
+        /// </summary>
+        [Fact]
+        public void ListSetBackFromItsGetterKeepsItsEntries()
+        {
+            DataValueSet set = new DataValueSet();
+            Integer32ListValue counts = (Integer32ListValue)set.MakeValue(false, new Integer32ListObject(AccessType.READ_WRITE, "Sensor.Test.Counts", 115, 0, new Integer32Range(0, 100)), 0, 0, new TransformSettings());
+            counts.PendingValue = new List<int> { 1, 2 };
+            List<int> edited = counts.PendingValue;
+            edited.Add(3);
+            counts.PendingValue = edited;
+            Assert.Equal(new[] { 1, 2, 3 }, counts.PendingValue);
+            Assert.Throws<ArgumentOutOfRangeException>(() => counts.PendingValue = new List<int> { 5, 200 });
+            Assert.Equal(new[] { 1, 2, 3 }, counts.PendingValue);
+
+            FloatListValue gains = (FloatListValue)set.MakeValue(false, new FloatListObject(AccessType.READ_WRITE, "Sensor.Test.Gains", 116, 0, new FloatRange(0f, 100f), 2), 0, 0, new TransformSettings());
+            gains.PendingValue = new List<float> { 1.5f, 2.5f };
+            gains.PendingValue = gains.PendingValue;
+            Assert.Equal(new[] { 1.5f, 2.5f }, gains.PendingValue);
+
+            EnumListValue modes = (EnumListValue)set.MakeValue(false, new EnumListObject(AccessType.READ_WRITE, "Sensor.Test.Modes", 111, 0, ModeSet()), 0, 0, new TransformSettings());
+            modes.PendingValue = new[] { modes.AssociatedEnums[1], modes.AssociatedEnums[2] };
+            modes.PendingValue = modes.PendingValue;
+            Assert.Equal(new[] { "On", "Auto" }, modes.PendingValue.Select(e => e.TextID).ToArray());
+
+            ObjectListValue objects = (ObjectListValue)set.MakeValue(false, new ObjectListObject(AccessType.READ_WRITE, "Sensor.Test.Objects", 112, 0, RangeTypeDefs()), 0, 0, new TransformSettings());
+            objects.PendingValue = new List<ObjectListValue.Object_T> { new ObjectListValue.Object_T { locationXInImageCoordinate = 4f } };
+            objects.PendingValue = objects.PendingValue;
+            Assert.Equal(4f, Assert.Single(objects.PendingValue).locationXInImageCoordinate);
+        }
     }
 }
