@@ -69,12 +69,14 @@ public class ObjectListValue : AggregateDataValue
 
     /// <summary>
     /// The destination is cleared and refilled, so it keeps its own list instance. Because Object_T
-    /// is a struct, each element is copied by value.
+    /// is a struct, each element is copied by value. The source is copied first, so a list can be
+    /// copied onto itself.
     /// </summary>
     private void Copy(List<Object_T> objectSrc, List<Object_T> objectDest)
     {
+        List<Object_T> entries = objectSrc.ToList();
         objectDest.Clear();
-        foreach (var x in objectSrc)
+        foreach (var x in entries)
         {
             objectDest.Add(x);
         }
@@ -123,8 +125,8 @@ public class ObjectListValue : AggregateDataValue
             bool isLocked = IsLocked;
 
             // The lock state is read but not checked, so the copy goes ahead even on a locked
-            // value. The source is copied first, so the list taken from the getter can be set back.
-            Copy(value.ToList(), _PendingValue);
+            // value.
+            Copy(value, _PendingValue);
             FirePropertyChanged("PendingValue");
         }
     }

@@ -99,13 +99,14 @@ namespace BelveTor.Model.Values
 
 
         /// <summary>
-        /// Clears the destination before copying. If source and destination are the same list, it
-        /// ends up empty.
+        /// Clears the destination before copying. The source is copied first, so a list can be
+        /// copied onto itself.
         /// </summary>
         private void Copy( List<XYStatus_T> xyStatusSrc, List<XYStatus_T> xyStatusDest )
         {
+            List<XYStatus_T> entries = xyStatusSrc.ToList();
             xyStatusDest.Clear();
-            foreach ( XYStatus_T xyStatus in xyStatusSrc )
+            foreach ( XYStatus_T xyStatus in entries )
             {
                 xyStatusDest.Add( xyStatus );
             }
@@ -134,8 +135,7 @@ namespace BelveTor.Model.Values
             get { return _PendingValue; }
             set
             {
-                // The source is copied first, so the list taken from the getter can be set back.
-                Copy( value.ToList(), _PendingValue );
+                Copy( value, _PendingValue );
                 FirePropertyChanged( "PendingValue" );
 
                 return;
